@@ -1,0 +1,7 @@
+using System.Collections;
+using UnityEngine;
+
+public interface IVisitor
+{
+	void executeEffect(IElement e, ArrayList context);
+}

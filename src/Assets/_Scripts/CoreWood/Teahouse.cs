@@ -1,0 +1,116 @@
+using System;
+using System.Runtime.Serialization;
+using System.Collections.Generic;
+
+[Serializable()]
+public class Teahouse : Thing {
+	public float refreshPrice;
+	public string refreshCurrencyType;
+	private List<Explorer> roles;
+
+	public Teahouse() : base() {
+		recover<Teahouse>(this);
+		roles = (null == roles) ? new List<Explorer>() : roles;
+	}
+	protected Teahouse(SerializationInfo info, StreamingContext context) : base(info, context) {
+		if(null != info) {
+			roles = info.GetValue("roles", typeof(List<Explorer>)) as List<Explorer>;
+			refreshPrice = info.GetSingle("refreshPrice");
+			refreshCurrencyType = info.GetString("refreshCurrencyType");
+		}
+	} 
+	public List<Explorer> allRoles {get {
+			return roles;
+		}}
+	//Exploration
+	public void requestRefresh() {
+		var order = HttpRequestOrder.create(HttpRequestOrder.REQUEST.TEAHOUSE_REFRESH);
+		order.send();
+	}
+	public void sendRequestRecruitExplorer(int index) {
+		if(index < 0 || index >= roles.Count) {
+			return;
+		}
+		Explorer role = roles[index];
+		var order = HttpRequestOrder.create(HttpRequestOrder.REQUEST.TEAHOUSE_BUY_EXPLORER, role.tavernid);
+		order.setOrderContext(role);
+		order.send();
+	}
+	public override void GetObjectData(SerializationInfo info, StreamingContext context) {
+		base.GetObjectData(info, context);
+		info.AddValue("roles", roles);
+		info.AddValue("refreshPrice", refreshPrice);
+		info.AddValue("refreshCurrencyType", refreshCurrencyType);
+	}
+	//跟指定的时间戳进行比较,一样则返回false,不一样则返回ture. 需要记录时每次内存中的时间戳
+	public override bool checkLastUpdateTimeStamp(string newTimeStamp) {
+		if(false == base.checkLastUpdateTimeStamp(newTimeStamp)) {
+			return false;
+		}
+		var order = HttpRequestOrder.create(HttpRequestOrder.REQUEST.TEAHOUSE_GET_INFO);
+		order.send();
+		return true;
+	}
+	public override void updateCahce() {
+		var order = HttpRequestOrder.create(HttpRequestOrder.REQUEST.FOOTPRINT_TAVERN, "TAVERN");
+		order.send();		
+	}
+	public Explorer roleByTavernid(int tavernid) {
+		foreach(var person in roles) {
+			if(person.tavernid == tavernid) {
+				return person;
+			}
+		}
+		return null;
+	}
+	public Explorer roleByIndex(int index) {
+		return (index >= 0 && index < roles.Count)? roles[index] : null;
+	}
+	public void readInfoFromServer(Dictionary<string, object> info) {
+		float refreshPrice = Extension.toFloat(info["refresh_price"]);
+		string currencyType = info["refresh_currency_type"].ToString();
+		if(currencyType != refreshCurrencyType || this.refreshPrice != refreshPrice) {
+			this.refreshPrice = refreshPrice;
+			refreshCurrencyType = currencyType;
+			sendEvent(Event.EVENT.TEAHOUSE_UPDATE_INFO, refreshPrice, currencyType);
+		}
+		List<Explorer> news = new List<Explorer>();
+		List<Explorer> olds = new List<Explorer>();
+		List<object> employees = info["employees"] as List<object>;
+		foreach(Dictionary<string, object> item_ in employees) {
+			Explorer info_ = Goods.create(Extension.toInt(item_["item_classid"]), "EMPLOYEE") as Explorer;
+			info_.updateInfosFromServer(item_);
+			//find
+			Explorer old = roleByTavernid(info_.tavernid);
+			if(null == old) {
+				news.Add(info_);
+				roles.Add(info_);
+			} else {
+				olds.Add(info_);
+			}
+		}
+		//delete
+		List<Explorer> except = new List<Explorer>(roles);
+		if(except.Count > 0) {
+			except.ExceptWith(news);
+			except.ExceptWith(olds);
+		}
+		foreach(var item in except) {
+			roles.Remove(item);
+		}
+		//更新:更新olds
+		for(int i=0; i<olds.Count; i++) {
+			Explorer info_ = olds[i] as Explorer;
+			bool result = roleByTavernid(info_.tavernid).updateData(info_);
+			if(false == result) {
+				olds.RemoveAt(i);
+				--i;
+			}
+		}
+		//接口->缓存
+		if(except.Count > 0 || news.Count > 0 || olds.Count > 0) {
+			save();
+			sendEvent(Event.EVENT.TEAHOUSE_UPDATE, except, news, olds);
+		}
+	}
+}

@@ -1,0 +1,22 @@
+using System.Collections;
+
+public class RollUpExplorerEffect : Effect
+{
+    public override void executeEffect(IElement e, ArrayList context)
+    {
+        Player player = e as Player;
+        int position = player.seatID * 10 + context[0].toInt();
+        Explorer role = player.getExplorerByPosition(position);
+
+        BattleSceneController controller = getBattleSceneController();
+        role.status = Explorer.STATUS.BE_ROLLED_UP;
+        float second = context[1].toFloat() / 1000f;
+        controller.explorerSprite(role).GetComponent<ExplorerSprite>().beRolledUp();
+        new PELVABEX.Timer(second, delegate
+        {
+            if (role.status == Explorer.STATUS.BE_ROLLED_UP)
+                role.status = Explorer.STATUS.NORMAL;
+            controller.explorerSprite(role).GetComponent<ExplorerSprite>().recoverFromRolledUp();
+        }).start();
+    }
+}
