@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO.Compression;
 
 using UnityEngine;
-using DG.Tweening;
 using UnityEngine.UI;
 using PELVABEX;
 

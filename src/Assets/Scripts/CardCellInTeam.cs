@@ -1,6 +1,5 @@
 using PELVABEX;
 using UnityEngine;
-using LitJson;
 
 public class CardCellInTeam : ScrollGridCell
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO.Compression;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 
 
 public class StoryPanel : MonoBehaviour{

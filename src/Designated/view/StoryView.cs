@@ -2,7 +2,6 @@ using System;
 using System.IO.Compression;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 
 public class StoryView : MonoBehaviour{
 	public PageBar bar;

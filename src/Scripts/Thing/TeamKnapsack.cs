@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System;
-using LitJson;
 
 [Serializable]
 public class TeamKnapsack : Thing

@@ -15,7 +15,7 @@ public class RoomPanel : MonoBehaviour, ITouch {
 
 	private int size;
 	private Dictionary<int, RoomPoker> pokers;
-	private ScrollRect scrollView;
+	private PELVABEX.ScrollRect scrollView;
 
 	private GameObject pathNode;
 

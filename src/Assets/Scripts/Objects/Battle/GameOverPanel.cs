@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using LitJson;
 using UnityEngine;
 using UnityEngine.UI;
 using IDelegate;
 using PELVABEX;
-using Assets.Scripts.Common;
 
 public class GameOverPanel : MonoBehaviour
 {

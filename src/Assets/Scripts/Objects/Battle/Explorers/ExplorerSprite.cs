@@ -1,5 +1,4 @@
 using PELVABEX;
-using LitJson;
 using UnityEngine;
 using UnityEngine.UI;
 using IDelegate;
