@@ -28,3 +28,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
     public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 }
+
+namespace UnityEngine.SceneManagement
+{
+    public struct Scene { }
+}

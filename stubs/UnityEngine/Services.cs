@@ -1,8 +1,4 @@
-// Stand-in for the Unity engine's scene manager, web requests, billing (answers unpaid) and sign-in (never authenticates).
-namespace UnityEngine.SceneManagement
-{
-    public struct Scene { }
-}
+// Stand-in for the Unity engine's web requests, billing (answers unpaid) and sign-in (never authenticates).
 
 namespace UnityEngine.Networking
 {
