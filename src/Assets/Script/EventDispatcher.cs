@@ -241,7 +241,7 @@ public class EventDispatcher
         listeners [e] = (eventHandle)(Delegate.Combine (listeners [e], handle));
     }
 
-    public void addEventListeners (eventHandle handle, Event.EVENT[] events)
+    public void addEventListeners (eventHandle handle, params Event.EVENT[] events)
     {
         if (events.Length <= 0) {
             return;

@@ -230,7 +230,7 @@ public class BookView : MonoBehaviour,ScrollGridDelegate
 		
 		title.gameObject.runAction(new Move(0.1f,new Vector3(0,7,0),true));
 
-		title.GetComponent<Text>().resizeText();
+		Tools.resizeText(title.GetComponent<Text>());
 		
 		Transform chapterTitle = tabBarEventButton.FindChild("Text1");
 		
@@ -260,7 +260,7 @@ public class BookView : MonoBehaviour,ScrollGridDelegate
 		
 		title.gameObject.runAction(new Move(0.1f,new Vector3(0,7,0),true));
 
-		title.GetComponent<Text>().resizeText();
+		Tools.resizeText(title.GetComponent<Text>());
 		
 		Transform chapterTitle = tabBarEventButton.FindChild("Text");
 		

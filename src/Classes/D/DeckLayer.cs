@@ -343,7 +343,7 @@ public class DeckLayer : MonoBehaviour, ITouch
 			fireEffect.transform.localRotation = Quaternion.Euler (new Vector3 (0, 0, 180));
 		}
 		
-		fireEffect.play (delegate {
+		fireEffect.play (delegate() {
 			fireEffect.resetCircle ("hskc_xunhuanhuo", "Animations/Deck/");
 		});
 		if (duration > 0) {

@@ -456,7 +456,7 @@ public class BattleSceneController : SceneController {
     				_item = deckOwner.remove (_hand, true);
     			}
             } else {
-                Card _random = _player.randomGetACard(filterFront: true);
+                Card _random = _player.randomGetACard(autoRemoved: true);
                 if (_random != null) {
                     _random.resetCardId((int)context[1]);
                     _item = deckEnemy.remove(_random, true);
@@ -490,7 +490,7 @@ public class BattleSceneController : SceneController {
 					deckOwner.remove (_card, false);
 				}
 	        } else {
-				Card _random = _player.randomGetACard(filterFront: true);
+				Card _random = _player.randomGetACard(autoRemoved: true);
 				if (_random != null) {
                     _random.resetCardId((int)context[1]);
                     deckEnemy.remove(_random, false);

@@ -17,7 +17,7 @@ namespace WEATHER
 			CAUSE cause=(CAUSE)(context[0].toInt());
 			BattleSceneController sc = getBattleSceneController();
 			float duration = 0;
-			if (cause == CAUSE.TREASURE)
+			if (cause == CAUSE.BY_BUSTPOINT)
 			{
 				//param 2 rule --> position
 				int position = player.seatID * 10 + context [2].toInt();

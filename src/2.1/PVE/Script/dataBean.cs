@@ -396,7 +396,7 @@ public class PVE : Thing
 		{
 			split(posInfo, out x, out y);
 			Room tempRoom = roomAt(x,y);
-			if(tempRoom != null && tempRoom.status == Room.STATUS.UNSEARCH)
+			if(tempRoom != null && tempRoom.status == Room.STATUS.LOCK)
 			{
 				tempRoom.status = Room.STATUS.SELECTABLE;
 				cachedRoom.Add(tempRoom);

@@ -18,6 +18,7 @@ public sealed class Room
         LOCK,//未揭开
         SELECTABLE,
         EXPLORERD,//已经揭开
+        NONE,
     }
 
     public enum EVENT

@@ -295,7 +295,7 @@ public class TreasureBox : MonoBehaviour
 		{
 			return;
 		}
-		Director.Instance.Dispatcher.sendEvent(new PELVABEX.Event(PELVABEX.Event.EVENT.CLICK_TREASURE_BOX, explorerIndex));
+		Director.Instance.Dispatcher.sendEvent(new Event(Event.EVENT.CLICK_TREASURE_BOX, explorerIndex));
 	}
 
 	private string path()

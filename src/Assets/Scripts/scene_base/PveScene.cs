@@ -3,6 +3,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using PELVABEX;
+using ScrollRect = PELVABEX.ScrollRect;
 using System.Collections;
 using System.Collections.Generic;
 

@@ -273,7 +273,7 @@ public class Recharge : Thing {
 			return false;
 		}
 		if("APPLE_MONEY" == info_.currencyType) {
-			if(Actor.BindPlatform.GAMECENTER == actor().bindPlatform) {//已经绑定
+			if(Actor.PLATFORM.GAMECENTER == actor().bindPlatform) {//已经绑定
 				requestOrder(info_);
 			} else {
 				bindBeforeRecharge(info_);

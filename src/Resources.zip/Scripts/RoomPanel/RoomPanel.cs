@@ -28,7 +28,7 @@ public class RoomPanel : MonoBehaviour, ITouch {
 		size = 0;
 		edge = new RectOffset (38, 38, 38, 38);
 
-		scrollView = gameObject.GetComponent<ScrollRect>();
+		scrollView = gameObject.GetComponent<PELVABEX.ScrollRect>();
 		pokers = new Dictionary<int, RoomPoker> ();
 
 		pathNode = scrollView.content.FindChild ("pathNode").gameObject;

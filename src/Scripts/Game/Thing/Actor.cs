@@ -31,6 +31,7 @@ public class Actor : Thing {
 		RMB = 3,
 		SANITY = 4,
 	}
+	public static class PLATFORM { public const int NONE = 0; public const int GAMECENTER = 1; }
 	
 	public string token;
 	public string tableID;

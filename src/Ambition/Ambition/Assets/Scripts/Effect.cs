@@ -310,7 +310,7 @@ public class Effect :IVisitor{
 			item.localPosition = toOffset;
 			item.show();
 			if (!notDestroy)
-				item.startSelfDestructTimer();
+				item.startSelfDestructTimer(null);
 		}
 	}
 

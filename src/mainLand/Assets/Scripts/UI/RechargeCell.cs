@@ -33,7 +33,7 @@ public class RechargeCell : PELVABEX.ScrollGridCell
 			price.hideIconAndShowText("￥" + item.price); 
 		} else {
 			price.updateIcon(Goods.iconByType(item.currencyType));
-			price.updateText(item.price.ToString(), shouldShowUnit : false);
+			price.updateText(item.price.ToString(), false);
 		}
 
 		Transform givenTransform = transform.FindChild("given");

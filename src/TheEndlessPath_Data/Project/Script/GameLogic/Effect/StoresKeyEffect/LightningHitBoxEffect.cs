@@ -24,7 +24,7 @@ public class LightningHitBoxEffect : Effect
         SpriteAnimation effect = SpriteAnimation.create("blz_dalei1", "Animations/CurseWeather/");
         effect.setParent(boxNode.transform);
         effect.finishedToRemoved = true;
-        effect.play(delegate
+        effect.play(delegate()
         {
             boxNode.GetComponent<TreasureBox>().exploding("tx_jibao");
         });

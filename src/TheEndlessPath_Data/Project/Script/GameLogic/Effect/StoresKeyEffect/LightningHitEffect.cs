@@ -38,7 +38,7 @@ public class LightningHitEffect : Effect
         {
             if (role.status == Explorer.STATUS.STUN)
                 role.status = Explorer.STATUS.NORMAL;
-            roleNode.GetComponent<ExplorerSprite>().recoverFromDizzy();
+            roleNode.GetComponent<ExplorerSprite>().recoverFromDizzy(false);
         }).start();
     }
 }

@@ -32,7 +32,7 @@ public class SeccotineEffect : WindBreakerEffect
             glue.position = embattle.transform.TransformPoint(offset);
         });
         glue.finishedToRemoved = true;
-        glue.play(delegate
+        glue.play(delegate()
         {
             boxNode.GetComponent<TreasureBox>().glueEffect();
         });

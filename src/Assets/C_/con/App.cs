@@ -1,0 +1,37 @@
+using UnityEngine;
+
+//游戏入口，挂在第一个场景上
+public class App : MonoBehaviour
+{
+    void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+        if (!PlayerPrefs.HasKey(AppConfig.LANGUAGE))
+        {
+            PlayerPrefs.SetString(AppConfig.LANGUAGE, AppConfig.LANGUAGE_CN);
+        }
+        Director.Instance.init(this);
+    }
+
+    void Update()
+    {
+        Director.Instance.onTick();
+    }
+
+    void OnApplicationPause(bool paused)
+    {
+        if (paused)
+        {
+            Director.Instance.Center.onGamePause();
+        }
+        else
+        {
+            Director.Instance.Center.onGameResume();
+        }
+    }
+
+    void OnApplicationQuit()
+    {
+        Director.Instance.reset();
+    }
+}

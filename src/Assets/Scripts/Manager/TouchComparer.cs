@@ -1,0 +1,11 @@
+// Order of the touch listeners: the lower priority value first, then the earlier registered.
+using System.Collections.Generic;
+
+public class TouchComparer : IComparer<TouchSorter>
+{
+    public int Compare(TouchSorter a, TouchSorter b)
+    {
+        int result = a.target.priority.CompareTo(b.target.priority);
+        return 0 != result ? result : a.index.CompareTo(b.index);
+    }
+}
