@@ -24,20 +24,28 @@ namespace Host
             EngineHost.frame(FRAME);
         }
 
+        //每帧之间让出 10 毫秒真实时间：网络线程在真实时间里读取应答
+        public const int FRAME_SLEEP = 10;
+
         public void wait(float seconds)
         {
-            EngineHost.run(seconds);
+            for (float t = 0; t < seconds; t += FRAME)
+            {
+                EngineHost.frame(FRAME);
+                System.Threading.Thread.Sleep(FRAME_SLEEP);
+            }
         }
 
-        //等到条件成立或超时
+        //跑帧直到条件成立，或超过真实时间 seconds 秒（网络在真实时间里应答）
         public bool waitUntil(Func<bool> condition, float seconds = 10)
         {
-            for (float t = 0; t < seconds; t += FRAME)
+            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+            while (watch.Elapsed.TotalSeconds < seconds)
             {
                 if (condition())
                     return true;
                 EngineHost.frame(FRAME);
-                System.Threading.Thread.Sleep(1);
+                System.Threading.Thread.Sleep(FRAME_SLEEP);
             }
             return condition();
         }

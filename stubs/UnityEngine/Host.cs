@@ -9,7 +9,7 @@ using System.Text.Json;
 namespace UnityEngine
 {
     // The host drives the engine as the Unity player would. Settings come from environment variables:
-    // GAME_DATA_PATH (persistentDataPath), GAME_PLATFORM (a RuntimePlatform name), GAME_VERSION, GAME_SCREEN ("1334x750"), GAME_LOG=1 (Debug.Log to stdout).
+    // GAME_DATA_PATH (persistentDataPath), GAME_PLATFORM (a RuntimePlatform name), GAME_VERSION, GAME_SCREEN ("720x1280"), GAME_LOG=1 (Debug.Log to stdout).
     public static class EngineHost
     {
         // The last exceptions thrown by behaviours' callbacks (and engine errors), oldest first.
@@ -116,7 +116,7 @@ namespace UnityEngine
             string p = Environment.GetEnvironmentVariable("GAME_PLATFORM");
             platform = string.IsNullOrEmpty(p) ? RuntimePlatform.LinuxPlayer : Enum.Parse<RuntimePlatform>(p);
             version = Environment.GetEnvironmentVariable("GAME_VERSION") ?? "1.0.0";
-            string[] size = (Environment.GetEnvironmentVariable("GAME_SCREEN") ?? "1334x750").Split('x');
+            string[] size = (Environment.GetEnvironmentVariable("GAME_SCREEN") ?? "720x1280").Split('x');
             screenWidth = int.Parse(size[0]);
             screenHeight = int.Parse(size[1]);
             Debug.verbose = Environment.GetEnvironmentVariable("GAME_LOG") == "1";

@@ -707,7 +707,7 @@ public class DataCenter  {
             case HttpRequestOrder.REQUEST.REGISTER:
             case HttpRequestOrder.REQUEST.REGISTER_AS_TOURIST:
             {
-                sendEvent( Event.EVENT.REGISTER_ERROR );
+                sendEvent( Event.EVENT.REGISTER_ERROR , order );
                 break;
             }
             case HttpRequestOrder.REQUEST.BIND_PELVABEX_ID:
