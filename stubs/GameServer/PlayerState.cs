@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace GameServer
 {
-    public class PlayerState
+    public partial class PlayerState
     {
         public const int MAX_CHAPTER = 3;
         public const int MILESTONE = 10;

@@ -4,12 +4,20 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using System.Threading;
 
 namespace GameServer
 {
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+    public class PathAttribute : Attribute
+    {
+        public readonly string path;
+        public PathAttribute(string path) { this.path = path; }
+    }
+
     public partial class Server
     {
         delegate string Handler(PlayerState player, Dictionary<string, string> query);
@@ -48,7 +56,15 @@ namespace GameServer
                 { "game/getFootprint", getFootprint },
                 { "game/ping", ping },
             };
+            // the handlers of the other parts of the API, in their own files, carry a [Path] each
+            foreach (MethodInfo m in typeof(Server).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+                foreach (PathAttribute p in m.GetCustomAttributes<PathAttribute>())
+                    handlers[p.path] = (Handler)m.CreateDelegate(typeof(Handler), this);
         }
+
+        // the battle link (TCP), in its own file
+        partial void startBattleLink();
+        partial void stopBattleLink();
 
         public void start()
         {
@@ -56,11 +72,13 @@ namespace GameServer
             http.Start();
             httpPort = ((IPEndPoint)http.LocalEndpoint).Port;
             new Thread(acceptLoop) { IsBackground = true }.Start();
+            startBattleLink();
         }
 
         public void stop()
         {
             http.Stop();
+            stopBattleLink();
         }
 
         void acceptLoop()
