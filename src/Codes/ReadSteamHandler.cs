@@ -471,7 +471,7 @@ public class ReadSteamHandler
                     int serialNo = result.readInt();//remove card serial no
                     int materialID = result.readInt();//remove card material id
                     serialNo = (serialNo == 0 ? serialNo : (isSelf ? serialNo : -1));
-                    context.userInfo.Add(new Card(isSelf ? serialNo : -1, materialID));
+                    context.userInfo.Add(new Card(serialNo, materialID));
 
                     e.userInfo.Add(context);
                     Director.Instance.Dispatcher.sendEvent(e);

@@ -103,12 +103,14 @@ public class Tools
         return string.Format("{0:x}", i - DateTime.Now.Ticks);
     }
 
+    private static int lastUniqueId = 0;
+
     public static string createUniqueIdByTime()
     {
         System.Random rd = new System.Random();
         DateTime time = DateTime.Now;
         string str = time.ToString("mmddhhmmssms");
-        int random = rd.Next(1, 1000);
+        int random = System.Threading.Interlocked.Increment(ref lastUniqueId);
         string id = str + random.ToString();
         return id;
     }

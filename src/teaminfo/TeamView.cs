@@ -231,7 +231,7 @@ public class TeamView : MonoBehaviour, ScrollGridDelegate {
 	}
 	
 	public void scrollGridDidClickCell(ScrollGridView view, ScrollGridCell cell, int index) {
-		if(index < 0 || index >= list.Count + listNotGet.Count || null != transform.FindChild("ExplorerPanelInTeam")) return;
+		if(index < 0 || index >= list.Count + listNotGet.Count || null != Director.Instance.getActiveSceneController().transform.FindChild("ExplorerPanelInTeam")) return;
 		var item = index < list.Count ? list[index] : listNotGet[index - list.Count];
 		if(!item.didGet) {
 			Tools.showTips("尚未获得!", transform);

@@ -16,7 +16,8 @@ namespace GameServer
         public int gas = 100;
         public int coin = 500;
         public int money = 0;
-        public int chapter = 1;
+        // the towns discovered: a new account knows the first two, the second still locked
+        public int chapter = 2;
         public int unlockChapter = 1;
         public int chapterNotFinished = 0;
         public Dictionary<int, int> chapterProcess = new Dictionary<int, int>();

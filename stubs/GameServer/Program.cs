@@ -1,7 +1,7 @@
 // Stand-in for the game's server: serves on loopback the HTTP API the game's HttpRequestOrder builds.
 // Settings (a command-line option wins over its environment variable):
 //   --http-port N        GAME_HTTP_PORT               HTTP port on 127.0.0.1 (default 8088)
-//   --tcp-port N         GAME_SERVER_PORT             TCP battle port on 127.0.0.1 (default 8089; the battle protocol is not served yet)
+//   --tcp-port N         GAME_SERVER_PORT             TCP battle port on 127.0.0.1 (default 8089)
 //   --client-version X   GAME_SERVER_CLIENT_VERSION   newest client version announced by game/getClientVersion (default 1.0.0,
 //                                                     the client's default version: no update alert)
 //   --login-queue N      GAME_SERVER_LOGIN_QUEUE      when N > 0, user/login answers 403 {"people_ahead":N} (default 0)

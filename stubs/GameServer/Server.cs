@@ -23,7 +23,7 @@ namespace GameServer
         delegate string Handler(PlayerState player, Dictionary<string, string> query);
 
         // paths answered without a token (tk=)
-        static readonly HashSet<string> open = new HashSet<string> { "game/getClientVersion", "user/register", "user/registerBeta", "user/login", "download" };
+        static readonly HashSet<string> open = new HashSet<string> { "game/getClientVersion", "user/register", "user/registerBeta", "user/login", "download", "game/loadAnnouncement" };
 
         readonly Dictionary<string, Handler> handlers;
         readonly Dictionary<string, PlayerState> byWawid = new Dictionary<string, PlayerState>();
@@ -37,7 +37,7 @@ namespace GameServer
         public int loginQueue { get; set; }
         // 0 before start() picks a free port
         public int httpPort { get; private set; }
-        // reserved for the TCP battle protocol (not served yet)
+        // the TCP battle link (Server.Battle.cs); 0 before start() picks a free port
         public int tcpPort { get; private set; }
 
         public Server(int httpPort = 8088, int tcpPort = 8089)
@@ -211,7 +211,7 @@ namespace GameServer
 
         string getPlayerInfo(PlayerState player, Dictionary<string, string> query)
         {
-            return reply(200, new
+            return withPackReward(player, reply(200, new
             {
                 nickname = player.nickname,
                 gas = player.gas,
@@ -222,7 +222,7 @@ namespace GameServer
                 unlock_chapter = player.unlockChapter,
                 hezuotype = player.hezuotype,
                 chapter_not_finished = player.chapterNotFinished,
-            });
+            }));
         }
 
         string getChapterInfo(PlayerState player, Dictionary<string, string> query)
@@ -232,11 +232,16 @@ namespace GameServer
                 return reply(404, new { error = "no chapter " + value(query, "chapter") });
             int process;
             player.chapterProcess.TryGetValue(chapter, out process);
-            return reply(200, new { process = process, milestone = PlayerState.MILESTONE, resources = new int[0] });
+            // the town's goods (Towns.resources) and, for a town still locked, the goods that unlock it
+            if (chapter > player.unlockChapter)
+                return reply(200, new { process = process, milestone = PlayerState.MILESTONE, resources = townGoods(chapter, "resources"), unlock_resources = townGoods(chapter, "unlockResources") });
+            return reply(200, new { process = process, milestone = PlayerState.MILESTONE, resources = townGoods(chapter, "resources") });
         }
 
         string getFootprint(PlayerState player, Dictionary<string, string> query)
         {
+            if (value(query, "type") == "ACHIEVEMENT")
+                checkAchievementProgress(player);
             return reply(200, new { footprint = player.footprint(value(query, "type")) });
         }
 

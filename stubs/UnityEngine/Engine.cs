@@ -294,6 +294,9 @@ namespace UnityEngine
             for (int i = 0; i < pendingDestroys.Count; i++) destroyNow(pendingDestroys[i]);
             pendingDestroys.Clear();
             runSceneLoads();
+            // what a new scene's Awake destroys goes before that scene's first Update, as in Unity
+            for (int i = 0; i < pendingDestroys.Count; i++) destroyNow(pendingDestroys[i]);
+            pendingDestroys.Clear();
             live.RemoveAll(b => b.destroyed);
         }
 

@@ -8,7 +8,7 @@
 //   A name starting with `!` makes the node inactive (the `!` is not part of the name). Names hold no `:`.
 // - Every node's transform is a RectTransform (Unity's defaults: anchors and pivot 0.5,0.5, sizeDelta 100,100) unless its list
 //   names `Transform`; `RectTransform(...)` or `Transform(...)` sets fields of the node's transform.
-// - Fields: fields (any visibility) and settable properties. A value runs to the next `, name=` or to the component's closing
+// - Fields: fields (any visibility) and settable properties; `a.b=value` sets field b of a serializable object held in field a. A value runs to the next `, name=` or to the component's closing
 //   parenthesis: a text may hold commas and balanced parentheses; `\n` in a text is a line break. Values:
 //   numbers; true/false; enum member names; text; `x,y[,z]` for vectors, colours (r,g,b[,a], 0 to 1) and rects (x,y,w,h);
 //   `l,r,t,b` for a RectOffset; a node path for a GameObject, Transform or component field (relative to the line's root:
@@ -48,8 +48,8 @@ namespace UnityEngine
             if (typeof(Component).IsAssignableFrom(type)) return Views.prefab(path)?.GetComponent(type);
             return Views.asset(path, type);
         }
-        // No sprite sheets: the art is missing.
-        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
+        // No sprite sheets: the art is missing, a sheet (or a frame animation's folder) is one blank sprite named after the path.
+        public static T[] LoadAll<T>(string path) where T : Object => typeof(T) == typeof(Sprite) ? new[] { (T)Views.asset(path, typeof(T)) } : new T[0];
         public static Object GetBuiltinResource(Type type, string path) => Views.asset(path, type);
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true, progress = 1 };
     }
@@ -164,7 +164,7 @@ namespace UnityEngine
         internal class Layout
         {
             static readonly CultureInfo inv = CultureInfo.InvariantCulture;
-            static readonly Regex fieldStart = new Regex(@"^\s*[A-Za-z_][A-Za-z0-9_]*\s*=");
+            static readonly Regex fieldStart = new Regex(@"^\s*[A-Za-z_][A-Za-z0-9_.]*\s*=");
             readonly string file;
             internal readonly List<Node> roots = new List<Node>();
             readonly List<Node> all = new List<Node>();
@@ -286,6 +286,22 @@ namespace UnityEngine
 
             void set(Node n, object target, string name, string value)
             {
+                // `a.b=value`: field b of the serializable object in field a (created as Unity does: its strings empty)
+                int dot = name.IndexOf('.');
+                if (dot > 0)
+                {
+                    FieldInfo outer = target.GetType().GetField(name.Substring(0, dot), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                        ?? throw new FormatException("no field '" + name.Substring(0, dot) + "' on " + target.GetType().Name);
+                    object inner = outer.GetValue(target);
+                    if (inner == null)
+                    {
+                        inner = Activator.CreateInstance(outer.FieldType, true);
+                        foreach (FieldInfo sf in outer.FieldType.GetFields().Where(x => x.FieldType == typeof(string))) sf.SetValue(inner, "");
+                    }
+                    set(n, inner, name.Substring(dot + 1), value);
+                    outer.SetValue(target, inner);
+                    return;
+                }
                 FieldInfo f = null;
                 PropertyInfo p = null;
                 for (Type t = target.GetType(); t != null && f == null && p == null; t = t.BaseType)

@@ -31,6 +31,26 @@ public class Season : MonoBehaviour {
 	}
 
 	public void check() {
+		if (state == STATE.STOP) {
+			return;
+		}
+		string[] seasons = { "winter", "spring", "summer", "autumn" };
+		nextSeason = transType (seasons[DateTime.Now.Month % 12 / 3]);
+		nextDayOrNight = isInNight ? PartNode.TYPE.NIGHT : PartNode.TYPE.DAY;
+		if (state == STATE.NONE) {
+			onInitSeason (nextSeason);
+			onInitDayOrNight (nextDayOrNight);
+		} else {
+			if (nextSeason != currentSeason) {
+				onChangedSeason (nextSeason);
+			}
+			if (nextDayOrNight != dayOrNight) {
+				onChangedDayOrNight (nextDayOrNight);
+			}
+		}
+		currentSeason = nextSeason;
+		dayOrNight = nextDayOrNight;
+		state = PartNode.TYPE.NIGHT == dayOrNight ? STATE.IN_NIGHT : STATE.ON_DAY_OR_NIGHT_CHANGE;
 	}
 
 	private PartNode.TYPE transType (string type) {

@@ -87,7 +87,7 @@ public class TeahouseScene : SceneController {
 		recruitScript.updateText (role.price);
 
 		GameObject infoPanel = transform.FindChild ("infoPanel").gameObject;
-		infoPanel.transform.FindChild ("name").GetComponent<Text> ().text = role.name;
+		infoPanel.transform.FindChild ("name").GetComponent<Text> ().text = role.roleName;
 		infoPanel.transform.FindChild ("size").GetComponent<Text> ().text = role.size.ToString ();
 		infoPanel.transform.FindChild ("power").GetComponent<Text> ().text = role.strength.ToString ();
 		infoPanel.transform.FindChild ("time").GetComponent<Text> ().text = role.unlocktime.ToString ();
@@ -128,7 +128,7 @@ public class TeahouseScene : SceneController {
 		ss.playAnimation ("daiji", true);
 		ss.pivot = new Vector2 (0.5f, 0);
 		ss.localPosition = new Vector3 (0, -1 * rectTran.sizeDelta.y * 0.5f, 0);
-		updateRoleInfo (role);
+		updateRoleInfo (teahouse().roleByIndex(pageView.currentPage));
 		return node;
 	}
 

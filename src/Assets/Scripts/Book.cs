@@ -12,7 +12,8 @@ public class Book : Thing {
 		EVENT,
 	}
 
-	private Dictionary<KEY, ArrayList> items;
+	private Dictionary<KEY, List<int>> ids;        //发现过的id
+	private Dictionary<KEY, ArrayList> items;       //图鉴的内容: 全部探险家, 全部卡牌, 发现过的事件
 	public bool isDirty;            //还没保存到服务器
 
 	public Book() {
@@ -21,64 +22,149 @@ public class Book : Thing {
 
 	protected Book(SerializationInfo info, StreamingContext context) : base(info, context) {
 		if (null != info) {
-			items = info.GetValue("items", typeof(Dictionary<KEY, ArrayList>)) as Dictionary<KEY, ArrayList>;
+			ids = info.GetValue("ids", typeof(Dictionary<KEY, List<int>>)) as Dictionary<KEY, List<int>>;
 			isDirty = info.GetBoolean("isDirty");
 		}
 	}
 
 	public override void GetObjectData(SerializationInfo info, StreamingContext context) {
 		base.GetObjectData(info, context);
-		info.AddValue("items", items);
+		info.AddValue("ids", ids);
 		info.AddValue("isDirty", isDirty);
 	}
 
 	public void checkAndInitData() {
-		if (null == items) {
-			items = new Dictionary<KEY, ArrayList>();
+		if (null == ids) {
+			ids = new Dictionary<KEY, List<int>>();
 		}
+		items = new Dictionary<KEY, ArrayList>();
 		foreach (KEY key in Enum.GetValues(typeof(KEY))) {
-			if (!items.ContainsKey(key)) {
-				items[key] = new ArrayList();
+			if (!ids.ContainsKey(key)) {
+				ids[key] = new List<int>();
 			}
+			items[key] = new ArrayList();
+		}
+
+		Director.Instance.Center.databaseSearch("select ID from monster", delegate(Dictionary<string, object> result) {
+			items[KEY.EXPLORER].Add(new Explorer(result["ID"].toInt()));
+		});
+		Director.Instance.Center.databaseSearch("select CardID from Card", delegate(Dictionary<string, object> result) {
+			items[KEY.CARD].Add(new Card(0, result["CardID"].toInt()));
+		});
+		foreach (int eventId in ids[KEY.EVENT]) {
+			items[KEY.EVENT].Add(new EventInfo(eventId));
+		}
+		showDiscoveries();
+	}
+
+	void showDiscoveries() {
+		foreach (Explorer explorer in items[KEY.EXPLORER]) {
+			explorer.showInBook = ids[KEY.EXPLORER].Contains(explorer.classId);
+		}
+		foreach (Card card in items[KEY.CARD]) {
+			card.showInBook = ids[KEY.CARD].Contains(card.iD);
 		}
 	}
 
+	//新的列表, 内容是图鉴里的对象
 	public ArrayList this[KEY key] {
-		get { throw new NotImplementedException(); }
+		get { return new ArrayList(items[key]); }
 	}
 
 	public int totalByKey(KEY key) {
-		throw new NotImplementedException();
+		return items[key].Count;
 	}
 
-	public bool didGetAExplorer(int classId, bool saveNow) {
-		throw new NotImplementedException();
+	//saveLater: 调用者之后自己save(); 第一次发现返回true
+	public bool didGetAExplorer(int classId, bool saveLater) {
+		if (!discover(KEY.EXPLORER, classId)) {
+			return false;
+		}
+		showDiscoveries();
+		didChange(saveLater);
+		return true;
 	}
 
-	public void didGetACard(int cardId, bool saveNow) {
-		throw new NotImplementedException();
+	public void didGetACard(int cardId, bool saveLater) {
+		if (!discover(KEY.CARD, cardId)) {
+			return;
+		}
+		showDiscoveries();
+		didChange(saveLater);
 	}
 
-	public void didGetAEvent(int eventId, bool saveNow) {
-		throw new NotImplementedException();
+	public void didGetAEvent(int eventId, bool saveLater) {
+		if (!discover(KEY.EVENT, eventId)) {
+			return;
+		}
+		items[KEY.EVENT].Add(new EventInfo(eventId));
+		didChange(saveLater);
 	}
 
+	bool discover(KEY key, int id) {
+		if (id <= 0 || ids[key].Contains(id)) {
+			return false;
+		}
+		ids[key].Add(id);
+		return true;
+	}
+
+	void didChange(bool saveLater) {
+		isDirty = true;
+		if (!saveLater) {
+			save();
+		}
+		sendEvent(Event.EVENT.BOOK_UPDATE);
+	}
+
+	//保存的格式: 探险家_卡牌_事件, 每一段是逗号分开的id, 如 "1001,1002_101_101"
 	public void requestSaveToServer() {
 		if (!isDirty) {
 			return;
 		}
-		throw new NotImplementedException();
+		isDirty = false;
+		save();
+
+		List<string> parts = new List<string>();
+		foreach (KEY key in Enum.GetValues(typeof(KEY))) {
+			parts.Add(string.Join(",", ids[key]));
+		}
+		HttpRequestOrder.create(HttpRequestOrder.REQUEST.BOOK_SAVE, string.Join("_", parts)).send();
 	}
 
 	public override bool checkLastUpdateTimeStamp(string newFootprint) {
-		throw new NotImplementedException();
+		if (!base.checkLastUpdateTimeStamp(newFootprint)) {
+			return false;
+		}
+		HttpRequestOrder.create(HttpRequestOrder.REQUEST.BOOK_GET_INFO).send();
+		return true;
 	}
 
 	public override void updateCahce() {
-		throw new NotImplementedException();
+		HttpRequestOrder.create(HttpRequestOrder.REQUEST.FOOTPRINT_BOOK, "BOOK").send();
 	}
 
+	//服务器上的跟本地的合起来; 本地有服务器没有的, 等下次保存
 	public override void updateInfosFromServer(Dictionary<string, object> info) {
-		throw new NotImplementedException();
+		string[] parts = (info["save"] as string ?? "").Split('_');
+		bool changed = false;
+		foreach (KEY key in Enum.GetValues(typeof(KEY))) {
+			string[] fromServer = (int)key < parts.Length ? parts[(int)key].Split(new char[] {','}, StringSplitOptions.RemoveEmptyEntries) : new string[0];
+			foreach (string id in fromServer) {
+				if (discover(key, id.toInt())) {
+					changed = true;
+					if (KEY.EVENT == key) {
+						items[KEY.EVENT].Add(new EventInfo(id.toInt()));
+					}
+				}
+			}
+			isDirty = isDirty || ids[key].Count > fromServer.Length;
+		}
+
+		if (changed) {
+			showDiscoveries();
+			save();
+			sendEvent(Event.EVENT.BOOK_UPDATE);
+		}
 	}
 }

@@ -195,6 +195,7 @@ public class RechargePanel : MonoBehaviour,  PELVABEX.ScrollGridDelegate
                             infos.Add(info);
                     });
                     scrollView.reload();
+                    scrollTo();
                     break;
                 }
             case Event.EVENT.BIND:
@@ -207,6 +208,7 @@ public class RechargePanel : MonoBehaviour,  PELVABEX.ScrollGridDelegate
                         {
                             Tools.showTips("稍后重试!", this.transform, default(Vector2));
                             alert.GetComponent<AlertView>().resetButtonsEnable(true);
+                            isInRecharge = false;
                         }
                         else if (e.userInfo[1] is RechargeInfo)
                         {
@@ -343,6 +345,10 @@ public class RechargePanel : MonoBehaviour,  PELVABEX.ScrollGridDelegate
                 {
                     alertView.resetButtonsEnable(false);
                     isInRecharge = true;
+                }
+                else
+                {
+                    Tools.showTips(error, transform);
                 }
             }
             else

@@ -43,12 +43,19 @@ INSERT INTO Language VALUES('钱不够!','錢不夠!','Not enough money!');
 INSERT INTO Language VALUES('钱不够','錢不夠','Not enough money');
 INSERT INTO Language VALUES('钱不够！','錢不夠！','Not enough money!');
 INSERT INTO Language VALUES('队伍是空的！','隊伍是空的！','The team is empty!');
+INSERT INTO Language VALUES('事件','事件','Events');
+INSERT INTO Language VALUES('探险家','探險家','Explorers');
+INSERT INTO Language VALUES('卡牌','卡牌','Cards');
+INSERT INTO Language VALUES('领取','領取','Claim');
+INSERT INTO Language VALUES('新手引导','新手引導','Tutorial');
+INSERT INTO Language VALUES('制作团队','製作團隊','Credits');
+INSERT INTO Language VALUES('给我们评分','給我們評分','Rate us');
 
--- chapters (Actor ChapterInfo): unlockResources = Ingredient ids needed to unlock the chapter, comma-separated (server)
-CREATE TABLE Towns(ID INTEGER PRIMARY KEY, name TEXT, townName TEXT, townIcon TEXT, country INTEGER, weatherId INTEGER, unlockResources TEXT);
-INSERT INTO Towns VALUES(1,'第一章 迷雾森林','雾隐镇','pve_city_1',1,0,NULL);
-INSERT INTO Towns VALUES(2,'第二章 烈日沙漠','黄沙城','pve_city_2',2,1,'100006');
-INSERT INTO Towns VALUES(3,'第三章 风暴海岸','雨港','pve_city_3',3,2,'100007,100008');
+-- chapters (Actor ChapterInfo): unlockResources = Ingredient ids needed to unlock the chapter, resources = Ingredient ids found in its dungeon, comma-separated (server)
+CREATE TABLE Towns(ID INTEGER PRIMARY KEY, name TEXT, townName TEXT, townIcon TEXT, country INTEGER, weatherId INTEGER, unlockResources TEXT, resources TEXT);
+INSERT INTO Towns VALUES(1,'第一章 迷雾森林','雾隐镇','pve_city_1',1,0,NULL,'100006,100009,100010');
+INSERT INTO Towns VALUES(2,'第二章 烈日沙漠','黄沙城','pve_city_2',2,1,'100006,100009,100010','100007,100008,100011');
+INSERT INTO Towns VALUES(3,'第三章 风暴海岸','雨港','pve_city_3',3,2,'100007,100008,100011','100012,100013');
 
 -- explorers (Explorer): cards = Card ids of the explorer's fixed cards, comma-separated (server: fix_cards)
 CREATE TABLE monster(ID INTEGER PRIMARY KEY, name TEXT, icon TEXT, spine TEXT, description TEXT, cards TEXT);
@@ -112,9 +119,14 @@ INSERT INTO Ingredient VALUES(100002,'铁矿石','material_100002','坚硬的矿
 INSERT INTO Ingredient VALUES(100003,'木材','material_100003','结实的木头。',4,1,NULL);
 INSERT INTO Ingredient VALUES(100004,'兽皮','material_100004','柔软的兽皮。',6,1,NULL);
 INSERT INTO Ingredient VALUES(100005,'清水','material_100005','干净的泉水。',2,1,NULL);
-INSERT INTO Ingredient VALUES(100006,'玻璃试管','material_100006','装着奇怪液体的试管。',0,0,'在迷雾森林的迷宫中获得');
-INSERT INTO Ingredient VALUES(100007,'怪物眼球','material_100007','还在转动的眼球。',0,0,'在烈日沙漠的迷宫中获得');
-INSERT INTO Ingredient VALUES(100008,'古老地图','material_100008','标着海岸的地图。',0,0,'在烈日沙漠的迷宫中获得');
+INSERT INTO Ingredient VALUES(100006,'玻璃试管','material_100006','装着奇怪液体的试管。',10,0,'在迷雾森林的迷宫中获得');
+INSERT INTO Ingredient VALUES(100007,'怪物眼球','material_100007','还在转动的眼球。',10,0,'在烈日沙漠的迷宫中获得');
+INSERT INTO Ingredient VALUES(100008,'古老地图','material_100008','标着海岸的地图。',10,0,'在烈日沙漠的迷宫中获得');
+INSERT INTO Ingredient VALUES(100009,'雾莲','material_100009','只在浓雾中开放的花。',10,0,'在迷雾森林的迷宫中获得');
+INSERT INTO Ingredient VALUES(100010,'狼牙','material_100010','森林狼留下的牙齿。',10,0,'在迷雾森林的迷宫中获得');
+INSERT INTO Ingredient VALUES(100011,'沙漠玫瑰','material_100011','沙子结成的玫瑰。',10,0,'在烈日沙漠的迷宫中获得');
+INSERT INTO Ingredient VALUES(100012,'珍珠','material_100012','海边拾到的珍珠。',10,0,'在风暴海岸的迷宫中获得');
+INSERT INTO Ingredient VALUES(100013,'海螺','material_100013','能听见海浪声的海螺。',10,0,'在风暴海岸的迷宫中获得');
 
 -- potions (ID < 400000) and recipes (Medicament): a recipe's materials are Ingredient ids with amounts
 CREATE TABLE Medicament(ID INTEGER PRIMARY KEY, name TEXT, icon TEXT, sellingRate INTEGER, description TEXT, materialID1 INTEGER, amount1 INTEGER, materialID2 INTEGER, amount2 INTEGER, materialID3 INTEGER, amount3 INTEGER);
@@ -127,10 +139,10 @@ INSERT INTO Medicament VALUES(400002,'体力药水配方','recipe_400002',12,'�
 CREATE TABLE Event(eventID INTEGER PRIMARY KEY, chapterID INTEGER, type INTEGER, eventName TEXT, description TEXT, resourceID TEXT, selection1 TEXT, needBattle1 INTEGER, selection2 TEXT, needBattle2 INTEGER);
 INSERT INTO Event VALUES(101,1,1,'迷路的商队','一支商队在雾中迷了路。','event_101','帮助他们',0,'抢夺货物',1);
 INSERT INTO Event VALUES(102,1,2,'塌陷的地板','脚下的地板突然塌陷了。','event_102','爬上来',0,NULL,NULL);
-INSERT INTO Event VALUES(103,1,3,'流浪商人','一个流浪商人向你招手。','event_103',NULL,NULL,NULL,NULL);
+INSERT INTO Event VALUES(103,1,3,'流浪商人','一个流浪商人向你招手。','event_103','交易',NULL,NULL,NULL);
 INSERT INTO Event VALUES(104,1,4,'神秘泉水','喝下泉水可以恢复心情。','event_104','喝一口',0,'离开',0);
 INSERT INTO Event VALUES(201,2,1,'沙漠遗迹','黄沙下露出一座古老的遗迹。','event_201','进入探索',0,'唤醒守卫',1);
-INSERT INTO Event VALUES(202,2,3,'绿洲集市','绿洲旁热闹的集市。','event_202',NULL,NULL,NULL,NULL);
+INSERT INTO Event VALUES(202,2,3,'绿洲集市','绿洲旁热闹的集市。','event_202','交易',NULL,NULL,NULL);
 INSERT INTO Event VALUES(301,3,1,'沉船','海滩上搁浅着一艘沉船。','event_301','搜索船舱',0,'击退海盗',1);
 INSERT INTO Event VALUES(302,3,2,'暴风雨','一场暴风雨突然来袭。','event_302','躲进山洞',0,NULL,NULL);
 

@@ -43,12 +43,19 @@ INSERT INTO Language VALUES('钱不够!','錢不夠!','Not enough money!');
 INSERT INTO Language VALUES('钱不够','錢不夠','Not enough money');
 INSERT INTO Language VALUES('钱不够！','錢不夠！','Not enough money!');
 INSERT INTO Language VALUES('队伍是空的！','隊伍是空的！','The team is empty!');
+INSERT INTO Language VALUES('事件','事件','Events');
+INSERT INTO Language VALUES('探险家','探險家','Explorers');
+INSERT INTO Language VALUES('卡牌','卡牌','Cards');
+INSERT INTO Language VALUES('领取','領取','Claim');
+INSERT INTO Language VALUES('新手引导','新手引導','Tutorial');
+INSERT INTO Language VALUES('制作团队','製作團隊','Credits');
+INSERT INTO Language VALUES('给我们评分','給我們評分','Rate us');
 
--- chapters (Actor ChapterInfo): unlockResources = Ingredient ids needed to unlock the chapter, comma-separated (server)
-CREATE TABLE Towns(ID INTEGER PRIMARY KEY, name TEXT, townName TEXT, townIcon TEXT, country INTEGER, weatherId INTEGER, unlockResources TEXT);
-INSERT INTO Towns VALUES(1,'Chapter 1: Misty Forest','Mistvale','pve_city_1',1,0,NULL);
-INSERT INTO Towns VALUES(2,'Chapter 2: Scorching Desert','Sandhold','pve_city_2',2,1,'100006');
-INSERT INTO Towns VALUES(3,'Chapter 3: Stormy Coast','Rainport','pve_city_3',3,2,'100007,100008');
+-- chapters (Actor ChapterInfo): unlockResources = Ingredient ids needed to unlock the chapter, resources = Ingredient ids found in its dungeon, comma-separated (server)
+CREATE TABLE Towns(ID INTEGER PRIMARY KEY, name TEXT, townName TEXT, townIcon TEXT, country INTEGER, weatherId INTEGER, unlockResources TEXT, resources TEXT);
+INSERT INTO Towns VALUES(1,'Chapter 1: Misty Forest','Mistvale','pve_city_1',1,0,NULL,'100006,100009,100010');
+INSERT INTO Towns VALUES(2,'Chapter 2: Scorching Desert','Sandhold','pve_city_2',2,1,'100006,100009,100010','100007,100008,100011');
+INSERT INTO Towns VALUES(3,'Chapter 3: Stormy Coast','Rainport','pve_city_3',3,2,'100007,100008,100011','100012,100013');
 
 -- explorers (Explorer): cards = Card ids of the explorer's fixed cards, comma-separated (server: fix_cards)
 CREATE TABLE monster(ID INTEGER PRIMARY KEY, name TEXT, icon TEXT, spine TEXT, description TEXT, cards TEXT);
@@ -112,9 +119,14 @@ INSERT INTO Ingredient VALUES(100002,'Iron Ore','material_100002','A hard lump o
 INSERT INTO Ingredient VALUES(100003,'Timber','material_100003','Sturdy wood.',4,1,NULL);
 INSERT INTO Ingredient VALUES(100004,'Hide','material_100004','A soft animal hide.',6,1,NULL);
 INSERT INTO Ingredient VALUES(100005,'Clear Water','material_100005','Clean spring water.',2,1,NULL);
-INSERT INTO Ingredient VALUES(100006,'Glass Tube','material_100006','A tube of strange liquid.',0,0,'Found in the mazes of the Misty Forest');
-INSERT INTO Ingredient VALUES(100007,'Monster Eye','material_100007','An eye that still moves.',0,0,'Found in the mazes of the Scorching Desert');
-INSERT INTO Ingredient VALUES(100008,'Ancient Map','material_100008','A map marking the coast.',0,0,'Found in the mazes of the Scorching Desert');
+INSERT INTO Ingredient VALUES(100006,'Glass Tube','material_100006','A tube of strange liquid.',10,0,'Found in the mazes of the Misty Forest');
+INSERT INTO Ingredient VALUES(100007,'Monster Eye','material_100007','An eye that still moves.',10,0,'Found in the mazes of the Scorching Desert');
+INSERT INTO Ingredient VALUES(100008,'Ancient Map','material_100008','A map marking the coast.',10,0,'Found in the mazes of the Scorching Desert');
+INSERT INTO Ingredient VALUES(100009,'Mist Lotus','material_100009','A flower that blooms only in thick fog.',10,0,'Found in the mazes of the Misty Forest');
+INSERT INTO Ingredient VALUES(100010,'Wolf Fang','material_100010','A tooth left by a forest wolf.',10,0,'Found in the mazes of the Misty Forest');
+INSERT INTO Ingredient VALUES(100011,'Desert Rose','material_100011','A rose made of sand.',10,0,'Found in the mazes of the Scorching Desert');
+INSERT INTO Ingredient VALUES(100012,'Pearl','material_100012','A pearl found by the sea.',10,0,'Found in the mazes of the Stormy Coast');
+INSERT INTO Ingredient VALUES(100013,'Conch','material_100013','A conch that echoes the waves.',10,0,'Found in the mazes of the Stormy Coast');
 
 -- potions (ID < 400000) and recipes (Medicament): a recipe's materials are Ingredient ids with amounts
 CREATE TABLE Medicament(ID INTEGER PRIMARY KEY, name TEXT, icon TEXT, sellingRate INTEGER, description TEXT, materialID1 INTEGER, amount1 INTEGER, materialID2 INTEGER, amount2 INTEGER, materialID3 INTEGER, amount3 INTEGER);
@@ -127,10 +139,10 @@ INSERT INTO Medicament VALUES(400002,'Stamina Potion Recipe','recipe_400002',12,
 CREATE TABLE Event(eventID INTEGER PRIMARY KEY, chapterID INTEGER, type INTEGER, eventName TEXT, description TEXT, resourceID TEXT, selection1 TEXT, needBattle1 INTEGER, selection2 TEXT, needBattle2 INTEGER);
 INSERT INTO Event VALUES(101,1,1,'Lost Caravan','A caravan has lost its way in the fog.','event_101','Help them',0,'Rob them',1);
 INSERT INTO Event VALUES(102,1,2,'Collapsing Floor','The floor gives way beneath your feet.','event_102','Climb out',0,NULL,NULL);
-INSERT INTO Event VALUES(103,1,3,'Wandering Merchant','A wandering merchant waves at you.','event_103',NULL,NULL,NULL,NULL);
+INSERT INTO Event VALUES(103,1,3,'Wandering Merchant','A wandering merchant waves at you.','event_103','Trade',NULL,NULL,NULL);
 INSERT INTO Event VALUES(104,1,4,'Mysterious Spring','Drinking from the spring lifts the mood.','event_104','Take a sip',0,'Leave',0);
 INSERT INTO Event VALUES(201,2,1,'Desert Ruins','Ancient ruins rise from the sand.','event_201','Explore',0,'Wake the guardian',1);
-INSERT INTO Event VALUES(202,2,3,'Oasis Bazaar','A busy bazaar by the oasis.','event_202',NULL,NULL,NULL,NULL);
+INSERT INTO Event VALUES(202,2,3,'Oasis Bazaar','A busy bazaar by the oasis.','event_202','Trade',NULL,NULL,NULL);
 INSERT INTO Event VALUES(301,3,1,'Shipwreck','A wrecked ship lies on the beach.','event_301','Search the hold',0,'Fight the pirates',1);
 INSERT INTO Event VALUES(302,3,2,'Storm','A storm breaks out.','event_302','Shelter in a cave',0,NULL,NULL);
 

@@ -43,12 +43,19 @@ INSERT INTO Language VALUES('钱不够!','錢不夠!','Not enough money!');
 INSERT INTO Language VALUES('钱不够','錢不夠','Not enough money');
 INSERT INTO Language VALUES('钱不够！','錢不夠！','Not enough money!');
 INSERT INTO Language VALUES('队伍是空的！','隊伍是空的！','The team is empty!');
+INSERT INTO Language VALUES('事件','事件','Events');
+INSERT INTO Language VALUES('探险家','探險家','Explorers');
+INSERT INTO Language VALUES('卡牌','卡牌','Cards');
+INSERT INTO Language VALUES('领取','領取','Claim');
+INSERT INTO Language VALUES('新手引导','新手引導','Tutorial');
+INSERT INTO Language VALUES('制作团队','製作團隊','Credits');
+INSERT INTO Language VALUES('给我们评分','給我們評分','Rate us');
 
--- chapters (Actor ChapterInfo): unlockResources = Ingredient ids needed to unlock the chapter, comma-separated (server)
-CREATE TABLE Towns(ID INTEGER PRIMARY KEY, name TEXT, townName TEXT, townIcon TEXT, country INTEGER, weatherId INTEGER, unlockResources TEXT);
-INSERT INTO Towns VALUES(1,'第一章 迷霧森林','霧隱鎮','pve_city_1',1,0,NULL);
-INSERT INTO Towns VALUES(2,'第二章 烈日沙漠','黃沙城','pve_city_2',2,1,'100006');
-INSERT INTO Towns VALUES(3,'第三章 風暴海岸','雨港','pve_city_3',3,2,'100007,100008');
+-- chapters (Actor ChapterInfo): unlockResources = Ingredient ids needed to unlock the chapter, resources = Ingredient ids found in its dungeon, comma-separated (server)
+CREATE TABLE Towns(ID INTEGER PRIMARY KEY, name TEXT, townName TEXT, townIcon TEXT, country INTEGER, weatherId INTEGER, unlockResources TEXT, resources TEXT);
+INSERT INTO Towns VALUES(1,'第一章 迷霧森林','霧隱鎮','pve_city_1',1,0,NULL,'100006,100009,100010');
+INSERT INTO Towns VALUES(2,'第二章 烈日沙漠','黃沙城','pve_city_2',2,1,'100006,100009,100010','100007,100008,100011');
+INSERT INTO Towns VALUES(3,'第三章 風暴海岸','雨港','pve_city_3',3,2,'100007,100008,100011','100012,100013');
 
 -- explorers (Explorer): cards = Card ids of the explorer's fixed cards, comma-separated (server: fix_cards)
 CREATE TABLE monster(ID INTEGER PRIMARY KEY, name TEXT, icon TEXT, spine TEXT, description TEXT, cards TEXT);
@@ -112,9 +119,14 @@ INSERT INTO Ingredient VALUES(100002,'鐵礦石','material_100002','堅硬的礦
 INSERT INTO Ingredient VALUES(100003,'木材','material_100003','結實的木頭。',4,1,NULL);
 INSERT INTO Ingredient VALUES(100004,'獸皮','material_100004','柔軟的獸皮。',6,1,NULL);
 INSERT INTO Ingredient VALUES(100005,'清水','material_100005','乾淨的泉水。',2,1,NULL);
-INSERT INTO Ingredient VALUES(100006,'玻璃試管','material_100006','裝著奇怪液體的試管。',0,0,'在迷霧森林的迷宮中獲得');
-INSERT INTO Ingredient VALUES(100007,'怪物眼球','material_100007','還在轉動的眼球。',0,0,'在烈日沙漠的迷宮中獲得');
-INSERT INTO Ingredient VALUES(100008,'古老地圖','material_100008','標著海岸的地圖。',0,0,'在烈日沙漠的迷宮中獲得');
+INSERT INTO Ingredient VALUES(100006,'玻璃試管','material_100006','裝著奇怪液體的試管。',10,0,'在迷霧森林的迷宮中獲得');
+INSERT INTO Ingredient VALUES(100007,'怪物眼球','material_100007','還在轉動的眼球。',10,0,'在烈日沙漠的迷宮中獲得');
+INSERT INTO Ingredient VALUES(100008,'古老地圖','material_100008','標著海岸的地圖。',10,0,'在烈日沙漠的迷宮中獲得');
+INSERT INTO Ingredient VALUES(100009,'霧蓮','material_100009','只在濃霧中開放的花。',10,0,'在迷霧森林的迷宮中獲得');
+INSERT INTO Ingredient VALUES(100010,'狼牙','material_100010','森林狼留下的牙齒。',10,0,'在迷霧森林的迷宮中獲得');
+INSERT INTO Ingredient VALUES(100011,'沙漠玫瑰','material_100011','沙子結成的玫瑰。',10,0,'在烈日沙漠的迷宮中獲得');
+INSERT INTO Ingredient VALUES(100012,'珍珠','material_100012','海邊拾到的珍珠。',10,0,'在風暴海岸的迷宮中獲得');
+INSERT INTO Ingredient VALUES(100013,'海螺','material_100013','能聽見海浪聲的海螺。',10,0,'在風暴海岸的迷宮中獲得');
 
 -- potions (ID < 400000) and recipes (Medicament): a recipe's materials are Ingredient ids with amounts
 CREATE TABLE Medicament(ID INTEGER PRIMARY KEY, name TEXT, icon TEXT, sellingRate INTEGER, description TEXT, materialID1 INTEGER, amount1 INTEGER, materialID2 INTEGER, amount2 INTEGER, materialID3 INTEGER, amount3 INTEGER);
@@ -127,10 +139,10 @@ INSERT INTO Medicament VALUES(400002,'體力藥水配方','recipe_400002',12,'�
 CREATE TABLE Event(eventID INTEGER PRIMARY KEY, chapterID INTEGER, type INTEGER, eventName TEXT, description TEXT, resourceID TEXT, selection1 TEXT, needBattle1 INTEGER, selection2 TEXT, needBattle2 INTEGER);
 INSERT INTO Event VALUES(101,1,1,'迷路的商隊','一支商隊在霧中迷了路。','event_101','幫助他們',0,'搶奪貨物',1);
 INSERT INTO Event VALUES(102,1,2,'塌陷的地板','腳下的地板突然塌陷了。','event_102','爬上來',0,NULL,NULL);
-INSERT INTO Event VALUES(103,1,3,'流浪商人','一個流浪商人向你招手。','event_103',NULL,NULL,NULL,NULL);
+INSERT INTO Event VALUES(103,1,3,'流浪商人','一個流浪商人向你招手。','event_103','交易',NULL,NULL,NULL);
 INSERT INTO Event VALUES(104,1,4,'神秘泉水','喝下泉水可以恢復心情。','event_104','喝一口',0,'離開',0);
 INSERT INTO Event VALUES(201,2,1,'沙漠遺跡','黃沙下露出一座古老的遺跡。','event_201','進入探索',0,'喚醒守衛',1);
-INSERT INTO Event VALUES(202,2,3,'綠洲集市','綠洲旁熱鬧的集市。','event_202',NULL,NULL,NULL,NULL);
+INSERT INTO Event VALUES(202,2,3,'綠洲集市','綠洲旁熱鬧的集市。','event_202','交易',NULL,NULL,NULL);
 INSERT INTO Event VALUES(301,3,1,'沉船','海灘上擱淺著一艘沉船。','event_301','搜索船艙',0,'擊退海盜',1);
 INSERT INTO Event VALUES(302,3,2,'暴風雨','一場暴風雨突然來襲。','event_302','躲進山洞',0,NULL,NULL);
 

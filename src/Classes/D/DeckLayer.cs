@@ -56,7 +56,7 @@ public class DeckLayer : MonoBehaviour, ITouch
 	bool deckIsFull {
 		get {
 			if (isActorDeck ()) {
-				return null == findTheEmptyItem () && cardList [0].isEmpty ? true : false;	
+				return null == findTheEmptyItem () && !cardList [0].isEmpty ? true : false;	
 			} else {	
 				return null == findTheEmptyItem () ? true : false;	
 			}

@@ -3,27 +3,90 @@ using System;
 using System.Collections.Generic;
 
 public class BlackMarket : Thing {
+	private List<Goods> items = new List<Goods>();
+
+	public List<Goods> allItems {
+		get { return items; }
+	}
+
 	public int totalItems {
-		get { throw new NotImplementedException(); }
+		get { return items.Count; }
 	}
 
 	public override bool checkLastUpdateTimeStamp(string newFootprint) {
-		throw new NotImplementedException();
+		if (!base.checkLastUpdateTimeStamp(newFootprint)) {
+			return false;
+		}
+		HttpRequestOrder.create(HttpRequestOrder.REQUEST.BLACKMARKET_GET_INFO).send();
+		return true;
 	}
 
 	public override void updateCahce() {
-		throw new NotImplementedException();
+		HttpRequestOrder.create(HttpRequestOrder.REQUEST.FOOTPRINT_BLACKMARKET, "BLACKMARKET").send();
 	}
 
+	private Goods itemByMarketId(List<Goods> list, int marketId) {
+		return list.Find((obj) => obj.marketId == marketId);
+	}
+
+	//items:[{marketid, item_classid, item_type, item_count, price, currency_type}]
 	public void readInfoFromServer(Dictionary<string, object> info) {
-		throw new NotImplementedException();
+		List<Goods> news = new List<Goods>();
+		foreach (Dictionary<string, object> dic in info["items"] as List<object>) {
+			Goods goods = Goods.create(dic["item_classid"].toInt(), dic["item_type"].ToString());
+			goods.marketId = dic["marketid"].toInt();
+			goods.countPerPack = dic["item_count"].toInt();
+			goods.total = goods.countPerPack;
+			goods.price = dic["price"].toInt();
+			goods.currencyType = dic["currency_type"].ToString();
+			news.Add(goods);
+		}
+		List<Goods> removed = items.FindAll((obj) => null == itemByMarketId(news, obj.marketId));
+		List<Goods> added = news.FindAll((obj) => null == itemByMarketId(items, obj.marketId));
+		List<Goods> changed = items.FindAll((obj) => {
+			Goods newInfo = itemByMarketId(news, obj.marketId);
+			if (null == newInfo || newInfo.price == obj.price) {
+				return false;
+			}
+			obj.price = newInfo.price;
+			return true;
+		});
+		foreach (Goods goods in removed) {
+			items.Remove(goods);
+		}
+		items.AddRange(added);
+		if (removed.Count > 0 || added.Count > 0 || changed.Count > 0) {
+			sendEvent(Event.EVENT.BLACKMARKET_UPDATE, removed, added, changed);
+		}
 	}
 
 	public void sendRequestSellItem(Goods goods) {
-		throw new NotImplementedException();
+		HttpRequestOrder order = HttpRequestOrder.create(HttpRequestOrder.REQUEST.BLACKMARKET_SELL_ITEM, goods.knapsackId, goods.total);
+		order.setOrderContext(goods);
+		order.send();
 	}
 
 	public void sendRequestBuyItem(Goods goods, int tabIndex) {
-		throw new NotImplementedException();
+		HttpRequestOrder order = HttpRequestOrder.create(HttpRequestOrder.REQUEST.BLACKMARKET_BUY_ITEM, goods.marketId);
+		order.setOrderContext(goods, tabIndex);
+		order.send();
+	}
+
+	//买到了: 从黑市拿走, 扣钱, 背包刷新
+	public void theResultOfBuyingItem(Goods goods) {
+		items.Remove(goods);
+		Actor.MONEY type = actor().transMoneyType(goods.currencyType);
+		actor().updateMoneyByDelta(type, -goods.price);
+		sendEvent(Event.EVENT.BLACKMARKET_UPDATE, new List<Goods> { goods }, new List<Goods>(), new List<Goods>());
+		sendEvent(Event.EVENT.ACTOR_UPDATE_MONEY, type);
+		Director.Instance.Center.knapsack.updateCahce();
+	}
+
+	//卖掉了: 收钱, 背包刷新
+	public void theResultOfSellingItem(int price, string currencyType) {
+		Actor.MONEY type = actor().transMoneyType(currencyType);
+		actor().updateMoneyByDelta(type, price);
+		sendEvent(Event.EVENT.ACTOR_UPDATE_MONEY, type);
+		Director.Instance.Center.knapsack.updateCahce();
 	}
 }

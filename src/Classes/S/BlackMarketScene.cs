@@ -47,6 +47,10 @@ public class BlackMarketScene : WarehouseScene
 	public override IEnumerator initData ()
 	{
 		yield return null;
+		knapsackTabBar.reset (3, 0);
+		foreach (Goods goods in blackmarket ().allItems) {
+			pageGridView.addThing (goods);
+		}
 	}
 	
 	public override void eventHandle (Event e)

@@ -438,6 +438,8 @@ public class BattleSceneController : SceneController {
         Director.Instance.popScene();
         Director.Instance.shutDownSocket();
         PELVABEX.TimerManager.Instance.clear();
+        Director.Instance.stopHeartBeat();
+        Director.Instance.startHeartBeat();
     }
 
     // 打出的牌

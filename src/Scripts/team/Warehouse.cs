@@ -70,6 +70,10 @@ public class Warehouse : Thing
 		
 	public void moveItemFromKnapsackToWarehouse (Goods item, int pageIndex)
 	{		
+		HttpRequestOrder orderToSend = HttpRequestOrder.create (HttpRequestOrder.REQUEST.WAREHOUSE_ADD_ITEM
+		                                     				, item.knapsackId, item.total, "store" + pageIndex);
+		orderToSend.setOrderContext (item, pageIndex);
+		orderToSend.send ();
 	}
 	
 	public void moveItemFromWarehouseToKnapsack (Goods item, string type)
@@ -233,6 +237,7 @@ public class PageWareHouse : Thing
 		foreach (Goods item in needDeleteItems) {
 			items.Remove(item);
 		}
+		items.AddRange(needAddItems);
 					
 		for(int i = 0 ; i < needUpdateItem.Count ; i ++)
 		{

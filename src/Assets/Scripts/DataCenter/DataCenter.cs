@@ -474,6 +474,36 @@ public class DataCenter  {
                 HttpRequestOrder.create( HttpRequestOrder.REQUEST.TEAHOUSE_GET_INFO ).send();
                 break;
             }   
+            case HttpRequestOrder.REQUEST.TEAHOUSE_BUY_EXPLORER:
+            {
+                teahouse.theResultOfRecruitingExplorer( order.orderContext[ 0 ] as Explorer );
+                break;
+            }
+            case HttpRequestOrder.REQUEST.BLACKMARKET_BUY_ITEM:
+            {
+                blackmarket.theResultOfBuyingItem( order.orderContext[ 0 ] as Goods );
+                break;
+            }
+            case HttpRequestOrder.REQUEST.BLACKMARKET_SELL_ITEM:
+            {
+                blackmarket.theResultOfSellingItem( order.jsonRespone[ "price" ].toInt() , order.jsonRespone[ "currency_type" ].ToString() );
+                break;
+            }
+            case HttpRequestOrder.REQUEST.WAREHOUSE_ADD_ITEM:
+            {
+                Goods item = order.orderContext[ 0 ] as Goods;
+                item.storeId = order.jsonRespone[ "storeid" ].toInt();
+                warehouse.addThingToPage( item , order.orderContext[ 1 ].toInt() );
+                warehouse.save();
+                knapsack.updateCahce();
+                break;
+            }
+            case HttpRequestOrder.REQUEST.WAREHOUSE_REMOVE_ITEM:
+            {
+                warehouse.removeThing( order.orderContext[ 0 ] as Goods );
+                knapsack.updateCahce();
+                break;
+            }
 
             case HttpRequestOrder.REQUEST.PVE_NEW_DUNGEON:
             {
@@ -757,6 +787,7 @@ public class DataCenter  {
 
             case HttpRequestOrder.REQUEST.PVE_NEW_DUNGEON :
             {
+                pve.requestNewDungeonOrUnlock = false;
                 sendEvent( Event.EVENT.PVE_ENTER_DUNGEON , false );
                 break;
             }

@@ -81,14 +81,15 @@ public class SwapDeckEffect :  Effect
 
         if (null != list && list.Count > 0)
         {
+            int n = 0;
             for (int i = 0; i < list.Count; i++)
             {
                 Item item = list[i];
-                if (null == item.node)
+                if (null == item.node || n >= newCards.Count)
                 {
                     continue;
                 }
-                animateCard(item, newCards[i], isActor, targetDeck, scaler);
+                animateCard(item, newCards[n++], isActor, targetDeck, scaler);
             }
 
         }

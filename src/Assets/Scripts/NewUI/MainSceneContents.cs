@@ -226,14 +226,14 @@ public class MainSceneContents : MonoBehaviour
                 TeamView teamViewTemp = this.teamView;
                 if (null != teamViewTemp)
                 {
-                    teamViewTemp.addTeamSpine(userInfo[0] as Explorer);
+                    teamViewTemp.removeTeamSpine(userInfo[0] as Explorer);
                 }
                 break;
             case HttpRequestOrder.ERROR.TEAM_REMOVE_MEMBER:
                 TeamView teamViewTempAdd = this.teamView;
                 if (null != teamViewTempAdd)
                 {
-                    teamViewTempAdd.removeTeamSpine(userInfo[0] as Explorer);
+                    teamViewTempAdd.addTeamSpine(userInfo[0] as Explorer);
                 }
                 break;
             case HttpRequestOrder.ERROR.PVE_UNLOCK_CHAPTER:

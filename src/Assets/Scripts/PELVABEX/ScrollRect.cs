@@ -20,6 +20,24 @@ namespace PELVABEX{
 		private int _currentPage = 0;
 		private Vector2 lastOffset;
 		private bool moving = false;
+		private SceneController touchScene;
+
+		//同一节点上的触摸视图(ScrollGridView, RoomPanel...)交给场景的触摸分发, 一次
+		void Start() {
+			touchScene = Director.Instance.getActiveSceneController();
+			foreach (ITouch view in GetComponents<ITouch>()) {
+				touchScene.registerTouchListener(view);
+			}
+		}
+
+		void OnDestroy() {
+			if (null == touchScene) {
+				return;
+			}
+			foreach (ITouch view in GetComponents<ITouch>()) {
+				touchScene.removeTouchListener(view);
+			}
+		}
 
 		//content 从左上角滚过的距离
 		public Vector2 offset {

@@ -219,6 +219,7 @@ public class NewMainSceneController : SceneController {
                 break;
             }
             case Event.EVENT.SETTING_SHOW_NEWBIE: {
+                NewbiePanel.createAllNewbie(this.transform);
                 break;
             }
             case Event.EVENT.BIND: {

@@ -26,6 +26,7 @@ public class PveScene: SceneController{
 
 		//迷宫卡牌点击
 		roomPanel.callback += didSelectedRoom;
+		registerTouchListener (roomPanel);
 		Director.Instance.Center.pve.enterDungeon ();
 
 		//心绪
@@ -263,7 +264,7 @@ public class PveScene: SceneController{
 			//离开迷宫
 		case Event.EVENT.PVE_LEAVE_DUNGEON:
 			Transform alertView = transform.FindChild("alertView");
-			if (e.userInfo.Count <= 0){
+			if (e.userInfo.Count <= 1){
 				//丢弃按钮启用
 				if (null != alertView){
 					alertView.GetComponent<AlertView>().resetButtonsEnable(true);
@@ -665,7 +666,7 @@ public class PveScene: SceneController{
 		//可能结果的房卡是空值
 		if (targetRoom == null){
 			updateResourcesFromSelectionResult(info);
-			backToDungeon(targetRoom,false);
+			closeRoomDetail();
 			return;
 		}
 		//战斗奖励需要进入战斗

@@ -36,6 +36,16 @@ public class Teahouse : Thing {
 		order.setOrderContext(role);
 		order.send();
 	}
+	//招募成功: 标记已售出, 扣钱, 刷新自己的探险者
+	public void theResultOfRecruitingExplorer(Explorer role) {
+		role.isSold = true;
+		save();
+		Actor.MONEY type = actor().transMoneyType(role.currencyType);
+		actor().updateMoneyByDelta(type, -role.price);
+		sendEvent(Event.EVENT.TEAHOUSE_UPDATE, new List<Explorer>(), new List<Explorer>(), new List<Explorer>{ role });
+		sendEvent(Event.EVENT.ACTOR_UPDATE_MONEY, type);
+		Director.Instance.Center.teamKnapsack.updateCahce();
+	}
 	public override void GetObjectData(SerializationInfo info, StreamingContext context) {
 		base.GetObjectData(info, context);
 		info.AddValue("roles", roles);

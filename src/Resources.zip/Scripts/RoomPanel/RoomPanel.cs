@@ -180,6 +180,7 @@ public class RoomPanel : MonoBehaviour, ITouch {
 			poker.gameObject.SetActive (true);
 		}
 		pathNode.removeAllChild ();
+		pathNode.transform.DetachChildren ();
 		pathNode.SetActive (true);
 	}
 

@@ -134,7 +134,7 @@ public class RoomPoker : MonoBehaviour {
 		if (null == item || !item.equal (target)) {
 			item = target;
 			showCommonContents();
-			Text description = transform.FindChild ("description").GetComponentInChildren<Text> ();
+			Text description = transform.FindChild ("description").GetComponentInChildren<Text> (true);
 			description.text = item.description;
 			this.autoResizeFont (description, 34, false);
 		}

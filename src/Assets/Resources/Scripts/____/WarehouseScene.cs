@@ -16,7 +16,12 @@ public class WarehouseScene : KnapsackScene
     
     public override void initSpecialView()
     {
-
+        base.initSpecialView();
+        pageGridView.callback = handlePageGridViewEvent;
+        pageGridView.scroll.addPageViewChangedListener(delegate(int pageIndex, int prePageIndex)
+        {
+            onPageViewChanged(pageIndex);
+        });
     }
     
 
@@ -28,7 +33,7 @@ public class WarehouseScene : KnapsackScene
             return ;
         }
         pageGridView.clearThingsAtPage(pageIndex);
-        List<Goods> items = warehouse().itemsAtPageIndex(pageIndex);
+        List<Goods> items = warehouse().itemsAtPageIndex(pageIndex + 1);
         foreach(Goods item in items)
         {
             splitGoods(item, delegate(Goods thing)
@@ -41,11 +46,22 @@ public class WarehouseScene : KnapsackScene
     }
     public override IEnumerator initData()
     {
-
+        pageGridView.resetCellType(knapsackCell.TYPE.WAREHOUSE);
+        pageGridView.reset(2, 5);
+        pageGridView.pages = 2;
         yield return null;
+        knapsackTabBar.reset(3, 0);
+        for (int i = 0; i < pageGridView.pages; ++i)
+        {
+            pageGridView.resetDirtyFlagAtPage(i, true);
+        }
+        onPageViewChanged(0);
     }
     public override void updateCache()
     {
+        base.updateCache();
+        warehouse().updateCahce();
+        updateMoney();
     }
     //warehouse
     protected Warehouse warehouse()
@@ -68,7 +84,7 @@ public class WarehouseScene : KnapsackScene
                 int pageIndex = Extension.toInt(e.userInfo[0]);
                 if(pageIndex != pageGridView.getCurrentPage())
                 {
-                    pageGridView.resetDirtyFlagAtPage(pageIndex, true);
+                    pageGridView.resetDirtyFlagAtPage(pageIndex - 1, true);
                     break;
                 }
                 List<Goods> redundance = e.userInfo[1] as List<Goods>;
@@ -121,7 +137,7 @@ public class WarehouseScene : KnapsackScene
 
     protected int tabIndexByGoods(Goods item)
     {
-        int tabIndex = -1;
+        int tabIndex = item is Explorer ? 0 : item is Equipment ? 1 : 2;
         return tabIndex;
     }
 
@@ -231,6 +247,7 @@ public class WarehouseScene : KnapsackScene
 
     public virtual void confirmAction()
     {
+        warehouse().moveItemFromWarehouseToKnapsack(selectedThing, tabIndex.ToString());
     }
 
 

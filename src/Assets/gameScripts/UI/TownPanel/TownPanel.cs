@@ -165,6 +165,7 @@ public class TownPanel : MonoBehaviour {
 		if (info.teamMemebersAreDirty || teamLayer.childCount <= 0) {
 			info.teamMemebersAreDirty = false;
 			teamLayer.gameObject.removeAllChild();
+			teamLayer.DetachChildren();
 			List<Explorer> team = Director.Instance.Center.actor.team.teamMembers;
 			for (int i = 0; i < team.Count; ++i) {
 				addMember(team[i]);

@@ -119,6 +119,32 @@ public class Explorer : Goods {
 
   public bool updateInfo(Explorer newInfo) {
     bool updated = false;
+    if (null == newInfo) return updated;
+
+    //服务器发来的字段: 有变化就更新
+    if (size != newInfo.size || position != newInfo.position || unlocktime != newInfo.unlocktime
+        || strength != newInfo.strength || orderId != newInfo.orderId || tavernid != newInfo.tavernid
+        || price != newInfo.price || currencyType != newInfo.currencyType || isSold != newInfo.isSold) {
+      size = newInfo.size;
+      position = newInfo.position;
+      unlocktime = newInfo.unlocktime;
+      strength = newInfo.strength;
+      orderId = newInfo.orderId;
+      tavernid = newInfo.tavernid;
+      price = newInfo.price;
+      currencyType = newInfo.currencyType;
+      isSold = newInfo.isSold;
+      updated = true;
+    }
+
+    bool sameCards = cards.Count == newInfo.cards.Count;
+    for (int i = 0; sameCards && i < cards.Count; i++) {
+      sameCards = cards[i].iD == newInfo.cards[i].iD;
+    }
+    if (!sameCards) {
+      cards = new List<Card>(newInfo.cards);
+      updated = true;
+    }
     return updated;
   }
 
@@ -131,6 +157,12 @@ public class Explorer : Goods {
     strength = info["strength"].toInt();
     if (info.ContainsKey("item_order")) {
       orderId = info["item_order"].toInt();
+    }
+    if (info.ContainsKey("tavernid")) {
+      tavernid = info["tavernid"].toInt();
+      price = info["price"].toInt();
+      currencyType = info["currency_type"].ToString();
+      isSold = info["sold"].toBool();
     }
 
     cards.Clear();

@@ -78,7 +78,7 @@ public class Goods : Thing {
   }
 
   override public Thing copy() {
-    Goods goods = new Goods(classId);
+    Goods goods = Goods.create(classId, type);
     goods.shallowCopy(this);
     return goods as Thing;
   }
@@ -94,7 +94,7 @@ public class Goods : Thing {
     if (goods.classId != this.classId) {
       return false;
     } else {
-      if (goods.knapsackId > 0 && goods.knapsackId == this.knapsackId) {
+      if (ReferenceEquals(goods, this) || goods.knapsackId > 0 && goods.knapsackId == this.knapsackId) {
         return true;
       }
 
@@ -158,6 +158,9 @@ public class Goods : Thing {
       knapsackId = info["knapsackid"].toInt();
       type = info["item_type"].ToString();
       orderId = info["item_order"].toInt();
+    }
+    if (info.ContainsKey("storeid")) {
+      storeId = info["storeid"].toInt();
     }
   }
 

@@ -153,7 +153,6 @@ public class Knapsack : Thing {
     foreach (Dictionary<string, object> item in validItems) {
       Goods itemInfo = Goods.create(item["item_classid"].toInt(), item["item_type"].ToString());
       itemInfo.updateInfosFromServer(item);
-      itemInfo.knapsackId = 1;
       newItems.Add(itemInfo);
     }
 

@@ -98,7 +98,7 @@ public class GoodsInfoTip : UnityEngine.MonoBehaviour
 		iconImage.texture = Resources.Load(item.iconName(), typeof(Texture2D)) as Texture2D;
 		iconImage.SetNativeSize ();
         GameObject nameNode = transform.FindChild("name").gameObject as GameObject;
-        nameNode.GetComponent<Text>().text = item.name;
+        nameNode.GetComponent<Text>().text = item is Explorer ? (item as Explorer).roleName : item.name;
         //简介
         GameObject descNode = transform.FindChild("description").gameObject as GameObject;
         descNode.GetComponent<Text>().text = item.description();

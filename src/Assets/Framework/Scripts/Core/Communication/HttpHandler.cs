@@ -143,7 +143,7 @@ public class HttpHandler
 
     void nextRequestSend()
     {
-        if( status == STATUS.LOGIN && queue.Count > 0 )
+        if( status == STATUS.LOGIN && queue.Count > 0 && readingQueue.Count <= 0 )
         {
             var order = queue[0];
             if( order.tokenIsDirty )

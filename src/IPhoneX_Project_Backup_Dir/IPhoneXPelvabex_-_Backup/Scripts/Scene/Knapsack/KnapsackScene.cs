@@ -26,12 +26,25 @@ public class KnapsackScene : SceneController
 
 	public virtual void initSpecialView()
 	{
-
+		GameObject cell = Resources.Load(knapsackCell.cellResouce(knapsackCell.TYPE.KNAPSACK)) as GameObject;
+		for (int i = 0; i < gridEditor.row * gridEditor.col; ++i)
+		{
+			gridEditor.addCell(cell);
+		}
+		gridEditor.callback = onHandleGridAction;
+		knapsackTabBar.addListener(onHandleKnapsackTabBarChanged);
+		addNavigationHandler();
 	}
 	public virtual IEnumerator initData()
 	{
 		yield return null;
 		yield return null;
+		knapsackTabBar.reset(3, 0);
+		teamEditor.callback = onHandleTeamEditorAction;
+		registerTouchListener(teamEditor);
+		teamEditor.resetTeamShow(actor().team);
+		updateMoney();
+		Director.Instance.Center.teamKnapsack.updateCahce();
 	}
 
 
@@ -63,7 +76,7 @@ public class KnapsackScene : SceneController
 
 	public virtual void OnEnable()
 	{
-		dispatcher.addEventListeners(eventHandle,new Event.EVENT[]{Event.EVENT.TEAM_UPDATE,Event.EVENT.HTTP_REQUEST_ERROR,Event.EVENT.LOGIN,Event.EVENT.KNAPSACK_UPDATE});
+		dispatcher.addEventListeners(eventHandle,new Event.EVENT[]{Event.EVENT.TEAM_UPDATE,Event.EVENT.HTTP_REQUEST_ERROR,Event.EVENT.LOGIN,Event.EVENT.KNAPSACK_UPDATE,Event.EVENT.TEAM_KNAPSACK_UPDATE});
 	}
 
 	public override void eventHandle(Event e)
@@ -75,22 +88,17 @@ public class KnapsackScene : SceneController
 			Director.Instance.Center.knapsack.updateCahce();
 				break;
 		case Event.EVENT.TEAM_UPDATE:
-			int teamNo = (e.userInfo[0]).toInt();
-			if(teamNo != teamEditor.teamNo)
-			{
-				break;
-			}
-			List<Explorer> removes = e.userInfo[1] as List<Explorer>;
+			List<Explorer> removes = e.userInfo[0] as List<Explorer>;
 			foreach (Explorer explorer in removes) {
 				teamEditor.removeSpineByExplorer(explorer);
 			};
 
-			List<Explorer> adds = e.userInfo[2] as List<Explorer>;
+			List<Explorer> adds = e.userInfo[1] as List<Explorer>;
 			foreach (Explorer explorer in adds) {
 				teamEditor.addSpineByExplorer(explorer);
 			};
 
-			List<Explorer> updates = e.userInfo[3] as List<Explorer>;
+			List<Explorer> updates = e.userInfo[2] as List<Explorer>;
 			foreach (Explorer explorer in updates) {
 				teamEditor.updateSpineByExplorer(explorer);
 			};
@@ -99,7 +107,8 @@ public class KnapsackScene : SceneController
 
 			break;
 		case Event.EVENT.KNAPSACK_UPDATE:
-
+		case Event.EVENT.TEAM_KNAPSACK_UPDATE:
+			onHandleKnapsackTabBarChanged(knapsackTabBar.getSelectedIndex());
 			break;
 		default:
 			break;
@@ -161,6 +170,20 @@ public class KnapsackScene : SceneController
 		childByName("NavigationBar").GetComponent<NavigationBar>().changedListener += changedSelectedButtonHandler;
 	}
 	
+	//删除选中的物品
+	public void onClickDeleteButton()
+	{
+		List<Thing> things = gridEditor.getMultiSelectedThings();
+		gridEditor.clearSelectedState();
+		foreach (Thing thing in things)
+		{
+			Goods item = thing as Goods;
+			HttpRequestOrder.create(HttpRequestOrder.REQUEST.KNAPSACK_REMOVE_ITEMS, item.knapsackId, item.total).send();
+			knapsack().removeGoodsFromShop(item);
+			gridEditor.removeThing(item);
+		}
+	}
+
 	public void onBackToMainScene()
 	{
 		Director.Instance.popScene ();
@@ -176,13 +199,30 @@ public class KnapsackScene : SceneController
 		switch (index) {
 		case 0:
 			gridEditor.clearThings();
+			foreach (Explorer explorer in Director.Instance.Center.teamKnapsack.allExplorers) {
+				if (!actor().team.containsExplorer(explorer.classId)) {
+					gridEditor.addThing(explorer);
+				}
+			}
 			break;
 
 		case 1:
+			gridEditor.clearThings();
+			foreach (Goods item in knapsack().allItems) {
+				if (item is Equipment) {
+					splitGoods(item, gridEditor.addThing);
+				}
+			}
 			break;
 		case 2:
 		case 3:
 		case 4:
+			gridEditor.clearThings();
+			foreach (Goods item in knapsack().allItems) {
+				if (!(item is Equipment) && !(item is Explorer)) {
+					splitGoods(item, gridEditor.addThing);
+				}
+			}
 			break;
 		default:
 			break;
@@ -202,7 +242,7 @@ public class KnapsackScene : SceneController
 
 		int newCount = newTotal == -1 ? source.total : newTotal;
 		
-		int capacity = source.capacity;
+		int capacity = source.capacity > 0 ? source.capacity : Mathf.Max(1, newCount);
 		int aliquot = newCount / capacity + ((newCount % capacity) > 0 ? 1 : 0);
 		
 		for (int i = 0; i < aliquot; ++i) {
@@ -251,6 +291,17 @@ public class KnapsackScene : SceneController
 			case IDelegate.ACTION.MOVED:
 			break;
 			case IDelegate.ACTION.DID:
+				if(selectedThing is Explorer)
+				{
+					actor().team.requstRemoveMember(selectedThing as Explorer);
+				}
+				else if(selectedThing is Equipment)
+				{
+					Explorer explorer = actor().team.teamMembers[(int)context[1] - 1];
+					HttpRequestOrder order = HttpRequestOrder.create(HttpRequestOrder.REQUEST.TEAM_REMOVE_EQUIPMENT_FROM_EXPLORER, teamEditor.teamNo, explorer.position);
+					order.setOrderContext(explorer.unloadEquipment(), explorer);
+					order.send();
+				}
 				selectedThing = null;
 			break;
 	}
@@ -260,7 +311,11 @@ public class KnapsackScene : SceneController
 	{
 		switch (action) {
 		case IDelegate.ACTION.WILL:
-			
+			selectedThing = context[0] as Goods;
+			if(selectedThing is Explorer)
+			{
+				teamEditor.willAddExplorer(selectedThing as Explorer);
+			}
 			break;
 		case IDelegate.ACTION.CANCEL:
 			if(selectedThing is Explorer)
@@ -287,6 +342,25 @@ public class KnapsackScene : SceneController
 			
 			break;
 		case IDelegate.ACTION.DID:
+			if(selectedThing is Explorer && teamEditor.didAddExplorer(selectedThing as Explorer))
+			{
+				actor().team.requestAddMemeber(selectedThing as Explorer);
+				gridEditor.removeThing(selectedThing);
+			}
+			else if(selectedThing is Equipment)
+			{
+				int position = teamEditor.didAddEquipment(selectedThing as Equipment);
+				if(-1 != position)
+				{
+					Explorer explorer = actor().team.teamMembers[position - 1];
+					HttpRequestOrder order = HttpRequestOrder.create(HttpRequestOrder.REQUEST.TEAM_ADD_EQUIPMENT_TO_EXPLORER, teamEditor.teamNo, explorer.position, (selectedThing as Goods).knapsackId);
+					order.setOrderContext(selectedThing, explorer);
+					order.send();
+					explorer.loadEquipment(selectedThing as Equipment);
+					gridEditor.removeThing(selectedThing);
+				}
+			}
+			selectedThing = null;
 			break;
 		case IDelegate.ACTION.CLICK:
 			if(!gridEditor.isInMultiSelectedState)
