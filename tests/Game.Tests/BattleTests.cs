@@ -37,14 +37,22 @@ public class BattleTests : GameTest, System.IDisposable
         Assert.True(waitFor(() => inScene<BattleSceneController>() && battle.isInBattle(), 15), errors);
     }
 
+    // logs in with explorer 1001 in the team
+    void loginWithTeam()
+    {
+        login();
+        Actor actor = Director.Instance.Center.actor;
+        server.answer("/game/addTeamMember?tk=" + actor.token + "&classid=1001");
+        actor.updateCahce();
+        Assert.True(waitFor(() => !actor.team.isEmpty), errors);
+    }
+
     // the PVP tab's button starts the battle
     void startPVP()
     {
-        login();
+        loginWithTeam();
         Assert.True(player.click("Canvas/bar/PVP"));
-        player.wait(1);
-        if (!player.click("Canvas/contents/content/pvp/PVPView/icon"))
-            battle.requestPVPBattle();   // TODO: the PVP tab's view is not in yet
+        Assert.True(waitFor(() => player.click("Canvas/contents/content/pvp/PVPView/icon")), errors);
         inBattle();
     }
 
@@ -89,8 +97,8 @@ public class BattleTests : GameTest, System.IDisposable
     public void thePVPButtonStartsABattleWithBothTeamsAndHands()
     {
         startPVP();
-        Assert.Equal(3, player.find("Canvas/ExplorersPanel/embattleOwner").GetComponentsInChildren<ExplorerSprite>().Length);
-        Assert.NotNull(player.find("Canvas/ExplorersPanel/embattleEnemy/explorer21"));
+        Assert.NotNull(player.find("Canvas/ExplorersPanel/embattleOwner/explorer11"));   // the team
+        Assert.Equal(3, player.find("Canvas/ExplorersPanel/embattleEnemy").GetComponentsInChildren<ExplorerSprite>().Length);
         Assert.Equal(3, hand("DeckOwner").Count);   // two cards and the free card
         Assert.Equal(3, hand("DeckEnemy").Count);
         Assert.True(hand("DeckEnemy").All(c => c.GetComponent<CardSprite>().isCardBack()));
@@ -155,14 +163,9 @@ public class BattleTests : GameTest, System.IDisposable
     [Fact]
     public void aBattleRoomOfTheDungeonIsWonAndItsRewardsAreThereBack()
     {
-        login();
-        Actor actor = Director.Instance.Center.actor;
+        loginWithTeam();
         string town = "Canvas/contents/content/pve/PVEView/pageView/content/chapter1/TownPanel/townIcon";
-        Assert.True(waitFor(() => null != player.find(town)), errors);
-        server.answer("/game/addTeamMember?tk=" + actor.token + "&classid=1001");
-        actor.updateCahce();
-        Assert.True(waitFor(() => !actor.team.isEmpty), errors);
-        Assert.True(player.click(town));
+        Assert.True(waitFor(() => player.click(town)), errors);
         Assert.True(waitFor(() => null != player.find("Canvas/StoryView/bar") && null != player.find("0,2")), errors);
         Assert.True(player.touch("Canvas/StoryView/bar"));
         Assert.True(waitFor(() => null == player.find("StoryView")), errors);
@@ -179,6 +182,7 @@ public class BattleTests : GameTest, System.IDisposable
         Assert.Equal(2, player.find("Canvas/GameOverPanel/rewards/content").GetComponentsInChildren<MaterialsCell>().Length);
         Assert.True(player.click("Canvas/GameOverPanel/Button"));
         Assert.True(waitFor(() => inScene<PveScene>()), errors);
+        player.wait(1);
         Assert.Equal(6, Director.Instance.Center.pve.resouces.Find(g => g.classId == 100001).total);   // 4 and the 2 won
         Assert.True(Director.Instance.Center.pve.roomAt(0, 2).isFinish);
         Assert.True(EngineHost.errors.Count == 0, errors);

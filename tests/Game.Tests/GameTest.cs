@@ -20,6 +20,8 @@ public abstract class GameTest : IDisposable
         server = new GameServer.Server(0, 0);
         server.start();
         AppConfig.HttpIP = AppConfig._HttpIP = "http://127.0.0.1:" + server.httpPort + "/";
+        AppConfig.serverIP = "127.0.0.1";
+        AppConfig.serverPort = server.tcpPort;
         Environment.SetEnvironmentVariable("GAME_PLATFORM", platform);
         dataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         player = new UnityPlayer(dataPath);

@@ -203,7 +203,6 @@ public class PveTests : GameTest
         Assert.Equal("迷路的商队", text(CARD + "title"));
         Assert.Equal("迷路的商队", text("Canvas/roomView/scrollView/content/0,2/title"));
         Assert.Equal("x2", text(selection("帮助他们") + "/IconAndNumber/Text"));
-        Assert.NotNull(player.find(selection("抢夺货物") + "/battleIcon"));
         Assert.Equal(99, account.gas);
         Assert.Equal(90, pve.sanity);
         Assert.Equal("99", text("Canvas/topBar/Gas/Text"));

@@ -298,8 +298,8 @@ public class PVEView : MonoBehaviour
 
 	void knapsackAnimation(GameObject knapsack)
 	{
-		PELVABEX.Action a1 = new Move(0.1f, knapsack.transform.localPosition + new Vector3(10.0f, 0, 0));
-		PELVABEX.Action a2 = new Move(0.1f, knapsack.transform.localPosition);
+		PELVABEX.Action a1 = new Move(0.1f, knapsack.transform.localPosition + new Vector3(10.0f, 0, 0), true);
+		PELVABEX.Action a2 = new Move(0.1f, knapsack.transform.localPosition, true);
 		knapsack.runAction(new Sequence(a1, a2));
 	}
 
