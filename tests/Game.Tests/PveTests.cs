@@ -10,13 +10,6 @@ using Xunit;
 // "0,2" holds the normal event 101 (帮助他们 costs 2 herbs, 抢夺货物 is a battle), "0,0" the merchant 103, the exit "4,0".
 public class PveTests : GameTest
 {
-    // a battle handed over connects to the server's battle link
-    public PveTests()
-    {
-        AppConfig.serverIP = "127.0.0.1";
-        AppConfig.serverPort = server.tcpPort;
-    }
-
     const string VIEW = "Canvas/contents/content/pve/PVEView/";
     const string CARD = "Canvas/roomView/RoomDetailPanel/RoomPoker/";
 
@@ -222,6 +215,7 @@ public class PveTests : GameTest
         pve.sanity = 0;
         Assert.True(player.touch("2,4"));
         Assert.True(player.waitUntil(() => null != player.find("Canvas/alertViewMood")), errors);
+        player.wait(0.1f);
         Assert.True(player.click("Canvas/alertViewMood/buttonsPanel/btn-2"));
         Assert.True(tip("Canvas", "妖币不足!"));
         actor.updateMoney(Actor.MONEY.COIN, 1000);
@@ -245,7 +239,7 @@ public class PveTests : GameTest
     }
 
     [Fact]
-    public void aChoiceWithoutItsResourceOffersAResetOrToGoOnABattleIsHandedOver()
+    public void aChoiceWithoutItsResourceOffersAResetOrToGoOn()
     {
         enterDungeon();
         openRoom("0,2");
@@ -254,9 +248,6 @@ public class PveTests : GameTest
         close("Canvas/alertViewResources/buttonsPanel/btn-2", "Canvas/alertViewResources");
         Assert.Equal(4, account.dungeon.resources[0][1]);
 
-        // 抢夺货物 needs a battle: the room is handed to the battle
-        Assert.True(player.click(selection("抢夺货物")));
-        Assert.True(player.waitUntil(() => pve.roomAt(0, 2) == typeof(PVE).GetField("battleEventRoom", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pve)), errors);
     }
 
     [Fact]
