@@ -10,8 +10,6 @@ public class BattleTests : GameTest, System.IDisposable
 {
     public BattleTests()
     {
-        AppConfig.serverIP = "127.0.0.1";
-        AppConfig.serverPort = server.tcpPort;
         server.battleSeconds = 10;
         server.battleCards = new[] { 109 };   // every card dealt is a bomb
     }
@@ -25,7 +23,6 @@ public class BattleTests : GameTest, System.IDisposable
 
     Battle battle { get { return Director.Instance.Center.battle; } }
 
-    string errors { get { return string.Join("\n", EngineHost.errors); } }
 
     bool waitFor(System.Func<bool> condition, float seconds = 10)
     {
@@ -69,10 +66,6 @@ public class BattleTests : GameTest, System.IDisposable
 
     bool coolingDown { get { return player.find("Canvas/DeckOwner").transform.Find("mark").gameObject.activeSelf; } }
 
-    string text(string path)
-    {
-        return player.find(path).GetComponent<Text>().text;
-    }
 
     void touch(GameObject target)
     {

@@ -18,7 +18,6 @@ public class BookTests : GameTest
     const string BOOK = "Canvas/contents/content/book/BookView";
     const string ACHIEVEMENTS = "Canvas/contents/content/achievement/AchievementView";
 
-    string errors { get { return string.Join("\n", EngineHost.errors); } }
 
     // the announcements, shown once a run, would cover the pages
     public BookTests()
@@ -28,14 +27,6 @@ public class BookTests : GameTest
 
     Book book { get { return Director.Instance.Center.book; } }
 
-    PlayerState account
-    {
-        get
-        {
-            var all = (Dictionary<string, PlayerState>)typeof(Server).GetField("byWawid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
-            return all[Director.Instance.Center.actor.pelvabexId];
-        }
-    }
 
     // the visible cells of a page's grid, by index
     List<T> cells<T>(string page) where T : ScrollGridCell

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Host;
@@ -33,6 +34,24 @@ public abstract class GameTest : IDisposable
     {
         typeof(Director).GetField("s_director", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         TimerManager.Instance.clear();
+    }
+
+    protected string errors { get { return string.Join("\n", EngineHost.errors); } }
+    protected Actor actor { get { return Director.Instance.Center.actor; } }
+
+    // the server's state of the logged-in account
+    protected GameServer.PlayerState account
+    {
+        get
+        {
+            var all = (Dictionary<string, GameServer.PlayerState>)typeof(GameServer.Server).GetField("byWawid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            return all[actor.pelvabexId];
+        }
+    }
+
+    protected string text(string path)
+    {
+        return player.find(path).GetComponent<UnityEngine.UI.Text>().text;
     }
 
     protected bool inScene<T>() where T : SceneController

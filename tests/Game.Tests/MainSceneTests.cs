@@ -14,17 +14,6 @@ public abstract class MainSceneTest : GameTest
         typeof(NewMainSceneController).GetField("alreadyShowNotice", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
     }
 
-    protected GameServer.PlayerState account()
-    {
-        var accounts = (Dictionary<string, GameServer.PlayerState>)typeof(GameServer.Server)
-            .GetField("byWawid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
-        return accounts[Director.Instance.Center.actor.pelvabexId];
-    }
-
-    protected string text(string path)
-    {
-        return player.find(path).GetComponent<Text>().text;
-    }
 
     protected void loginAndCloseNotice()
     {
@@ -71,7 +60,7 @@ public class MainSceneTests : MainSceneTest
         Assert.True(player.waitUntil(() => answered.Contains(HttpRequestOrder.REQUEST.FOOTPRINT_TEAM)));
         player.wait(0.5f);
         Assert.DoesNotContain(HttpRequestOrder.REQUEST.TEAM_INFO, answered);
-        account().footprints["TEAM"] = "changed";
+        account.footprints["TEAM"] = "changed";
         Assert.True(player.click("Canvas/bar/PVE"));
         Assert.True(player.waitUntil(() => answered.Contains(HttpRequestOrder.REQUEST.TEAM_INFO)));
     }
@@ -84,7 +73,7 @@ public class MainSceneTests : MainSceneTest
         Assert.Equal("500", text("Canvas/topBar/Coin/Text"));
         Assert.Equal("0", text("Canvas/topBar/Pelvabex/Text"));
 
-        account().coin = 777;
+        account.coin = 777;
         Director.Instance.Center.actor.requestUpdate();
         Assert.True(player.waitUntil(() => "777" == text("Canvas/topBar/Coin/Text")));
 

@@ -13,19 +13,8 @@ public class OldMainSceneTests : GameTest
     const string PAGE = "Canvas/Pages/viewport/content/New Game Object/";
     const string GRID = "Canvas/Grid/viewport/content/";
 
-    string errors { get { return string.Join("\n", EngineHost.errors); } }
-    Actor actor { get { return Director.Instance.Center.actor; } }
 
-    PlayerState account
-    {
-        get
-        {
-            var all = (Dictionary<string, PlayerState>)typeof(Server).GetField("byWawid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
-            return all[actor.pelvabexId];
-        }
-    }
 
-    string text(string path) { return player.find(path).GetComponent<Text>().text; }
 
     // the n-th cell (0 first) of the knapsack grid or of the first page
     void open(string button)

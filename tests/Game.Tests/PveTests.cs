@@ -13,20 +13,9 @@ public class PveTests : GameTest
     const string VIEW = "Canvas/contents/content/pve/PVEView/";
     const string CARD = "Canvas/roomView/RoomDetailPanel/RoomPoker/";
 
-    string errors { get { return string.Join("\n", EngineHost.errors); } }
     PVE pve { get { return Director.Instance.Center.pve; } }
-    Actor actor { get { return Director.Instance.Center.actor; } }
 
-    PlayerState account
-    {
-        get
-        {
-            var all = (Dictionary<string, PlayerState>)typeof(Server).GetField("byWawid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
-            return all[actor.pelvabexId];
-        }
-    }
 
-    string text(string path) { return player.find(path).GetComponent<Text>().text; }
     string town(int chapter) { return VIEW + "pageView/content/chapter" + chapter + "/TownPanel"; }
 
     // the detail card's selection button showing name

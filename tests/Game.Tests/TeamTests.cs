@@ -14,7 +14,6 @@ public class TeamTests : GameTest
 {
     const string TEAM = "Canvas/contents/content/team/TeamView";
 
-    string errors { get { return string.Join("\n", EngineHost.errors); } }
 
     Team team { get { return Director.Instance.Center.actor.team; } }
 
@@ -26,7 +25,6 @@ public class TeamTests : GameTest
         return player.find(TEAM + "/scrollView/content").GetComponentsInChildren<ExplorerPanel>().Where(c => c.gameObject.activeSelf).OrderBy(c => c.index).ToList();
     }
 
-    string text(string path) { return player.find(path).GetComponent<Text>().text; }
 
     void tap(Vector2 p)
     {

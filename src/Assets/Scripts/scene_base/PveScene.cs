@@ -26,7 +26,6 @@ public class PveScene: SceneController{
 
 		//迷宫卡牌点击
 		roomPanel.callback += didSelectedRoom;
-		registerTouchListener (roomPanel);
 		Director.Instance.Center.pve.enterDungeon ();
 
 		//心绪
