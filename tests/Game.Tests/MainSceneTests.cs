@@ -182,6 +182,7 @@ public class MainSceneTests : MainSceneTest
 
     void selectLanguage(int index)
     {
+        Director.Instance.stopHeartBeat();   // a heartbeat still on its way when the login scene asks again would hold the queue
         openSettings();
         Assert.True(player.set("Canvas/SettingView/languageSelected", index.ToString()));
         Assert.True(player.waitUntil(() => inScene<NewMainSceneController>() && null != player.find("Canvas/contents/content/pve/PVEView"), 20));
