@@ -39,6 +39,8 @@ namespace Host
                 Thread.Sleep(30);
             }
             player.quit();
+            //手机上的播放器退出时结束整个进程（游戏的 HTTP 读取线程不是后台线程）
+            Environment.Exit(0);
             return 0;
         }
     }

@@ -56,31 +56,42 @@ namespace Host
             EngineHost.frame(FRAME);
         }
 
+        //应用切到后台（true）或回到前台（false）
+        public void pause(bool paused)
+        {
+            EngineHost.pause(paused);
+            EngineHost.frame(FRAME);
+        }
+
         public void quit()
         {
             EngineHost.quit();
         }
 
+        //路径的每一段可写成 name[n]：同名的第 n 个活动子节点（从 0 数起）
         public GameObject find(string path)
         {
             string[] parts = path.Trim('/').Split('/');
+            int index;
+            string name = segment(parts[0], out index);
+            int skip = index;
             foreach (GameObject root in EngineHost.allRootObjects())
             {
-                if (!root.activeSelf)
+                if (!root.activeSelf || root.name != name || skip-- > 0)
                     continue;
-                if (root.name == parts[0])
-                {
-                    Transform t = parts.Length == 1 ? root.transform : root.transform.Find(string.Join("/", parts, 1, parts.Length - 1));
-                    if (null != t && t.gameObject.activeInHierarchy)
-                        return t.gameObject;
-                }
+                Transform t = root.transform;
+                for (int i = 1; i < parts.Length && null != t; i++)
+                    t = child(t, parts[i]);
+                if (null != t && t.gameObject.activeInHierarchy)
+                    return t.gameObject;
             }
-            //没有写全路径时，按名字找第一个活动的节点
+            //没有写全路径时，按名字找第 n 个活动的节点
             if (parts.Length == 1)
             {
+                skip = Math.Max(0, index);
                 foreach (GameObject root in EngineHost.allRootObjects())
                 {
-                    Transform t = findActive(root.transform, parts[0]);
+                    Transform t = findActive(root.transform, name, ref skip);
                     if (null != t)
                         return t.gameObject;
                 }
@@ -88,15 +99,40 @@ namespace Host
             return null;
         }
 
-        Transform findActive(Transform node, string name)
+        //name[n] 拆成名字和 n；没写 [n] 时 n 为 -1
+        static string segment(string part, out int index)
+        {
+            index = -1;
+            int open = part.LastIndexOf('[');
+            if (open < 0 || !part.EndsWith("]") || !int.TryParse(part.Substring(open + 1, part.Length - open - 2), out index))
+                return part;
+            return part.Substring(0, open);
+        }
+
+        static Transform child(Transform parent, string part)
+        {
+            int index;
+            string name = segment(part, out index);
+            if (index < 0)
+                return parent.Find(name);
+            for (int i = 0; i < parent.childCount; i++)
+            {
+                Transform c = parent.GetChild(i);
+                if (c.name == name && c.gameObject.activeSelf && index-- == 0)
+                    return c;
+            }
+            return null;
+        }
+
+        Transform findActive(Transform node, string name, ref int skip)
         {
             if (!node.gameObject.activeInHierarchy)
                 return null;
-            if (node.name == name)
+            if (node.name == name && skip-- == 0)
                 return node;
             for (int i = 0; i < node.childCount; i++)
             {
-                Transform found = findActive(node.GetChild(i), name);
+                Transform found = findActive(node.GetChild(i), name, ref skip);
                 if (null != found)
                     return found;
             }
@@ -144,10 +180,17 @@ namespace Host
 
         public bool drag(string from, string to)
         {
-            GameObject a = find(from), b = find(to);
-            if (null == a || null == b)
+            GameObject b = find(to);
+            return null != b && drag(from, screenPosition(b));
+        }
+
+        //拖到屏幕上的一点
+        public bool drag(string from, Vector2 q)
+        {
+            GameObject a = find(from);
+            if (null == a)
                 return false;
-            Vector2 p = screenPosition(a), q = screenPosition(b);
+            Vector2 p = screenPosition(a);
             EngineHost.touchDown(p);
             EngineHost.frame(FRAME);
             for (int i = 1; i <= 5; i++)
@@ -246,7 +289,15 @@ namespace Host
                 case "touch":
                     return touch(arg) ? "touched " + arg : "no node " + arg;
                 case "drag":
+                    string[] xy = words.Length > 2 ? words[2].Split(',') : new string[0];
+                    float x, y;
+                    if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+                        return drag(arg, new Vector2(x, y)) ? "dragged " + arg : "cannot drag " + arg;
                     return words.Length > 2 && drag(arg, words[2]) ? "dragged " + arg : "cannot drag " + arg;
+                case "pause":
+                case "resume":
+                    pause(words[0] == "pause");
+                    return words[0] == "pause" ? "paused" : "resumed";
                 case "set":
                     return words.Length > 2 && set(arg, words[2]) ? "set " + arg : "cannot set " + arg;
                 case "wait":
