@@ -388,8 +388,8 @@ namespace GameServer
             int ms = 3000;
             switch (effect)
             {
-                case 2000:   // KEY: the box opens at once
-                    if (box != null) { openBox(t, target, slot, box, card[1]); return; }
+                case 2000:   // KEY: the box of the own seat opens at once
+                    if (box != null && target == s) { openBox(t, target, slot, box, card[1]); return; }
                     break;
                 case 2001:   // GREED: a new box drops on an explorer without one
                     slot = Enumerable.Range(1, target.explorers.Length).FirstOrDefault(i => !target.boxes.ContainsKey(i));
@@ -406,7 +406,8 @@ namespace GameServer
                 case 2002:   // THREATEN: seat, target seat, slot, ms
                     if (box != null) { send(t, 23209, s.seat, target.seat, slot, BOX_MS); return; }
                     break;
-                case 2003:   // PEEK: the opponent's box ids
+                case 2003:   // PEEK: the opponent's box ids; the opponent's peek: invoker, seat
+                    if (s.seat == 2) { send(t, 23104, s.seat, other.seat); return; }
                     List<object> ids = new List<object> { other.boxes.Count };
                     ids.AddRange(other.boxes.Values.Select(b => (object)boxId(b.id)));
                     send(t, 23103, ids.ToArray());

@@ -208,8 +208,11 @@ public class BattleTests : GameTest, System.IDisposable
         startPVP();
         ReadSteamHandler.handleReceiveDataFromServer(message(23000, 2, 2, 106, 99, 0));   // the opponent plays a freeze card
         ReadSteamHandler.handleReceiveDataFromServer(message(23115, 2, 1, 3000));   // and its effect comes at once
+        ReadSteamHandler.handleReceiveDataFromServer(message(23000, 1, 2, 113, 98, 0));   // the player's lightning rod on the enemy's explorer 21
+        ReadSteamHandler.handleReceiveDataFromServer(message(23123, 1, 2, 1, 3000));
         player.wait(0.5f);
         Assert.Null(battle.findTheNeedCardItem(2, 106));   // the effect found the played card
+        Assert.Null(battle.findTheNeedCardItem(1, 113));   // the rod's effect found the player's card
         Assert.Equal(2, hand("DeckEnemy").Count);
         Assert.NotNull(player.find("Canvas/Card(Clone)"));   // shown beside the enemy's deck
         Assert.All(battle.getPlayerBySeatID(1).roles, r => Assert.Equal(Explorer.STATUS.FROZEN, r.status));

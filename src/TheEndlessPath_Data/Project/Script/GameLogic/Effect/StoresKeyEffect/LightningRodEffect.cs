@@ -13,7 +13,7 @@ public class LightningRodEffect : WindBreakerEffect
         Explorer role = player.getExplorerByPosition(position);
 
         BattleSceneController controller = getBattleSceneController();
-        Item card = getBattleMgr().findTheNeedCardItem(player.seatID, cardIdByEffect());
+        Item card = getBattleMgr().findTheNeedCardItem(effectContext.invokerSeatID, cardIdByEffect());
         showCard(card, controller.canvas.transform);
 
         Embattle embattle = controller.findEmbattleBySeatId(player.seatID);
