@@ -165,6 +165,8 @@ public class MainSceneTests : MainSceneTest
         Assert.True(player.click("Canvas/SettingView/musicToggle"));
         Assert.Equal("关闭", text("Canvas/SettingView/musicToggle/Text"));
         Assert.False(SoundManager.instance.musicEnable);
+        Assert.True(player.click("Canvas/SettingView/teamInfoBtn") && player.touch("Canvas/SettingView/teamInfoPanel"));
+        Assert.True(null == player.find("Canvas/SettingView/teamInfoPanel") && null != player.find("Canvas/SettingView"));   // a tap closes the credits, not the settings
         Assert.True(player.touch("Canvas/bar/PVE"));   // outside the frame
         Assert.Null(player.find("Canvas/SettingView"));
 

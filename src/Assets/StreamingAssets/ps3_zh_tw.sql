@@ -43,6 +43,7 @@ INSERT INTO Language VALUES('钱不够!','錢不夠!','Not enough money!');
 INSERT INTO Language VALUES('钱不够','錢不夠','Not enough money');
 INSERT INTO Language VALUES('钱不够！','錢不夠！','Not enough money!');
 INSERT INTO Language VALUES('队伍是空的！','隊伍是空的！','The team is empty!');
+INSERT INTO Language VALUES('队伍','隊伍','Team');
 INSERT INTO Language VALUES('事件','事件','Events');
 INSERT INTO Language VALUES('探险家','探險家','Explorers');
 INSERT INTO Language VALUES('卡牌','卡牌','Cards');
