@@ -1,4 +1,6 @@
 // Stand-in for the game's server: the recharge shop, its App Store purchases and the gift packs (bundles).
+// The App Store's receipt verification is not here: a confirmed App Store order credits nothing, whatever its
+// receipt, unless a test sets receiptsVerified.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -7,6 +9,10 @@ namespace GameServer
 {
     public partial class Server
     {
+        // A test's switch: while a test sets it, the receipt of a paid App Store order counts as verified.
+        // Nothing else sets it (no option, no environment variable).
+        public bool receiptsVerified { get; set; }
+
         class ShopGoods
         {
             public int id;
@@ -85,7 +91,7 @@ namespace GameServer
             return reply(200, new { order_id = orderId });
         }
 
-        // the order is closed either way; a paid one with its receipt is credited once
+        // the order is closed either way; a paid one with its receipt is credited once, only while receipts are verified
         [Path("game/confirmIAP4apple")]
         string confirmIAP4apple(PlayerState player, Dictionary<string, string> query)
         {
@@ -95,7 +101,7 @@ namespace GameServer
             {
                 player.shopOrders.Remove(orderId);
                 ShopGoods g = findGoods(x => x.id == goodsId);
-                if ("1" == value(query, "issuc") && "" != value(query, "receipt"))
+                if (receiptsVerified && "1" == value(query, "issuc") && "" != value(query, "receipt"))
                     player.shopAdd(g.type, g.amount + g.given);
             }
             return reply(200, new { });

@@ -61,36 +61,32 @@ namespace UnityEngine.Networking
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
-    public enum PurchaseProcessingResult { Complete, Pending }
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
-    public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
+    public enum ProductType { Consumable }
+    public enum PurchaseProcessingResult { Complete }
+    public enum InitializationFailureReason { }
+    public enum PurchaseFailureReason { PaymentDeclined }
 
     public class ProductDefinition
     {
-        public ProductDefinition(string id, ProductType type) { this.id = id; this.type = type; }
+        public ProductDefinition(string id) { this.id = id; }
         public string id { get; }
-        public ProductType type { get; }
     }
 
-    // What Unity's own fake store (the editor's) answers for a product.
+    // What the game reads of a product (Recharge.didInitialized): no store here, so the product's id as its title and no price.
     public class ProductMetadata
     {
         public string localizedTitle { get; internal set; }
-        public string localizedDescription { get; } = "Fake description";
-        public decimal localizedPrice { get; } = 0.01m;
-        public string localizedPriceString { get; } = "$0.01";
-        public string isoCurrencyCode { get; } = "USD";
+        public decimal localizedPrice { get; } = 0;
+        public string localizedPriceString { get; } = "0";
     }
 
     public class Product
     {
-        internal Product(ProductDefinition definition) { this.definition = definition; metadata = new ProductMetadata { localizedTitle = "Fake title for " + definition.id }; }
+        internal Product(ProductDefinition definition) { this.definition = definition; metadata = new ProductMetadata { localizedTitle = definition.id }; }
         public ProductDefinition definition { get; }
         public ProductMetadata metadata { get; }
         public bool availableToPurchase => true;
         public string receipt { get; internal set; }
-        public bool hasReceipt => null != receipt;
     }
 
     public class ProductCollection
@@ -136,7 +132,7 @@ namespace UnityEngine.Purchasing
         public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest) { return new ConfigurationBuilder(); }
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
-            products.Add(new ProductDefinition(id, type));
+            products.Add(new ProductDefinition(id));
             return this;
         }
     }
@@ -167,7 +163,7 @@ namespace UnityEngine.Purchasing
                     listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
                     return;
                 }
-                product.receipt = "{\"Store\":\"fake\",\"TransactionID\":\"" + Guid.NewGuid().ToString("N") + "\",\"Payload\":\"ThisIsFakeReceiptData\"}";
+                product.receipt = Guid.NewGuid().ToString("N");   // a transaction id of its own
                 listener.ProcessPurchase(new PurchaseEventArgs(product));
             }
         }

@@ -189,7 +189,7 @@ public class RechargeAppStoreTests : ShopTest
     public void anAppStoreOfferNeedsGameCenterEndsUnpaidAndIsCreditedOnlyWhenPaid()
     {
         RechargePanel panel = openShop("Pelvabex");
-        string product = "Fake title for com.pelvabex.money60";    // the store's own title
+        string product = "com.pelvabex.money60";    // the billing stand-in's title: the product's id
         // the App Store offers come last: the player scrolls down to them
         Assert.True(player.waitUntil(() => {
             panel.scrollView.scrollToCellAtIndex(5, PELVABEX.ScrollGridView.SCROLL_POSITION.TOP);
@@ -204,7 +204,7 @@ public class RechargeAppStoreTests : ShopTest
         Assert.Equal(0, serverPlayer().money);
         Assert.Empty(serverPlayer().shopOrders);               // the order was confirmed unpaid
 
-        UnityPurchasing.testPaid = true;
+        UnityPurchasing.testPaid = server.receiptsVerified = true;
         try
         {
             Assert.True(player.click("Canvas/RechargePanel/alertView/buttonsPanel/btn-1"));
@@ -214,7 +214,7 @@ public class RechargeAppStoreTests : ShopTest
         }
         finally
         {
-            UnityPurchasing.testPaid = false;
+            UnityPurchasing.testPaid = server.receiptsVerified = false;
         }
     }
 }
