@@ -174,7 +174,9 @@ public class OldMainSceneTests : GameTest
         Assert.True(player.click("Canvas/RefreshButton"));
         Assert.True(player.waitUntil(() => null != player.find("Canvas/PageView/content/role4")), errors);
         Assert.Null(player.find("Canvas/PageView/content/role1"));
+        Assert.Null(player.find("Canvas/PageView/content/role3"));
         Assert.Equal(390, account.coin);
+        Assert.Equal("390", text("Canvas/Currency/demonMoney/Text"));
         back("Canvas/BackButton");
     }
 

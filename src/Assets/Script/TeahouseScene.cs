@@ -19,6 +19,7 @@ public class TeahouseScene : SceneController {
 		recruitBtn = transform.FindChild ("RecruitButton").gameObject;
 		recruitScript = recruitBtn.transform.FindChild ("IconAndNumber").gameObject.GetComponent<IconAndNumber> ();
 		updateRefreshInfo (teahouse().refreshCurrencyType, teahouse().refreshPrice);
+		updateMoney ();
 
 		pageView = transform.FindChild ("PageView").gameObject.GetComponent<PELVABEX.ScrollRect> ();
 		pageView.addPageViewChangedListener (this.onPageViewChanged);

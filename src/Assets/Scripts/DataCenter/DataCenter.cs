@@ -470,6 +470,9 @@ public class DataCenter  {
             }
             case HttpRequestOrder.REQUEST.TEAHOUSE_REFRESH:
             {
+                Actor.MONEY type = actor.transMoneyType( teahouse.refreshCurrencyType );
+                actor.updateMoneyByDelta( type , -(int)teahouse.refreshPrice );
+                sendEvent( Event.EVENT.ACTOR_UPDATE_MONEY , type );
                 //resend the request for refresh the explorer
                 HttpRequestOrder.create( HttpRequestOrder.REQUEST.TEAHOUSE_GET_INFO ).send();
                 break;

@@ -100,11 +100,7 @@ public class Teahouse : Thing {
 			}
 		}
 		//delete
-		List<Explorer> except = new List<Explorer>(roles);
-		if(except.Count > 0) {
-			except.ExceptWith(news);
-			except.ExceptWith(olds);
-		}
+		List<Explorer> except = roles.FindAll(role => !news.Exists(item => item.tavernid == role.tavernid) && !olds.Exists(item => item.tavernid == role.tavernid));
 		foreach(var item in except) {
 			roles.Remove(item);
 		}
