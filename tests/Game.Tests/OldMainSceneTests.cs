@@ -99,6 +99,7 @@ public class OldMainSceneTests : GameTest
         Assert.True(player.waitUntil(() => account.worn.ContainsKey(1001)), errors);
         Assert.Empty(account.equipments);
         Assert.NotNull(player.find("Canvas/TeamLayer/equipmentPanel/slot1/icon"));
+        Assert.True(player.waitUntil(() => null == Director.Instance.Center.knapsack.findTheGoodsByClassId(200001)), errors);
 
         player.click("Canvas/TabBar/tab3");
         Assert.True(player.waitUntil(() => null != player.find(GRID + "cell0/icon")), errors);
@@ -110,6 +111,8 @@ public class OldMainSceneTests : GameTest
         Assert.True(player.touch(GRID + "cell0"));
         Assert.True(player.click("Canvas/DeleteBtn"));
         Assert.True(player.waitUntil(() => !account.knapsack.ContainsKey(100005)), errors);
+        Assert.Null(player.find(GRID + "cell0/icon"));
+        player.click("Canvas/TabBar/tab2");   // the worn boots stay out of the equipment tab
         Assert.Null(player.find(GRID + "cell0/icon"));
 
         Assert.True(player.click("Canvas/NavigationBar/BackBtn"));

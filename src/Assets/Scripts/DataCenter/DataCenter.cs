@@ -399,6 +399,12 @@ public class DataCenter  {
                 }
                 break;
             }
+            case HttpRequestOrder.REQUEST.TEAM_ADD_EQUIPMENT_TO_EXPLORER:
+            case HttpRequestOrder.REQUEST.TEAM_REMOVE_EQUIPMENT_FROM_EXPLORER:
+            {
+                knapsack.updateCahce();
+                break;
+            }
             case HttpRequestOrder.REQUEST.KNAPSACK_INFO:
             {
                 knapsack.readNeedInfoFromServer( order.jsonRespone );

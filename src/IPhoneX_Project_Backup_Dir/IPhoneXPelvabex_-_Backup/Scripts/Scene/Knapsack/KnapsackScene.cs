@@ -360,6 +360,10 @@ public class KnapsackScene : SceneController
 					gridEditor.removeThing(selectedThing);
 				}
 			}
+			else
+			{
+				gridEditor.cancelSelected();
+			}
 			selectedThing = null;
 			break;
 		case IDelegate.ACTION.CLICK:
