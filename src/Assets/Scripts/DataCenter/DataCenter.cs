@@ -399,6 +399,12 @@ public class DataCenter  {
                 }
                 break;
             }
+            case HttpRequestOrder.REQUEST.TEAM_ADD_EQUIPMENT_TO_EXPLORER:
+            case HttpRequestOrder.REQUEST.TEAM_REMOVE_EQUIPMENT_FROM_EXPLORER:
+            {
+                knapsack.updateCahce();
+                break;
+            }
             case HttpRequestOrder.REQUEST.KNAPSACK_INFO:
             {
                 knapsack.readNeedInfoFromServer( order.jsonRespone );
@@ -470,6 +476,9 @@ public class DataCenter  {
             }
             case HttpRequestOrder.REQUEST.TEAHOUSE_REFRESH:
             {
+                Actor.MONEY type = actor.transMoneyType( teahouse.refreshCurrencyType );
+                actor.updateMoneyByDelta( type , -(int)teahouse.refreshPrice );
+                sendEvent( Event.EVENT.ACTOR_UPDATE_MONEY , type );
                 //resend the request for refresh the explorer
                 HttpRequestOrder.create( HttpRequestOrder.REQUEST.TEAHOUSE_GET_INFO ).send();
                 break;
