@@ -104,6 +104,26 @@ public class BookTests : GameTest
     }
 
     [Fact]
+    public void theExplorerPanelShowsTheTeamTabsNumbersAndAfterADragTheRowUnderIt()
+    {
+        login();
+        openTab("TEAM", "Canvas/contents/content/team/TeamView");
+        Assert.True(player.waitUntil(() => Director.Instance.Center.teamKnapsack.allExplorers.Count == 3), errors);
+        openTab("BOOK", BOOK);
+        Assert.True(player.click(BOOK + "/tabBar/explorer"));
+        Transform panel = player.find(BOOK + "/explorerDetailPanel").transform;
+        Assert.Equal("25's", text(panel, "detailInfoPanel/timeValue"));
+        Assert.Equal("3", text(panel, "detailInfoPanel/powerValue"));
+        Assert.Equal(3, panel.Find("detailInfoPanel/sizeIcons").childCount);
+
+        Assert.True(player.drag("BookExplorerCell[3]", new Vector2(360, 1100)));   // flung up: the list snaps to a row and stops
+        player.wait(3);
+        tap(panel);
+        Assert.True(player.waitUntil(() => null != player.find(BOOK + "/Big-Spine")), errors);
+        Assert.Equal(text(panel, "name"), player.find(BOOK + "/Big-Spine").GetComponentInChildren<Text>().text);
+    }
+
+    [Fact]
     public void theCardsTabShowsTheDiscoveredFaceUp()
     {
         login();

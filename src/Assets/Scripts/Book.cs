@@ -66,9 +66,21 @@ public class Book : Thing {
 		}
 	}
 
-	//新的列表, 内容是图鉴里的对象
+	//新的列表, 内容是图鉴里的对象; 玩家的探险家里有的, 用那一个(数值是服务器给的)
 	public ArrayList this[KEY key] {
-		get { return new ArrayList(items[key]); }
+		get {
+			ArrayList list = new ArrayList(items[key]);
+			TeamKnapsack team = Director.Instance.Center.teamKnapsack;
+			for (int i = 0; KEY.EXPLORER == key && i < list.Count; i++) {
+				Explorer explorer = list[i] as Explorer;
+				Explorer own = team.findRoleByClassId(explorer.classId) ?? team.findExplorerNotGetByClassId(explorer.classId);
+				if (null != own) {
+					own.showInBook = explorer.showInBook;
+					list[i] = own;
+				}
+			}
+			return list;
+		}
 	}
 
 	public int totalByKey(KEY key) {

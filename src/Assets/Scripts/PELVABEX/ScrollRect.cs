@@ -45,6 +45,7 @@ namespace PELVABEX{
 		}
 
 		public void scrollToOffset(Vector2 newOffset) {
+			StopMovement();
 			content.anchoredPosition = new Vector2(-newOffset.x, newOffset.y);
 			lastOffset = offset;
 			onScrollContent.Invoke(lastOffset);
