@@ -486,6 +486,8 @@ namespace GameServer
             DungeonRoom room = null == t.player.dungeon ? null : t.player.dungeon.rooms.Find(r => r.roomId == t.roomId);
             if (null != room && winner == 1)
                 room.finished = true;
+            if (winner == 1)
+                t.player.battlesWon++;
             t.player.battleRoomId = t.roomId;
             t.player.battlePvpId = t.pvpId;
             tables.Remove(t.id);

@@ -173,6 +173,7 @@ public class BattleTests : GameTest, System.IDisposable
         touch(player.find("explorer11"));
         Assert.True(waitFor(() => null != player.find("Canvas/GameOverPanel/winNode") && player.find("Canvas/GameOverPanel/Button").GetComponent<Button>().interactable, 20), errors);
         Assert.Equal(2, player.find("Canvas/GameOverPanel/rewards/content").GetComponentsInChildren<MaterialsCell>().Length);
+        Assert.Equal(1, account.battlesWon);   // the battle achievements count it
         Assert.True(player.click("Canvas/GameOverPanel/Button"));
         Assert.True(waitFor(() => inScene<PveScene>()), errors);
         player.wait(1);
