@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine.dll): art, sound, particles and animation, kept as plain placeholders (no drawing, no sound).
+// Stand-in for the Unity engine (UnityEngine.dll): art, sound, particles and animation, kept as plain placeholders (no drawing, no sound;
+// an animator only times the end event of its clip).
 using System.Collections.Generic;
 using System.Text;
 
@@ -107,6 +108,19 @@ namespace UnityEngine
         public Vector3 intersection { get; set; }
     }
 
-    // Plays nothing.
-    public class Animator : Behaviour { }
+    // Plays no frames: its clip is a length and the name of the event at its end (both from the layout). Once enabled,
+    // after that length it sends the event to its game object's scripts, as an animation event does.
+    public class Animator : MonoBehaviour
+    {
+        public float length;
+        public string onFinished;
+
+        void OnEnable() => Invoke("finished", length);
+
+        void finished()
+        {
+            foreach (MonoBehaviour b in GetComponents<MonoBehaviour>())
+                if (b != this) Engine.send(b, onFinished);
+        }
+    }
 }
