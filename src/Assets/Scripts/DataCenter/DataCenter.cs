@@ -863,7 +863,7 @@ public class DataCenter  {
             case HttpRequestOrder.REQUEST.PVE_UNLOCK_CHAPTER:
             {
                 pve.requestNewDungeonOrUnlock = false;
-                sendEvent( Event.EVENT.HTTP_REQUEST_ERROR , HttpRequestOrder.ERROR.PVE_UNLOCK_CHAPTER , order.orderContext[ 0 ].toInt() );
+                sendEvent( Event.EVENT.HTTP_REQUEST_ERROR , HttpRequestOrder.ERROR.PVE_UNLOCK_CHAPTER , actor.getChapterInfoById( order.orderContext[ 0 ].toInt() ) );
                 break;
             }
             case HttpRequestOrder.REQUEST.PVE_LEAVE_DUNGEON :
