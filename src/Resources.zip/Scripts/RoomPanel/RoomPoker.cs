@@ -28,6 +28,7 @@ public class RoomPoker : MonoBehaviour {
 	public void locked () {
 		if (null != transform.FindChild ("tx_pve_fanka")) {
 			Destroy (transform.FindChild ("tx_pve_fanka").gameObject);
+			transform.FindChild ("tx_pve_fanka").SetParent (null);
 		}
 
 		initBackContents ("pve_card_back2", true);
