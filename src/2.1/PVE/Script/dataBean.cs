@@ -733,6 +733,7 @@ public class PVE : Thing
 		{
 			SelectionResult halfWay = new SelectionResult(info["result_id"].toInt(), info["result_subid"].toInt(),true);
 			halfWay.readRewards(info);
+			this.sendEvent(Event.EVENT.ACTOR_UPDATE_MONEY, Actor.MONEY.GAS, Actor.MONEY.COIN, Actor.MONEY.PELVABEX);
 
 			this.sendEvent(Event.EVENT.PVE_LEAVE_DUNGEON, fromTheDungeonExit, halfWay);
 		}else
