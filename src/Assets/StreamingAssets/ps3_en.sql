@@ -107,10 +107,10 @@ INSERT INTO Effect VALUES(2028,116);
 INSERT INTO Effect VALUES(2029,117);
 
 -- equipment (Equipment): effect2 = groupID of the explorers that may wear it, 0 = any
-CREATE TABLE Equipment(ID INTEGER PRIMARY KEY, name TEXT, icon TEXT, sellingRate INTEGER, effect2 INTEGER);
-INSERT INTO Equipment VALUES(200001,'Leather Boots','equip_200001',30,0);
-INSERT INTO Equipment VALUES(200002,'Raincoat','equip_200002',40,0);
-INSERT INTO Equipment VALUES(200003,'Compass','equip_200003',60,0);
+CREATE TABLE Equipment(ID INTEGER PRIMARY KEY, name TEXT, icon TEXT, description TEXT, sellingRate INTEGER, effect2 INTEGER);
+INSERT INTO Equipment VALUES(200001,'Leather Boots','equip_200001','Sturdy boots for long roads.',30,0);
+INSERT INTO Equipment VALUES(200002,'Raincoat','equip_200002','A raincoat that keeps out heavy rain.',40,0);
+INSERT INTO Equipment VALUES(200003,'Compass','equip_200003','Points the way even in the mist.',60,0);
 
 -- ingredients (Ingredient, SelectionInfo): type 0 = special resource (chapter resources), shown with wayOfGain
 CREATE TABLE Ingredient(ID INTEGER PRIMARY KEY, name TEXT, icon TEXT, description TEXT, sellingRate INTEGER, type INTEGER, wayOfGain TEXT);

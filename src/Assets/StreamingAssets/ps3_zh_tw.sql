@@ -107,10 +107,10 @@ INSERT INTO Effect VALUES(2028,116);
 INSERT INTO Effect VALUES(2029,117);
 
 -- equipment (Equipment): effect2 = groupID of the explorers that may wear it, 0 = any
-CREATE TABLE Equipment(ID INTEGER PRIMARY KEY, name TEXT, icon TEXT, sellingRate INTEGER, effect2 INTEGER);
-INSERT INTO Equipment VALUES(200001,'皮靴','equip_200001',30,0);
-INSERT INTO Equipment VALUES(200002,'雨衣','equip_200002',40,0);
-INSERT INTO Equipment VALUES(200003,'指南針','equip_200003',60,0);
+CREATE TABLE Equipment(ID INTEGER PRIMARY KEY, name TEXT, icon TEXT, description TEXT, sellingRate INTEGER, effect2 INTEGER);
+INSERT INTO Equipment VALUES(200001,'皮靴','equip_200001','結實的皮靴，走遠路也不怕。',30,0);
+INSERT INTO Equipment VALUES(200002,'雨衣','equip_200002','擋得住大雨的雨衣。',40,0);
+INSERT INTO Equipment VALUES(200003,'指南針','equip_200003','在迷霧中也能指明方向。',60,0);
 
 -- ingredients (Ingredient, SelectionInfo): type 0 = special resource (chapter resources), shown with wayOfGain
 CREATE TABLE Ingredient(ID INTEGER PRIMARY KEY, name TEXT, icon TEXT, description TEXT, sellingRate INTEGER, type INTEGER, wayOfGain TEXT);

@@ -31,6 +31,12 @@ public class Equipment : Goods {
       icon = result["icon"] as string;
       sellingRate = result["sellingRate"].toInt();
       effectParam2 = result["effect2"].toInt();
+      if (result.ContainsKey("description")) {
+        desc = result["description"] as string;
+      }
+      if (result.ContainsKey("name")) {
+        name = result["name"] as string;
+      }
     }
     );
   }
