@@ -388,10 +388,10 @@ namespace GameServer
             int classId, count;
             int.TryParse(value(query, "classid"), out classId);
             int.TryParse(value(query, "count"), out count);
-            if (null == dungeonOf(player, query) || count <= 0 || knapsackCount(player, classId) < count)
+            if (null == dungeonOf(player, query) || count <= 0 || knapsackGoods(player, classId) < count)
                 return reply(403, new { error = "can not sell" });
-            knapsackAdd(player, classId, -count);
-            int coin = sellingPrice(classId) * count;
+            knapsackGoodsAdd(player, classId, -count);
+            int coin = goodsPrice(classId) * count;
             player.coin += coin;
             return reply(200, new { COIN = coin });
         }
