@@ -229,6 +229,7 @@ public class ShopView : MonoBehaviour, ScrollGridDelegate {
 		foreach(var item in removes) {
 			var existing = findGoodsInKnapsackByClassId(item.classId);
 			if(null != existing) {
+				existing.updateData(item);
 				goodsInKnapsack.Remove(existing);
 			}
 		}
