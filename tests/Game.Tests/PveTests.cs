@@ -37,7 +37,7 @@ public class PveTests : GameTest
     GameObject cell(string content, int classId)
     {
         foreach (Transform c in player.find(content).transform)
-            if (classId == c.GetComponent<MaterialsCell>().item.classId)
+            if (c.gameObject.activeSelf && classId == c.GetComponent<MaterialsCell>().item.classId)
                 return c.gameObject;
         return null;
     }
@@ -263,6 +263,12 @@ public class PveTests : GameTest
         Assert.True(player.click(shop + "infoPanel/Button"));
         Assert.True(player.waitUntil(() => !account.knapsack.ContainsKey(100006)), errors);
         Assert.Equal(500, account.coin);
+        Assert.True(player.waitUntil(() => null == cell(shop + "knapsack/content", 100006)), errors);
+        touch(cell(shop + "knapsack/content", 200001));
+        Assert.Equal("皮靴", text(shop + "infoPanel/name"));
+        Assert.True(player.click(shop + "infoPanel/Button"));
+        Assert.True(player.waitUntil(() => null == cell(shop + "knapsack/content", 200001) && 530 == account.coin), errors);
+        Assert.False(player.find(shop + "infoPanel/Button").GetComponent<Button>().interactable);
 
         touch(cell(shop + "shop/content", 100001));
         touch(cell(shop + "shop/content", 100006));
@@ -335,8 +341,10 @@ public class PveTests : GameTest
         Assert.True(player.waitUntil(() => null != player.find(exit + "reset")), errors);
         Assert.Equal("你中途离开了迷宫，带走了一部分收获。", text(exit + "description"));
         Assert.Equal(550, actor.money(Actor.MONEY.COIN));
+        Assert.True(player.waitUntil(() => "550" == text("Canvas/topBar/Coin/Text")), errors);
         Assert.True(player.click(exit + "reset"));
         Assert.True(player.waitUntil(() => null == player.find("Canvas/roomView/exitTheDungeon") && null != account.dungeon), errors);
+        Assert.True(player.waitUntil(() => null != player.find("Canvas/roomView/scrollView/content/0,2/tx_pve_fanka")), errors);
 
         account.dungeon.rooms.Find(r => r.exit).finished = true;
         pve.requestLeaveDungeon(true);
@@ -344,7 +352,7 @@ public class PveTests : GameTest
         Assert.True(player.waitUntil(() => inScene<NewMainSceneController>()), errors);
     }
 
-    // the error paths: a refused new dungeon leaves later requests possible; a refused leave gives the alert back;
+    // the error paths: a refused new dungeon leaves later requests possible; a refused unlock gives its chapter back; a refused leave gives the alert back;
     // a result for a room not in the dungeon closes the card
     [Fact]
     public void refusedRequestsLeaveTheDungeonUsable()
@@ -354,6 +362,11 @@ public class PveTests : GameTest
         pve.newDungeon();
         Assert.True(player.waitUntil(() => tip("Canvas", "稍后重试!")), errors);
         Assert.False(pve.requestNewDungeonOrUnlock);
+        ChapterInfo refused = null;
+        Director.Instance.Dispatcher.addEventListener(e => refused = e.userInfo[e.userInfo.Count - 1] as ChapterInfo, Event.EVENT.HTTP_REQUEST_ERROR);
+        actor.getChapterInfoById(2).unLockNeededResources.ForEach(g => g.total = 1);
+        Assert.True(pve.UnlockNextChapter(2));
+        Assert.True(player.waitUntil(() => null != refused && 2 == refused.chapterId), errors);
         Assert.True(player.click(town(1) + "/townIcon"));
         Assert.True(player.waitUntil(() => inScene<PveScene>() && null != player.find("StoryView")), errors);
         Assert.True(player.touch("Canvas/StoryView/bar"));
