@@ -252,6 +252,17 @@ public class ReadSteamHandler
                     readTreasureBoxInfo(result, (SERVER_CODE)code);
                     break;
                 }
+            //开宝箱爆牌
+            case SERVER_CODE.S_TREASURE_BOX_BUST:
+                {
+                    ArrayList data = readTreasureBoxInfo(result, (SERVER_CODE)code);
+                    Event e = new Event(Event.EVENT.EFFECT);
+                    EffectContext context = new EffectContext(Effect.TYPE.BUST, (int)data[0]);
+                    context.userInfo.AddRange(data.GetRange(1, data.Count - 1));
+                    e.userInfo.Add(context);
+                    Director.Instance.Dispatcher.sendEvent(e);
+                    break;
+                }
             //广播玩家开箱子
             case SERVER_CODE.S_OWNER_TREASURE_BOX_OPEN:
             case SERVER_CODE.S_OTHER_TREASURE_BOX_OPEN:

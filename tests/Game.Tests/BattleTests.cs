@@ -221,6 +221,22 @@ public class BattleTests : GameTest, System.IDisposable
     }
 
     [Fact]
+    public void aNailAndABustFromTheServerShowOnTheBoard()
+    {
+        startPVP();
+        ReadSteamHandler.handleReceiveDataFromServer(message(23217, 1, 2, 1));   // the player nails the box of explorer 21
+        Assert.True(waitFor(() => null != player.find("Canvas/nailNode"), 2), errors);
+        ByteArray bust = message(22005, 2, 2);   // the opponent's box at explorer 22 bursts: poker, ms, bust point, score
+        bust.writeString("5 ");
+        foreach (int f in new[] { 5000, 22, 3 })
+            bust.writeInt(f);
+        ReadSteamHandler.handleReceiveDataFromServer(bust);
+        Assert.True(waitFor(() => null != player.find("Canvas/InBattlePanel2") && text("Canvas/Score/enemy/Text") == "3"), errors);
+        Assert.Equal("爆掉", text("Canvas/InBattlePanel2/Text"));
+        Assert.True(EngineHost.errors.Count == 0, errors);
+    }
+
+    [Fact]
     public void handsKeepEachHiddenCardAndAFullDeckTakesNoMore()
     {
         startPVP();
@@ -237,6 +253,11 @@ public class BattleTests : GameTest, System.IDisposable
         deck.addItem(new Item(new Card(-1, 109)));
         player.wait(0.5f);
         Assert.Equal(5, hand("DeckOwner").Count);
+        deck.remove(battle.getPlayerBySeatID(actor.seatID).cards.Find(c => c.isFreeCard), false);
+        deck.addItem(new Item(new Card(-1, 109)));   // the free slot is empty, the others full: no place for it
+        deck.heist(new Item(new Card(-1, 109)));
+        player.wait(0.5f);
+        Assert.Equal(4, hand("DeckOwner").Count);
         Assert.NotEqual(Tools.createUniqueIdByTime(), Tools.createUniqueIdByTime());   // boxes made at once differ
         Assert.True(EngineHost.errors.Count == 0, errors);
     }

@@ -43,6 +43,7 @@ public class StatusBar : MonoBehaviour {
 
 	public void removeStatus(Status item) {
 		if (dict.ContainsKey (item.type)) {
+			gameObject.GetComponent<RectTransform> ().sizeDelta -= new Vector2 (dict [item.type].GetComponent<StatusIcon> ().viewSize.x, 0);
 			Destroy (dict [item.type]);
 			dict.Remove (item.type);
 		}

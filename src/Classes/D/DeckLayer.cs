@@ -268,6 +268,9 @@ public class DeckLayer : MonoBehaviour, ITouch
 			return;
 		}
 		Item targetSlot = findTheEmptyItem ();
+		if (null == targetSlot) {
+			return;
+		}
 		targetSlot.cardItem = item.cardItem;
 		targetSlot.node = item.node;
 		targetSlot.cardItem.isFreeCard = false;
@@ -382,6 +385,9 @@ public class DeckLayer : MonoBehaviour, ITouch
 			nextEmptyItem = cardList [0];
 		} else {
 			nextEmptyItem = findTheEmptyItem ();
+		}
+		if (null == nextEmptyItem) {
+			return;
 		}
 		nextEmptyItem.cardItem = item.cardItem;
 		nextEmptyItem.node = item.node;

@@ -106,7 +106,7 @@ public class BattleSceneController : SceneController {
         waitedTimeForResponse = -1f;
         heartTicker = new PELVABEX.Timer("socketHeartTicker", 3f, true, delegate () {
             if (waitedTimeForResponse >= 0f) {
-                waitedTimeForResponse += 5f;
+                waitedTimeForResponse += 3f;
                 if (waitedTimeForResponse >= timeOut) {
                     stopHeartBeat(true);
                 }
@@ -236,7 +236,7 @@ public class BattleSceneController : SceneController {
 			foreach (Card _card in _cards) {
 				GameObject _box = Extension.random<GameObject>(_boxes);
 				if(_p3.addCard(_card)) {
-					_deck2.addCard(_card, _box.transform.position);
+					_deck2.addCard(_card, _box == null ? Vector3.zero : _box.transform.position);
 				}
 			}
 			_boxes.Clear ();

@@ -448,10 +448,13 @@ public class TreasureBox : MonoBehaviour
 		}
 		else if (preffix == "tx_chaoshi")
 		{
+			gameObject.removeChildByName("staticStatus");
+			gameObject.removeChildByName("tx_chaoshi");
 			humidity();
 		}
 		else
 		{
+			gameObject.removeChildByName("tx_chaoshi");
 			Sprite sprite = Tools.loadSprite(path() + preffix, staticStatuName + ".png");
 			if (null == sprite)
 			{

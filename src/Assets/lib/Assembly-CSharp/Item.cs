@@ -210,6 +210,7 @@ public class Item {
 			return;
 		}
 		destructTimer = new Timer (cardItem.iD.ToString() + "Destruct-Timer", timeInterval, false, delegate {
+			destructTimer = null;
 			if (null != callback) {
 				callback();
 			}

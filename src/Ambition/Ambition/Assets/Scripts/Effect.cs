@@ -339,7 +339,7 @@ public class Effect :IVisitor{
 		Vector3 a = new Vector3(30, 30, 0) / scaler;
 		switch (dir) {
 		case DIRECTION.LEFT_TOP:
-			position = position - ((viewSize * 0.5f).toVector3() - a);
+			position = position + new Vector3(a.x - viewSize.x * 0.5f, viewSize.y * 0.5f - a.y, 0);
 			
 			break;
 		case DIRECTION.RIGHT_TOP:
@@ -370,7 +370,7 @@ public class Effect :IVisitor{
 			if (null != possessBox) {
 				possessBox.GetComponent<TreasureBox>().destory();
 			} else {
-				Debug.Log(string.Format("not found the targetBox's sprite (boxid,role)", treasureBoxInfo.boxId, role.position));
+				Debug.Log(string.Format("not found the targetBox's sprite (boxid:{0},role:{1})", treasureBoxInfo.boxId, role.position));
 			}
 		}
 	}

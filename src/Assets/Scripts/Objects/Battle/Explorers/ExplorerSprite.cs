@@ -121,6 +121,10 @@ public class ExplorerSprite : MonoBehaviour
             }
             return;
         }
+        if (null != gameObject.transform.FindChild("xy_bowen"))
+        {
+            return;
+        }
         SpriteAnimation anima = SpriteAnimation.create("xy_bowen", "Animations/Rain/", 1 / 24.0f);
         anima.setParent(gameObject.transform);
         anima.localPosition = Vector3.zero;

@@ -24,6 +24,7 @@ public class NailEffect : KeyEffect
         Explorer role = targetPlayer.getExplorerByPosition(position);
 
         GameObject node = new GameObject("nailNode");
+        node.transform.SetParent(controller.canvas.transform);
         RawImage clip = node.AddComponent<RawImage>();
         clip.texture = Resources.Load("Animations/Nail/dz_dz", typeof(Texture2D)) as Texture2D;
         node.transform.position = offsetOfTreasureBox(role, Effect.DIRECTION.RIGHT_TOP);
@@ -42,12 +43,14 @@ public class NailEffect : KeyEffect
                     nailEffect.finishedToRemoved = true;
                     nailEffect.play();
                 }
+                GameObject.Destroy(node);
             });
             node.runAction(new Sequence(move, callback));
         }
         else
         {
             controller.explorerSprite(role).GetComponent<ExplorerSprite>().stopWaterfilmEffect();
+            GameObject.Destroy(node);
         }
     }
 }
