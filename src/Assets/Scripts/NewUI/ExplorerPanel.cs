@@ -50,6 +50,10 @@ public class ExplorerPanel: ScrollGridCell
 			return;
 		} 
 
+		foreach (Transform child in this.transform) {
+			child.gameObject.SetActive (true);
+		}
+
 		Material grayMaterial = role.didGet?null:Resources.Load ("UI/Shader/GreyShader", typeof(Material)) as Material;
 
 		this.transform.GetComponent<Image> ().material = grayMaterial;
@@ -125,6 +129,9 @@ public class ExplorerPanel: ScrollGridCell
 		this.transform.FindChild ("powerValue").gameObject.SetActive (false);
 		Transform sizeRoot = this.transform.FindChild ("teamSizeIcons");
 		sizeRoot.gameObject.SetActive (false);
+		this.transform.FindChild ("cardsPanel").gameObject.SetActive (false);
+		this.transform.FindChild ("explorer").gameObject.SetActive (false);
+		this.transform.FindChild ("Button").gameObject.SetActive (false);
 	}
 
 	public void shake()

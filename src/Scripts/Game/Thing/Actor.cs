@@ -191,7 +191,7 @@ public class Actor : Thing {
 	public void checkComingSoon() {
 		if (unlockChapter == maxChapters) {
 		
-			if (chapterInfos[chapterInfos.Count - 1].comingSoon) {
+			if (chapterInfos.Count > 0 && chapterInfos[chapterInfos.Count - 1].comingSoon) {
 				return;
 			}
 		

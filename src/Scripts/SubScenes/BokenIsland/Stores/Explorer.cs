@@ -32,7 +32,7 @@ public class Explorer : Goods {
   public bool didGet;                   //是否获得过
   public int tavernid;
   public bool isSold;                   //是否被出售
-  private List<TreasureBoxInfo> boxInQuue;    //由同一商人探索的探索队列
+  private List<TreasureBoxInfo> boxInQuue = new List<TreasureBoxInfo>();    //由同一商人探索的探索队列
   public List<Card> cards       = new List<Card>();   //锁定的卡牌 fix_cards
   public bool isBlinded = false;                      //在场景中目前是否被投影卡片致盲了
   public int degreeOfSnowBuried = 0;
