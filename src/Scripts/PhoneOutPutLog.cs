@@ -26,6 +26,11 @@ public class PhoneOutPutLog : MonoBehaviour
         writeTexts.Add(stackTrace);
     }
 
+    void OnDestroy()
+    {
+        Application.logMessageReceived -= handleLog;
+    }
+
     void Update()
     {
         if (writeTexts.Count > 0)

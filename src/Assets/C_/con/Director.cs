@@ -24,6 +24,7 @@ public class Director {
 
     //scene manage
     private AsyncOperation asynLoadingScene = null;
+    private float asynLoadedProgress = 0;
     private string loadingScene = null;
     private Type scriptCompnent = null;
     private App appInstance = null;
@@ -217,6 +218,7 @@ public class Director {
         activeController = null;
         loadingScene = sceneName;
         asynLoadingScene = SceneManager.LoadSceneAsync(loadingScene);
+        asynLoadedProgress = 0;
         asynLoadingScene.allowSceneActivation = !delayActive;
         this.scriptCompnent = (null == scriptCompnent) ? typeof(SceneController) : scriptCompnent;
     }
@@ -318,7 +320,8 @@ public class Director {
             }
             else if (loadingScene == "NewMainScene")
             {
-                loginProgress += 60 * asynLoadingScene.progress;
+                loginProgress += 60 * (asynLoadingScene.progress - asynLoadedProgress);
+                asynLoadedProgress = asynLoadingScene.progress;
                 loginProgress = Mathf.Min(100, loginProgress);
             }
         }

@@ -25,8 +25,14 @@ public class SqliteAccess
             string temp = path + ".tmp";
             File.Delete(temp);
             SqliteAccess building = new SqliteAccess(temp);
-            building.run(File.ReadAllText(script));
-            building.close();
+            try
+            {
+                building.run(File.ReadAllText(script));
+            }
+            finally
+            {
+                building.close();
+            }
             File.Move(temp, path, true);
         }
         return new SqliteAccess(path);

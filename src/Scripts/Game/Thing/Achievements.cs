@@ -225,6 +225,11 @@ public sealed class AchievementInfo {
 			changed = true;
 		}
 		
+		if (milestone != newInfo.milestone) {
+			milestone = newInfo.milestone;
+			changed = true;
+		}
+		
 		if (isFinish != newInfo.isFinish) {
 			isFinish = newInfo.isFinish;
 			changed = true;

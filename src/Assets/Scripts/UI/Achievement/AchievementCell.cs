@@ -107,12 +107,14 @@ public class AchievementCell : ScrollGridCell
             {
                 int valuePerOne, count;
                 calculateTotalIcons(info.rewards[i], out count, out valuePerOne);
+                int rest = info.rewards[i] - count * valuePerOne;
 
                 IconsEffect effect = bar.gameObject.AddComponent<IconsEffect>();
                 int indexCopy = i;
                 effect.burstInit(count, Goods.iconByType(types[i]), rewards1.transform.position, bar.offsetAtIndex(i), delegate()
                     {
-                        bar.updateResourceAtIndex(indexCopy, valuePerOne);
+                        bar.updateResourceAtIndex(indexCopy, valuePerOne + rest);
+                        rest = 0;
                     });
                 rewards1.SetActive(false);
             }
@@ -120,12 +122,14 @@ public class AchievementCell : ScrollGridCell
             {
                 int valuePerOne, count;
                 calculateTotalIcons(info.rewards[i], out count, out valuePerOne);
+                int rest = info.rewards[i] - count * valuePerOne;
                 
                 IconsEffect effect = bar.gameObject.AddComponent<IconsEffect>();
                 int indexCopy = i;
                 effect.burstInit(count, Goods.iconByType(types[i]), rewards2.transform.position, bar.offsetAtIndex(i), delegate()
                     {
-                        bar.updateResourceAtIndex(indexCopy, valuePerOne);
+                        bar.updateResourceAtIndex(indexCopy, valuePerOne + rest);
+                        rest = 0;
                     });
                 rewards2.SetActive(false);
             }
