@@ -50,8 +50,8 @@ public class ExplorerPanel: ScrollGridCell
 			return;
 		} 
 
-		foreach (Transform child in this.transform) {
-			child.gameObject.SetActive (true);
+		foreach (string child in new string[] { "title", "timeValue", "powerValue", "teamSizeIcons", "cardsPanel", "explorer", "Button" }) {
+			this.transform.FindChild (child).gameObject.SetActive (true);
 		}
 
 		Material grayMaterial = role.didGet?null:Resources.Load ("UI/Shader/GreyShader", typeof(Material)) as Material;
