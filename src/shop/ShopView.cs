@@ -85,7 +85,7 @@ public class ShopView : MonoBehaviour, ScrollGridDelegate {
 		if(null == selectedGoods) {
 			return false;
 		}
-		return item.classId == selectedGoods.classId;
+		return item.classId == selectedGoods.classId && item.knapsackId == selectedGoods.knapsackId;
 	}
 	
 	private void updateInfoPanel(Goods item) {

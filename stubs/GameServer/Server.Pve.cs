@@ -1,5 +1,5 @@
 // Stand-in for the game's server: the towns (chapters), their dungeons and the knapsack.
-// A plain dungeon a chapter: 3 x 3 rooms, the chapter's events (table Event) given to the rooms in turn from the entrance,
+// A plain dungeon a chapter: 3 x 3 rooms (a test may set dungeonSize), the chapter's events (table Event) given to the rooms in turn from the entrance,
 // the exit holding an inevitable event (else a normal one); exploring a room costs 1 gas and 10 sanity.
 using System;
 using System.Collections.Generic;
@@ -22,6 +22,7 @@ namespace GameServer
         const string POKER_SUITS = "DCSH";
 
         readonly Random dungeonRandom = new Random();
+        public int dungeonSize { get; set; } = DUNGEON_SIZE;
 
         // Towns.unlockResources or Towns.resources of a chapter
         static List<int> townGoods(int chapter, string column)
@@ -58,14 +59,14 @@ namespace GameServer
 
         Dungeon newDungeon(int chapter)
         {
-            Dungeon dungeon = new Dungeon { chapter = chapter, size = DUNGEON_SIZE };
+            Dungeon dungeon = new Dungeon { chapter = chapter, size = dungeonSize };
             foreach (int[] r in dungeonResources)
                 dungeon.resources.Add(new[] { r[0], r[1] });
-            int end = (DUNGEON_SIZE - 1) * 2;
-            for (int gy = 0; gy < DUNGEON_SIZE; gy++)
-                for (int gx = 0; gx < DUNGEON_SIZE; gx++)
+            int end = (dungeon.size - 1) * 2;
+            for (int gy = 0; gy < dungeon.size; gy++)
+                for (int gx = 0; gx < dungeon.size; gx++)
                 {
-                    DungeonRoom room = new DungeonRoom { x = gx * 2, y = gy * 2, roomId = gy * DUNGEON_SIZE + gx + 1 };
+                    DungeonRoom room = new DungeonRoom { x = gx * 2, y = gy * 2, roomId = gy * dungeon.size + gx + 1 };
                     room.poker = "" + POKER_NUMBERS[dungeonRandom.Next(POKER_NUMBERS.Length)] + POKER_SUITS[dungeonRandom.Next(POKER_SUITS.Length)];
                     room.explored = room.finished = room.x == 0 && room.y == end;
                     room.exit = room.x == end && room.y == 0;

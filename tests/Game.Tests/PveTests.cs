@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using GameServer;
 using UnityEngine;
@@ -219,7 +220,9 @@ public class PveTests : GameTest
     public void anAffordableChoiceBringsItsRewardsAndLightsTheRoomsBeyond()
     {
         enterDungeon();
+        Vector2 sceneSize = player.find("Canvas").GetComponent<RectTransform>().sizeDelta;
         helpTheCaravan();
+        Assert.Equal(sceneSize, player.find("Canvas").GetComponent<RectTransform>().sizeDelta);
         Assert.Equal("x2", text("Canvas/pveResourceBar/value-1/Text"));
         Assert.Equal(520, account.coin);
         Assert.Equal(1, account.knapsack[100006]);
@@ -258,6 +261,7 @@ public class PveTests : GameTest
         Assert.True(player.waitUntil(() => "x5" == text("Canvas/pveResourceBar/value-1/Text")), errors);
         Assert.Equal(490, account.coin);
 
+        touch(cell(shop + "shop/content", 100006));
         touch(cell(shop + "knapsack/content", 100006));
         Assert.Equal("出售", text(shop + "infoPanel/Button/Text"));
         Assert.True(player.click(shop + "infoPanel/Button"));
@@ -275,6 +279,12 @@ public class PveTests : GameTest
         actor.updateMoney(Actor.MONEY.COIN, 50);
         Assert.True(player.click(shop + "infoPanel/Button"));
         Assert.True(tip(shop, "钱不够！"));
+
+        // bought back into a cell greyed by the sale: no longer grey
+        actor.updateMoney(Actor.MONEY.COIN, 530);
+        Assert.True(player.click(shop + "infoPanel/Button"));
+        Assert.True(player.waitUntil(() => null != cell(shop + "knapsack/content", 100006)), errors);
+        Assert.Equal(Color.white, cell(shop + "knapsack/content", 100006).transform.Find("icon").GetComponent<Image>().color);
     }
 
     [Fact]
@@ -350,6 +360,20 @@ public class PveTests : GameTest
         pve.requestLeaveDungeon(true);
         Assert.True(player.waitUntil(() => player.click(exit + "exit")), errors);
         Assert.True(player.waitUntil(() => inScene<NewMainSceneController>()), errors);
+    }
+
+    // a new dungeon of a smaller size lays its rooms anew, none of the old size left
+    [Fact]
+    public void aSmallerNewDungeonLeavesNoRoomOfTheOldOne()
+    {
+        enterDungeon();
+        server.dungeonSize = 2;
+        pve.newDungeon();
+        Assert.True(player.waitUntil(() => 4 == pve.rooms.Count && null == player.find("4,0")), errors);
+        RoomPoker[] pokers = player.find("Canvas/roomView/scrollView/content").GetComponentsInChildren<RoomPoker>();
+        Assert.Equal(new[] { "0,0", "0,2", "2,0", "2,2" }, pokers.Select(p => p.name).OrderBy(n => n));
+        Assert.All(pokers, p => Assert.Equal(p.name, p.item.name));
+        openRoom("0,0");
     }
 
     // the error paths: a refused new dungeon leaves later requests possible; a refused unlock gives its chapter back; a refused leave gives the alert back;

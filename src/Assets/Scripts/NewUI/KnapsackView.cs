@@ -87,6 +87,7 @@ public class KnapsackView : MonoBehaviour,ScrollGridDelegate
 			return;
 		}
 
+		this.showedGoodsId = info.classId;
 		this.CancelInvoke ("hideGoodsInfoPanel");
 		this.infoPanel.gameObject.SetActive (true);
 		this.infoPanel.FindChild ("name").GetComponent<Text> ().text = info.name;

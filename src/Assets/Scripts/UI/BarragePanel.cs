@@ -116,6 +116,7 @@ public class BarragePanel : MonoBehaviour {
 			//4, 完成后将自己移除
 			CallFunc func = new CallFunc(()=>{
 				//移除
+				Destroy(tipTextNode.font);
 				Destroy(tipNode);
 			});
 			//5, action 运行
@@ -138,10 +139,11 @@ public class BarragePanel : MonoBehaviour {
 			min *= Mathf.Pow (10f, n);
 		}
 		arr = max.ToString ().Split ("." .ToCharArray ());
-		if(arr.Length > 1){
-			n = Mathf.Min (arr[1].Length, n);
-			max *= Mathf.Pow (10f, arr[1].Length);
+		if(arr.Length > 1 && arr[1].Length > n){
+			min *= Mathf.Pow (10f, arr[1].Length - n);
+			n = arr[1].Length;
 		}
+		max *= Mathf.Pow (10f, n);
 		float value = Tools.random ((int)min, (int)max) / Mathf.Pow (10f, n);
 		return value;
 	}

@@ -849,7 +849,7 @@ public class PveScene: SceneController{
 				sprite.role = role;
 				sprite.playAnimation ("daiji",true);
 				sprite.localPosition = new Vector3(0,-74);
-				gameObject.GetComponent<RectTransform> ().sizeDelta = sprite.viewSize;
+				sprite.gameObject.GetComponent<RectTransform> ().sizeDelta = sprite.viewSize;
 				sprite.gameObject.GetComponent<RectTransform> ().pivot = new Vector2(0.5f,0);
 
 
@@ -976,7 +976,7 @@ public class PveScene: SceneController{
 			CallFunc call = new CallFunc (delegate() {
 				detailPoker.GetComponent<RoomPoker>().animateShowDetailInfoPanel();
 			});
-			detailPoker.runAction (new EaseExponentialOut (new Spawn (move, rotate, scale,call)));
+			detailPoker.runAction (new Sequence (new EaseExponentialOut (new Spawn (move, rotate, scale)), call));
 		}
 	}
 

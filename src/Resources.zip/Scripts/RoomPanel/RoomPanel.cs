@@ -184,19 +184,21 @@ public class RoomPanel : MonoBehaviour, ITouch {
 		pathNode.SetActive (true);
 	}
 
+	// a poker's key and place follow the size: at another size every poker is laid anew
 	private void removeRedundantRoomPokers (int newSize) {
-		if (size <= newSize) {
+		if (size == newSize) {
 			return;
 		}
 
-		for (int j = newSize; j < size; j++) {
-			for (int i = newSize; i < size; i++) {
-				RoomPoker poker = roomPokerAt (i, j);
+		for (int j = 0; j < size; j++) {
+			for (int i = 0; i < size; i++) {
+				RoomPoker poker = roomPokerAt (i * 2, j * 2);
 				if (null != poker) {
 					DestroyImmediate(poker.gameObject);
 				}
 			}
 		}
+		pokers.Clear ();
 	}
 
 	private void updateConttentSize (int newSize) {

@@ -147,6 +147,10 @@ public class MaterialsCell : ScrollGridCell
         {
             img.color = Color.gray;
         }
+        else if (grayIfZero)
+        {
+            img.color = Color.white;
+        }
     }
 
     public override bool isEmpty ()

@@ -59,7 +59,7 @@ public class TownPanel : MonoBehaviour {
 	}
 	
 	public void playTownMovie() {
-		if(info == null || info.isLock) {
+		if(info == null || info.isLock || null == scrMedia) {
 			return;
 		}
 		if (null != scrMedia) {

@@ -235,6 +235,7 @@ public class PVEView : MonoBehaviour
 		}
 		else {
 			chapters.Insert(unlockChapter.chapterId - 1, unlockChapter);
+			pageView.insertPageContent(createChpater(unlockChapter, pageView.viewPointSize), unlockChapter.chapterId - 1);
 		}
 
 		int currentPage = unlockChapter.chapterId - 1;
