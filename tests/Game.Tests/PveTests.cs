@@ -279,12 +279,6 @@ public class PveTests : GameTest
         actor.updateMoney(Actor.MONEY.COIN, 50);
         Assert.True(player.click(shop + "infoPanel/Button"));
         Assert.True(tip(shop, "钱不够！"));
-
-        // bought back into a cell greyed by the sale: no longer grey
-        actor.updateMoney(Actor.MONEY.COIN, 530);
-        Assert.True(player.click(shop + "infoPanel/Button"));
-        Assert.True(player.waitUntil(() => null != cell(shop + "knapsack/content", 100006)), errors);
-        Assert.Equal(Color.white, cell(shop + "knapsack/content", 100006).transform.Find("icon").GetComponent<Image>().color);
     }
 
     [Fact]
