@@ -209,7 +209,7 @@ public class ShopView : MonoBehaviour, ScrollGridDelegate {
 		if(buySuccess) {
 			for(var i = 0; i < goodsInKnapsack.Count; i++) {
 				if(goodsInKnapsack[i].classId == item.classId) {
-					goodsInKnapsack[i].total = Mathf.Max(0, goodsInKnapsack[i].total - item.total);
+					goodsInKnapsack[i].total = knapsack.totalOfGoods(item.classId);
 					knapsackView.reloadCellAtIndex(i);
 					break;
 				}

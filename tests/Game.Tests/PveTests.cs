@@ -281,6 +281,25 @@ public class PveTests : GameTest
         Assert.True(tip(shop, "钱不够！"));
     }
 
+    // a part of a stack sold: its cell keeps the rest
+    [Fact]
+    public void sellingPartOfAStackLeavesTheRestInItsCell()
+    {
+        enterDungeon();
+        helpTheCaravan();
+        account.knapsack[100006] = 3;
+        account.footprints["KNAPSACK"] = "three";
+        openRoom("0,0");
+        Assert.True(player.click(selection("交易")));
+        string content = "Canvas/roomView/ShopView/knapsack/content";
+        Assert.True(player.waitUntil(() => null != cell(content, 100006) && "3" == cell(content, 100006).GetComponentInChildren<Text>().text), errors);
+        touch(cell(content, 100006));
+        Assert.True(player.click("Canvas/roomView/ShopView/infoPanel/Button"));
+        Assert.True(player.waitUntil(() => 2 == account.knapsack[100006]), errors);
+        player.wait(0.2f);
+        Assert.Equal("2", cell(content, 100006).GetComponentInChildren<Text>().text);
+    }
+
     [Fact]
     public void theKnapsackShowsAGoodsNameAndDescriptionOnTheTownPageAndInTheDungeon()
     {
