@@ -120,6 +120,45 @@ public class OldMainSceneTests : GameTest
         Assert.True(0 == EngineHost.errors.Count, errors);
     }
 
+    // a worn item dragged a little aside and let go comes back whole; another item worn in its place leaves one icon
+    [Fact]
+    public void theEquipmentSlotKeepsOneWholeIcon()
+    {
+        login();
+        account.equipments[200002] = 1;
+        open("FunctionBtn");
+        Assert.True(player.waitUntil(() => null != player.find(GRID + "cell0/icon")), errors);
+        Assert.True(player.drag(GRID + "cell0", "Canvas/TeamLayer"));
+        Assert.True(player.waitUntil(() => account.team.Contains(1001)), errors);
+        player.click("Canvas/TabBar/tab2");
+        Assert.True(player.waitUntil(() => null != player.find(GRID + "cell1/icon")), errors);
+        string slot = "Canvas/TeamLayer/equipmentPanel/slot1";
+        Assert.True(player.drag(GRID + "cell0", slot));
+        Assert.True(player.waitUntil(() => account.worn.ContainsKey(1001) && null == player.find(GRID + "cell1/icon")), errors);
+
+        Assert.True(player.drag(slot, player.screenPosition(player.find(slot)) + new Vector2(70, -5)));
+        Assert.Equal(1f, player.find(slot).GetComponent<EquipmentSlot>().alpha);
+
+        int first = account.worn[1001];
+        Assert.True(player.drag(GRID + "cell0", slot));
+        Assert.True(player.waitUntil(() => first != account.worn[1001]), errors);
+        Assert.Single(player.find(slot).GetComponentsInChildren<RawImage>(true));
+    }
+
+    // the server refuses a new member (the account no longer has the explorer): its figure leaves the team editor
+    [Fact]
+    public void anExplorerTheServerRefusesLeavesTheTeamEditor()
+    {
+        login();
+        open("FunctionBtn");
+        Assert.True(player.waitUntil(() => null != player.find(GRID + "cell0/icon")), errors);
+        account.employees.Remove(1001);
+        Assert.True(player.drag(GRID + "cell0", "Canvas/TeamLayer"));
+        Assert.NotNull(player.find("Canvas/TeamLayer/explorerPanel/1001role"));
+        Assert.True(player.waitUntil(() => null == player.find("Canvas/TeamLayer/explorerPanel/1001role")), errors);
+        Assert.Empty(actor.team.teamMembers);
+    }
+
     void back(string button)
     {
         player.wait(0.1f);

@@ -19,6 +19,9 @@ public class EquipmentSlot : MonoBehaviour
 		if (null == newItem)
 			return;
 
+		if (null != swapItem && null != transform.FindChild("icon")) {
+			UnityEngine.Object.DestroyImmediate (transform.FindChild("icon").gameObject);
+		}
 		if (null == swapItem) {
 			addIconChild(newItem.iconName(),"icon");
 		} else if(swapItem == newItem){
@@ -110,5 +113,6 @@ public class EquipmentSlot : MonoBehaviour
 		}
 		isDragOut = false;
 		gameObject.transform.FindChild ("icon").localPosition = Vector3.zero;
+		gameObject.transform.FindChild ("icon").gameObject.setAlpha (1.0f);
 	}
 }

@@ -104,7 +104,9 @@ public class KnapsackScene : SceneController
 			};
 			break;
 		case Event.EVENT.HTTP_REQUEST_ERROR:
-
+			HttpRequestOrder.ERROR errorCode = (HttpRequestOrder.ERROR)e.userInfo[0];
+			e.userInfo.RemoveAt(0);
+			handleHttpError(errorCode, e.userInfo);
 			break;
 		case Event.EVENT.KNAPSACK_UPDATE:
 		case Event.EVENT.TEAM_KNAPSACK_UPDATE:
