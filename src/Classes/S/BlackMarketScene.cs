@@ -34,7 +34,7 @@ public class BlackMarketScene : WarehouseScene
 		pageGridView.resetCellType (knapsackCell.TYPE.BLACKMARKET);
 		pageGridView.reset (2, 5, new Vector2 (4, 30), new Vector2 (0, 0));
 
-		pageGridView.pages = blackmarket ().totalItems / COUNT_PER_PAGE + 1;
+		pageGridView.pages = Mathf.Max (1, (blackmarket ().totalItems + COUNT_PER_PAGE - 1) / COUNT_PER_PAGE);
 	}
 	
 	
@@ -63,7 +63,7 @@ public class BlackMarketScene : WarehouseScene
 			updateMoney (Actor.MONEY.NONE);	
 			break;
 		case Event.EVENT.BLACKMARKET_UPDATE:
-			pageGridView.pages = blackmarket ().totalItems / COUNT_PER_PAGE + 1;
+			pageGridView.pages = Mathf.Max (1, (blackmarket ().totalItems + COUNT_PER_PAGE - 1) / COUNT_PER_PAGE);
 			List<Goods> MovedToKnapsack = e.userInfo [0] as List<Goods>;
 			foreach (Goods goods in MovedToKnapsack) {
 				pageGridView.removeThing (goods);

@@ -153,7 +153,7 @@ public class PageWareHouse : Thing
 		items = new List<Goods>();
 	}
 
-	protected PageWareHouse (SerializationInfo info, StreamingContext context)
+	protected PageWareHouse (SerializationInfo info, StreamingContext context) : base(info, context)
 	{
 		if(info != null)
 		{

@@ -154,6 +154,8 @@ public class knapsackCell : MonoBehaviour
 
 	public void refresh(Thing thing)
 	{
+		if (null == thing)
+			clear();
 		this.thing = thing;
 		if (null == this.thing || null == icon)
 		{

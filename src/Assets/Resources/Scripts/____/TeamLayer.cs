@@ -43,8 +43,9 @@ public class TeamLayer : MonoBehaviour , ITouch
         {
             return ;
         }
-        foreach(Transform grid in explorerPanel.transform)
+        for(int i = explorerPanel.transform.childCount - 1;i >= 0;--i)
         {
+            Transform grid = explorerPanel.transform.GetChild(i);
             if(grid.name.EndsWith("role"))
             {
                 DestroyImmediate(grid.gameObject);
@@ -62,6 +63,14 @@ public class TeamLayer : MonoBehaviour , ITouch
         }
         teamNo = team.Id;
         clearSpines();
+        explorers.Clear();
+        showGrids(visibleStartIndex);
+        foreach (GameObject equip in equipments)
+        {
+            EquipmentSlot slot = equip.GetComponent<EquipmentSlot>();
+            slot.unloadEquipment();
+            slot.item = null;
+        }
         List<Explorer> curTeam = team.teamMembers;
         for (int i = 0;i < curTeam.Count;++i)
         {

@@ -103,7 +103,7 @@ public class WarehouseScene : KnapsackScene
                 List<Goods> total = e.userInfo[3] as List<Goods>;
                 foreach (Goods item in total)
                 {
-                    List<knapsackCell> didAdded = pageGridView.findCellsOfTheSameThingAtPage(pageIndex, item);
+                    List<knapsackCell> didAdded = pageGridView.findCellsOfTheSameThingAtPage(pageIndex - 1, item);
                     int cnt = 0;
                     splitGoods(item, delegate(Goods thing)
                     {
@@ -119,7 +119,7 @@ public class WarehouseScene : KnapsackScene
                     });
                     while (cnt < didAdded.Count)
                     {
-                        pageGridView.removeThingInCellAtPage(pageIndex, didAdded[cnt]);
+                        pageGridView.removeThingInCellAtPage(pageIndex - 1, didAdded[cnt]);
                         ++cnt;
                     }
                 }

@@ -37,6 +37,10 @@ public class TabItem : MonoBehaviour {
             if (null != _lock) {
                 DestroyImmediate (_lock.gameObject);
             }
+            if (null != this.gameObject.transform.FindChild ("text")) {
+                this.gameObject.transform.FindChild ("text").GetComponent<Text> ().text = title;
+                return;
+            }
 
             GameObject txtObj = new GameObject ("text");
             Outline outline = txtObj.AddComponent<Outline> ();

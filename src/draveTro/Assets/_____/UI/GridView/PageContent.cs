@@ -134,7 +134,9 @@ namespace PELVABEX
                     // 就要实际删除本身，然后新添加一个。
                     if (cleanup)
                     {
-                        Destroy(kc.gameObject);
+                        GameObject last = cells[cells.Count - 1];
+                        cells.Remove(last);
+                        DestroyImmediate(last);
 
                         addCell("knapsackCell");
                     }
@@ -165,6 +167,7 @@ namespace PELVABEX
             {
                 for (int i = curChildCount - 1; i >= n; --i)
                 {
+                    if (null != cells) cells.Remove(base.transform.GetChild(i).gameObject);
                     DestroyImmediate(base.transform.GetChild(i).gameObject);
                 }
 
@@ -190,6 +193,7 @@ namespace PELVABEX
                 GameObject instance = Instantiate(cell) as GameObject;
                 instance.transform.parent = base.transform;
                 instance.transform.localScale = new Vector3(1, 1, 1);
+                if (null != cells) cells.Add(instance);
             }
         }
         public void addCell(string prefabName)

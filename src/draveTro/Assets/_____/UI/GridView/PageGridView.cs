@@ -186,7 +186,7 @@ namespace PELVABEX
         }
         public void clearThingsAtPage(int page)
         {
-            GameObject curPage = scroll.pageContentAt(scroll.currentPage);
+            GameObject curPage = scroll.pageContentAt(page);
             if (null != curPage)
             {
                 PageContent content = curPage.GetComponent<PageContent>();
@@ -196,7 +196,7 @@ namespace PELVABEX
 
         public List<knapsackCell> findCellsOfTheSameThingAtPage(int page, Thing thing)
         {
-            GameObject curPage = scroll.pageContentAt(scroll.currentPage);
+            GameObject curPage = scroll.pageContentAt(page);
             if (null != curPage)
             {
                 PageContent content = curPage.GetComponent<PageContent>();
@@ -209,7 +209,7 @@ namespace PELVABEX
         }
         public void removeThingInCellAtPage(int page, knapsackCell cell)
         {
-            GameObject curPage = scroll.pageContentAt(scroll.currentPage);
+            GameObject curPage = scroll.pageContentAt(page);
             if (null != curPage)
             {
                 PageContent content = curPage.GetComponent<PageContent>();
@@ -241,7 +241,7 @@ namespace PELVABEX
 
         public void resetThingAsItemInWareHouse(int page, int knapsackid, Goods item)
         {
-            GameObject curPage = scroll.pageContentAt(scroll.currentPage);
+            GameObject curPage = scroll.pageContentAt(page);
             if (null != curPage)
             {
                 PageContent content = curPage.GetComponent<PageContent>();
