@@ -145,18 +145,29 @@ public class OldMainSceneTests : GameTest
         Assert.Single(player.find(slot).GetComponentsInChildren<RawImage>(true));
     }
 
-    // the server refuses a new member (the account no longer has the explorer): its figure leaves the team editor
+    // the server refuses an equipment and then a new member (the account no longer has them): both go back
     [Fact]
-    public void anExplorerTheServerRefusesLeavesTheTeamEditor()
+    public void whatTheServerRefusesLeavesTheTeamEditor()
     {
         login();
         open("FunctionBtn");
         Assert.True(player.waitUntil(() => null != player.find(GRID + "cell0/icon")), errors);
-        account.employees.Remove(1001);
         Assert.True(player.drag(GRID + "cell0", "Canvas/TeamLayer"));
-        Assert.NotNull(player.find("Canvas/TeamLayer/explorerPanel/1001role"));
-        Assert.True(player.waitUntil(() => null == player.find("Canvas/TeamLayer/explorerPanel/1001role")), errors);
-        Assert.Empty(actor.team.teamMembers);
+        Assert.True(player.waitUntil(() => account.team.Contains(1001)), errors);
+        player.click("Canvas/TabBar/tab2");
+        Assert.True(player.waitUntil(() => null != player.find(GRID + "cell0/icon")), errors);
+        account.equipments.Clear();
+        Assert.True(player.drag(GRID + "cell0", "Canvas/TeamLayer/equipmentPanel/slot1"));
+        Assert.True(player.waitUntil(() => null == player.find("Canvas/TeamLayer/equipmentPanel/slot1/icon")), errors);
+        Assert.Null(actor.team.teamMembers[0].equipmentItem);
+
+        player.click("Canvas/TabBar/tab1");
+        Assert.True(player.waitUntil(() => null != player.find(GRID + "cell0/icon")), errors);
+        account.employees.Remove(1002);
+        Assert.True(player.drag(GRID + "cell0", "Canvas/TeamLayer"));
+        Assert.NotNull(player.find("Canvas/TeamLayer/explorerPanel/1002role"));
+        Assert.True(player.waitUntil(() => null == player.find("Canvas/TeamLayer/explorerPanel/1002role")), errors);
+        Assert.Single(actor.team.teamMembers);
     }
 
     void back(string button)

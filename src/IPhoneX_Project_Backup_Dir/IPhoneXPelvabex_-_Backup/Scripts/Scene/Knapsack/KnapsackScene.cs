@@ -122,6 +122,7 @@ public class KnapsackScene : SceneController
 	{
 		switch (errorCode) {
 		case HttpRequestOrder.ERROR.TEAM_EQUIP_MEMBER:
+			(userInfo[1] as Explorer).unloadEquipment();
 			teamEditor.updateSpineByExplorer(userInfo[1] as Explorer);
 			if(knapsackTabBar.getSelectedIndex() == 1)
 			{
