@@ -109,7 +109,7 @@ public class Tools
     {
         System.Random rd = new System.Random();
         DateTime time = DateTime.Now;
-        string str = time.ToString("mmddhhmmssms");
+        string str = time.ToString("MMddHHmmssfff");
         int random = System.Threading.Interlocked.Increment(ref lastUniqueId);
         string id = str + random.ToString();
         return id;
@@ -131,7 +131,7 @@ public class Tools
             return null;
         }
 
-        var tips = Tools.createPrefab("NewUI/Tips", "tips", parent).transform;
+        var tips = Tools.createPrefab("NewUI/Tips", "tips", parent)?.transform;
         if (null == tips)
         {
             return null;

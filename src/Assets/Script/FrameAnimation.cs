@@ -158,6 +158,7 @@ public class SpriteAnimation : MonoBehaviour
         if (null == this.frames) {
             this.frames = new List<Sprite> ();
         }
+        int start = this.frames.Count;
         if (animation.EndsWith ("{n}")) {
             int length = animation.IndexOf ("{n}");
             animation = animation.Substring (0, length);
@@ -180,7 +181,7 @@ public class SpriteAnimation : MonoBehaviour
             frames.AddRange (Resources.LoadAll<Sprite> (str3));
         }
         if (this.reverse) {
-            this.frames.Reverse ();
+            this.frames.Reverse (start, this.frames.Count - start);
         }
     }
 
@@ -414,7 +415,7 @@ public class SpriteAnimation : MonoBehaviour
 
     private void FixedUpdate ()
     {
-        if (((this.delayToPlay (Time.fixedDeltaTime)) || (!this.isRunning)) || (this.frames.Count <= 0)) {
+        if (((this.delayToPlay (Time.fixedDeltaTime)) || (!this.isRunning)) || (this.totalFrames <= 0)) {
         } else {
             this.deltaTime += Time.fixedDeltaTime;
             int currentFrame = this.currentFrame;

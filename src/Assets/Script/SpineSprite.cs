@@ -80,7 +80,7 @@ public class SpineSprite : MonoBehaviour {
 			gameObject.transform.localPosition = value;
 		}
 	}
-	private void init(string animation, string skin) {
+	private void init(string animation, string skin, bool loop = true) {
 		SkeletonGraphic graphic = gameObject.GetComponent<SkeletonGraphic> ();
 		if (null != graphic) {
 			return;
@@ -96,7 +96,7 @@ public class SpineSprite : MonoBehaviour {
 		if (animation != null || String.Empty != animation) {
 			graphic.startingAnimation = animation;
 		}
-		graphic.startingLoop = true;
+		graphic.startingLoop = loop;
 		graphic.Initialize (true);
 
 		if (graphic.AnimationState != null)
@@ -127,13 +127,14 @@ public class SpineSprite : MonoBehaviour {
 	}
 
 	public void playAnimation(String name, String skin, bool loop) {
-		init (name, skin);
+		init (name, skin, loop);
 		if (name == animationName)
 			return;
 		
 		animationName = name;
 		SkeletonGraphic graphic = gameObject.GetComponent<SkeletonGraphic> ();
 		graphic.AnimationState.SetAnimation (0, name, loop);
+		graphic.AnimationState.Complete -= onAnimationCompleted;
 		graphic.AnimationState.Complete += onAnimationCompleted;
 	}
 

@@ -117,7 +117,7 @@ namespace PELVABEX
             }
             else
             {
-                info.elapsed += Time.deltaTime * Time.timeScale;
+                info.elapsed += Time.deltaTime;
             }
 
             float dt = Mathf.Max(0f,

@@ -24,14 +24,15 @@ public class ParabolaAB : PELVABEX.Action
         target.transform.localScale = new Vector3(0.2f, 0.2f, 1);
         duration = Vector3.Distance(point_A, point_B) / shotSpeed;
         target.transform.localPosition = point_A;
-        speed = new Vector3((point_B.x - point_A.x) / duration, (point_B.y - point_B.y) / duration - (-5f * this.duration), 0);
+        speed = new Vector3((point_B.x - point_A.x) / duration, (point_B.y - point_A.y) / duration - (-5f * this.duration), 0);
         gravity = Vector3.zero;
     }
 
     public override bool step(float dt)
     {
-        gravity.y = g * dt;
-        Vector3 offset = point_A + (speed + gravity) * dt;
+        float time = dt * duration;
+        gravity.y = 0.5f * g * time;
+        Vector3 offset = point_A + (speed + gravity) * time;
         if (isLocal)
         {
             target.transform.localPosition = offset;

@@ -26,7 +26,7 @@ public class TimeProgress : MonoBehaviour
         isFinished = false;
         millisecond = time;
         deltaTime = time;
-        this.callback += callback;
+        this.callback = callback;
     }
 
     public void startLoop(float time, timeProgressFinished callback = null)
@@ -35,7 +35,7 @@ public class TimeProgress : MonoBehaviour
         loop = true;
         millisecond = time;
         deltaTime = time;
-        this.callback += callback;
+        this.callback = callback;
     }
 
     public void stop()

@@ -134,7 +134,7 @@ namespace PELVABEX{
                 return;
             }
             knapsackCell cell = selectedItem;
-            if (null == cell)
+            if (null == cell || !cell.containsThing(removedItem))
             {
                 GameObject content = contentLayer;
                 foreach (GameObject item  in cells)
@@ -423,7 +423,7 @@ namespace PELVABEX{
                 }
                 else
                 {
-			        
+                    this.setViewPointMarskEnable(true);
                     GameObject gameObject = this.childAtPoint(touches[0].position);
                     if (null != gameObject && gameObject == this.selectedItem.gameObject)
                     {

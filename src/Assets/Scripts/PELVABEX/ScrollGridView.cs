@@ -139,13 +139,10 @@ namespace PELVABEX{
             this.sDelegate.changeGridLayout(this, ref this.gridInfo);
 			int number = this.sDelegate.numberOfCells(this);
             this.gridInfo.total = number;
-            if (this.gridInfo.total > 0)
-            {
-                this.scroll.contentSize = this.gridInfo.resetContentSize(this.scroll.viewPointSize);
-                this.scroll.content.anchoredPosition = Vector2.zero;
-                this.refreshContents(scroll.offset);
-                this.scroll.onScrollContent.AddListener(new UnityAction<Vector2>(this.onScroll));
-            }
+            this.scroll.contentSize = this.gridInfo.resetContentSize(this.scroll.viewPointSize);
+            this.scroll.content.anchoredPosition = Vector2.zero;
+            this.refreshContents(scroll.offset);
+            this.scroll.onScrollContent.AddListener(new UnityAction<Vector2>(this.onScroll));
         }
         private bool updateContentSize()
         {

@@ -105,7 +105,7 @@ public class Spawn:PELVABEX.Action{
 		foreach (Action action in actions) {		
 			if(action.isFinished)continue;
 			float p = (float) System.Math.Round ((action.duration/duration),2);;
-			float progress = dt < p ? dt : 1f;			
+			float progress = dt < p ? dt / p : 1f;			
 			if(action.step(progress)){
 				action.finished();
 			}else{

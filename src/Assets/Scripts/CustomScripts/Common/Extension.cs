@@ -35,12 +35,13 @@ public static class Extension
         target.AddRange( list );
     }
 
-    public static void join( this string target, params string[] values )
+    public static string join( this string target, params string[] values )
     {
         foreach( var V in values )
         {
             target += V;
         }
+        return target;
     }
 
     public static string subStringTo( this string target, int toIndex )

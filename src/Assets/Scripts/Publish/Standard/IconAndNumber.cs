@@ -175,7 +175,7 @@ public class IconAndNumber : MonoBehaviour
         else
         {
             float offset = animationTime * Time.deltaTime * (initialValue - desiredValue);
-            currentValue -= 1.0f;
+            currentValue -= offset;
             if(currentValue <= desiredValue)
             {
                 currentValue = desiredValue;

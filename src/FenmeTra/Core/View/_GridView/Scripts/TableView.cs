@@ -23,6 +23,7 @@ namespace PELVABEX{
 			if (null == this.tDelegate) {
 				return;
 			}
+			this.visibleCells.ForEach (reusedRemovedCell);
 			this.visibleCells.Clear ();
 			this.cells.Clear ();
 
