@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using GameServer;
 using UnityEngine;
@@ -215,5 +216,26 @@ public class OldMainSceneTests : GameTest
         Assert.True(player.drag(GRID + "cell0", "Canvas/Pages"));
         Assert.True(player.waitUntil(() => 2 == account.store[1].Count), errors);
         Assert.Equal(200001, account.store[1][1][1]);
+    }
+
+    // a clicked cell stays selected: the grid scrolls again, and a team member dragged out and dropped back on the team
+    // leaves the grid with only its own explorer taken away
+    [Fact]
+    public void aClickedKnapsackCellLeavesTheGridScrollingAndACancelledTeamDragTakesBackItsOwnExplorer()
+    {
+        open("FunctionBtn");
+        Assert.True(player.waitUntil(() => null != player.find(GRID + "cell2/icon")), errors);
+        Assert.True(player.drag(GRID + "cell0", "Canvas/TeamLayer"));
+        Assert.True(player.waitUntil(() => null != player.find("Canvas/TeamLayer/explorerPanel/1001role")), errors);
+
+        Assert.True(player.touch(GRID + "cell0"));
+        Assert.True(player.find("Canvas/Grid").GetComponent<PELVABEX.ScrollRect>().vertical);
+        Assert.True(player.find("Canvas/Grid/viewport").GetComponent<Mask>().enabled);
+        Assert.True(player.touch("Canvas/NavigationBar"));
+
+        GameObject spine = player.find("Canvas/TeamLayer/explorerPanel/1001role");
+        Assert.True(player.drag("Canvas/TeamLayer/explorerPanel/1001role", player.screenPosition(spine) + new Vector2(0, 20)));
+        Assert.Equal(new[] { 1002, 1003 }, new[] { 0, 1, 2 }.Select(i => player.find(GRID + "cell" + i).GetComponent<knapsackCell>().thing)
+            .Where(t => null != t).Select(t => (t as Explorer).classId));
     }
 }
