@@ -76,6 +76,9 @@ public class MainSceneTests : MainSceneTest
         account.coin = 777;
         Director.Instance.Center.actor.requestUpdate();
         Assert.True(player.waitUntil(() => "777" == text("Canvas/topBar/Coin/Text")));
+        account.coin = 77;      // a fall counts down as fast as a rise counts up
+        Director.Instance.Center.actor.requestUpdate();
+        Assert.True(player.waitUntil(() => "77" == text("Canvas/topBar/Coin/Text"), 2));
 
         Assert.True(player.click("Canvas/topBar/Gas"));
         Assert.NotNull(player.find("Canvas/RechargePanel"));
