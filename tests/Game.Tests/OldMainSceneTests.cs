@@ -218,15 +218,19 @@ public class OldMainSceneTests : GameTest
         Assert.Equal(200001, account.store[1][1][1]);
     }
 
-    // a clicked cell stays selected: the grid scrolls again, and a team member dragged out and dropped back on the team
-    // leaves the grid with only its own explorer taken away
+    // a new member plays its animation once; a clicked cell stays selected: the grid scrolls again, and a team member
+    // dragged out and dropped back on the team leaves the grid with only its own explorer taken away
     [Fact]
-    public void aClickedKnapsackCellLeavesTheGridScrollingAndACancelledTeamDragTakesBackItsOwnExplorer()
+    public void aNewMemberStandsOnceAClickedCellLeavesTheGridScrollingAndACancelledDragTakesBackItsOwnExplorer()
     {
         open("FunctionBtn");
         Assert.True(player.waitUntil(() => null != player.find(GRID + "cell2/icon")), errors);
         Assert.True(player.drag(GRID + "cell0", "Canvas/TeamLayer"));
         Assert.True(player.waitUntil(() => null != player.find("Canvas/TeamLayer/explorerPanel/1001role")), errors);
+        int completions = 0;    // the new member's "stand" plays once
+        player.find("Canvas/TeamLayer/explorerPanel/1001role").GetComponent<Spine.Unity.SkeletonGraphic>().AnimationState.Complete += e => completions++;
+        player.wait(2.5f);
+        Assert.True(completions < 2);
 
         Assert.True(player.touch(GRID + "cell0"));
         Assert.True(player.find("Canvas/Grid").GetComponent<PELVABEX.ScrollRect>().vertical);
