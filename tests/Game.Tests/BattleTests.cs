@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -192,6 +194,41 @@ public class BattleTests : GameTest, System.IDisposable
         player.wait(0.1f);
         Assert.True(player.click("Canvas/alertView/buttonsPanel/btn-1"));
         Assert.True(waitFor(() => inScene<NewMainSceneController>()), errors);
+    }
+
+    [Fact]
+    public void aDroppedLinkConnectsAgainEachTimeAndSendsTheFailedRequest()
+    {
+        server.battleSeconds = 30;
+        startPVP();
+        int alive = 0;
+        Director.Instance.Dispatcher.addEventListeners(e => alive++, Event.EVENT.SOCKET_KEEP_ALIVE);
+        for (int i = 0; i < 3; i++)   // as many drops as the tries to connect again
+        {
+            int heard = alive;
+            Assert.True(waitFor(() => boxes("embattleOwner") == 0 && alive > heard), errors);   // just after a heartbeat
+            server.stop();
+            server.start();   // on the same ports: the game's link is gone
+            touch(player.find("explorer11"));   // lost on the old link
+            touch(player.find("explorer11"));   // its send fails: the link connects again and sends it
+            Assert.True(waitFor(() => boxes("embattleOwner") == 1), errors);
+        }
+    }
+
+    [Fact]
+    public void aRefusedLinkTellsTheBattleTheServerIsNotAvailable()
+    {
+        loginWithTeam();
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        AppConfig.serverPort = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();   // nothing listens there
+        bool notAvailable = false;
+        Director.Instance.Dispatcher.addEventListeners(e => notAvailable = true, Event.EVENT.GAME_NOT_AVAILABLE);
+        Assert.True(player.click("Canvas/bar/PVP"));
+        Assert.True(waitFor(() => player.click("Canvas/contents/content/pvp/PVPView/icon")), errors);
+        Assert.True(waitFor(() => notAvailable), errors);
+        Assert.True(EngineHost.errors.Count == 0, errors);
     }
 
     // a server message: its code and int fields

@@ -38,9 +38,13 @@ public class LoginTests : GameTest
         string url = HttpRequestOrder.create(HttpRequestOrder.REQUEST.LOGIN, "10001").requestUrl;
         Match m = Regex.Match(url, "^user/login\\?(u=10001&ts=\\d+)&ck=([0-9a-f]{16})$");
         Assert.True(m.Success, url);
-        byte[] hash = MD5.HashData(Encoding.UTF8.GetBytes(m.Groups[1].Value + AppConfig.tranformCode));
-        string hex = System.Convert.ToHexString(hash).ToLower();
-        Assert.Equal(hex.Substring(16), m.Groups[2].Value);
+        Assert.Equal(signature(m.Groups[1].Value), m.Groups[2].Value);
+    }
+
+    static string signature(string content)
+    {
+        byte[] hash = MD5.HashData(Encoding.UTF8.GetBytes(content + AppConfig.tranformCode));
+        return System.Convert.ToHexString(hash).ToLower().Substring(16);
     }
 
     [Fact]
@@ -75,5 +79,20 @@ public class LoginTests : GameTest
         Assert.True(player.waitUntil(() => answered.Contains(HttpRequestOrder.REQUEST.ACTOR_INFO)));
         Assert.NotEqual(oldToken, actor.token);
         Assert.Contains(HttpRequestOrder.REQUEST.LOGIN, answered);
+        Match m = Regex.Match(order.requestUrl, "\\?(tk=.*&ts=\\d+)&ck=(\\w+)$");   // signed again with the new token
+        Assert.Equal("tk=" + actor.token, m.Groups[1].Value.Split('&')[0]);
+        Assert.Equal(signature(m.Groups[1].Value), m.Groups[2].Value);
+    }
+
+    [Fact]
+    public void aNewerVersionWithMoreDigitsAsksForTheUpdate()
+    {
+        server.clientVersion = "1.10.0";
+        System.Environment.SetEnvironmentVariable("GAME_VERSION", "1.9.0");
+        new Host.UnityPlayer(dataPath);
+        System.Environment.SetEnvironmentVariable("GAME_VERSION", null);
+        player.start();
+        Assert.True(player.waitUntil(() => null != player.find("Canvas/alertView")), errors);
+        Assert.Equal("有新的版本内容更新啦!", text("Canvas/alertView/content"));
     }
 }

@@ -44,7 +44,7 @@ public class LoginSceneController :  SceneController
 				string newVersionUrl = e.userInfo[1] as string;
 				if(Application.version != version)
 				{
-					if(string.Compare(version,Application.version) > 0){
+					if(new Version(version) > new Version(Application.version)){
 						AlertView alert = AlertView.create(AlertView.TYPE.SURE,transform,"alertView",delegate(int index, AlertView alertView) {
 							Application.OpenURL(newVersionUrl);
 						});

@@ -534,7 +534,7 @@ public class HttpRequestOrder
             requestUrl = "";
         }
 
-        requestUrl = prefix + "tk=" + getActor().token + requestUrl;
+        requestUrl = prefix + md5Ecode("tk=" + getActor().token + requestUrl.Substring(0, requestUrl.LastIndexOf("&ts=")));
           
     }
 

@@ -136,12 +136,12 @@ public class pelvabexSocket
             clientSocket.Close();
         }
 
-        if (readThread != null && readThread.IsAlive)
+        if (readThread != null && readThread.IsAlive && readThread != Thread.CurrentThread)
         {
             readThread.Join();
         }
 
-        if (writeThread != null && writeThread.IsAlive)
+        if (writeThread != null && writeThread.IsAlive && writeThread != Thread.CurrentThread)
         {            
             writeEvent.Set();           
             writeThread.Join();
@@ -194,7 +194,20 @@ public class pelvabexSocket
 
     private void didConnectCallback(IAsyncResult asyncConnect)
     {        
-        clientSocket.EndConnect(asyncConnect);
+        try
+        {
+            clientSocket.EndConnect(asyncConnect);
+        }
+        catch (Exception)
+        {
+            //连接失败，和超时一样重连（早先一次连接的回调不管）
+            if (asyncConnect.AsyncState == clientSocket)
+            {
+                reconnect();
+            }
+            return;
+        }
+        reconnectedTime = 0;
 
         if (writeQueue.Count > 0)
         {
@@ -236,6 +249,7 @@ public class pelvabexSocket
             ByteArray data = writeQueue[0] as ByteArray;
             writeQueue.RemoveAt(0);
             writeLock.ReleaseMutex();
+            byte[] plain = data.toBytes(false);
             try 
             {               
                 int ret = clientSocket.Send(data.toBytes(true));
@@ -248,11 +262,15 @@ public class pelvabexSocket
             catch (Exception)
             {           
                 needToReconnect = true;               
+                writeLock.WaitOne();
+                writeQueue.Insert(0, new ByteArray(plain, plain.Length));
+                writeLock.ReleaseMutex();
+                break;
             }
             Thread.Sleep(1);
         }
 
-        if (needToReconnect && state != STATE.DISCONNECT)
+        if (needToReconnect && Interlocked.CompareExchange(ref state, STATE.ABORT, STATE.RUNNING) == STATE.RUNNING)
         {
             reconnect();
         }
@@ -301,7 +319,7 @@ public class pelvabexSocket
             Thread.Sleep(1);
         }
 
-        if (needToReconnect && state != STATE.DISCONNECT)
+        if (needToReconnect && Interlocked.CompareExchange(ref state, STATE.ABORT, STATE.RUNNING) == STATE.RUNNING)
         {         
             reconnect();               
         }

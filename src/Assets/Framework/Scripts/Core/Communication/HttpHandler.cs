@@ -119,7 +119,9 @@ public class HttpHandler
 
     void setAllHttpRequestOrdersDirty()
     {
+        readLock.WaitOne();
         queue.ForEach( ( HttpRequestOrder obj ) => { obj.tokenIsDirty = true; } );
+        readLock.ReleaseMutex();
     }
 
     public void onTick()
@@ -143,6 +145,7 @@ public class HttpHandler
 
     void nextRequestSend()
     {
+        readLock.WaitOne();
         if( status == STATUS.LOGIN && queue.Count > 0 && readingQueue.Count <= 0 )
         {
             var order = queue[0];
@@ -159,6 +162,7 @@ public class HttpHandler
                 Debug.Log( "send :" + order.requestType );
             }
         }
+        readLock.ReleaseMutex();
     }
 
     void checkHttpRequest()
@@ -194,7 +198,9 @@ public class HttpHandler
                 if( queue.Count <= 0 && readingQueue.Count > 0 )
                 {
                     Debug.Log( "some dirty data??" );
+                    readLock.WaitOne();
                     readingQueue.Clear();
+                    readLock.ReleaseMutex();
                 }
 
                 readEvent.WaitOne();
