@@ -75,8 +75,8 @@ public class pelvabexSocket
             return;
         }
 
-        //是否需要重连
-        if (!isConnected)
+        //是否需要重连（断开的连接由读写线程重连）
+        if (clientSocket == null)
         {
             reconnect();
         }
