@@ -129,9 +129,7 @@ public class OldMainSceneTests : GameTest
         account.equipments[200002] = 1;
         open("FunctionBtn");
         Assert.True(player.waitUntil(() => null != player.find(GRID + "cell0/icon")), errors);
-        Assert.True(player.drag(GRID + "cell0", "Canvas/TeamLayer"));
-        Assert.True(player.waitUntil(() => account.team.Contains(1001)), errors);
-        player.click("Canvas/TabBar/tab2");
+        firstExplorerInTeamThenEquipmentTab();
         Assert.True(player.waitUntil(() => null != player.find(GRID + "cell1/icon")), errors);
         string slot = "Canvas/TeamLayer/equipmentPanel/slot1";
         Assert.True(player.drag(GRID + "cell0", slot));
@@ -153,9 +151,7 @@ public class OldMainSceneTests : GameTest
         login();
         open("FunctionBtn");
         Assert.True(player.waitUntil(() => null != player.find(GRID + "cell0/icon")), errors);
-        Assert.True(player.drag(GRID + "cell0", "Canvas/TeamLayer"));
-        Assert.True(player.waitUntil(() => account.team.Contains(1001)), errors);
-        player.click("Canvas/TabBar/tab2");
+        firstExplorerInTeamThenEquipmentTab();
         Assert.True(player.waitUntil(() => null != player.find(GRID + "cell0/icon")), errors);
         account.equipments.Clear();
         Assert.True(player.drag(GRID + "cell0", "Canvas/TeamLayer/equipmentPanel/slot1"));
@@ -169,6 +165,14 @@ public class OldMainSceneTests : GameTest
         Assert.NotNull(player.find("Canvas/TeamLayer/explorerPanel/1002role"));
         Assert.True(player.waitUntil(() => null == player.find("Canvas/TeamLayer/explorerPanel/1002role")), errors);
         Assert.Single(actor.team.teamMembers);
+    }
+
+    // the knapsack's first explorer put in the team, then the equipment tab
+    void firstExplorerInTeamThenEquipmentTab()
+    {
+        Assert.True(player.drag(GRID + "cell0", "Canvas/TeamLayer"));
+        Assert.True(player.waitUntil(() => account.team.Contains(1001)), errors);
+        player.click("Canvas/TabBar/tab2");
     }
 
     void back(string button)
