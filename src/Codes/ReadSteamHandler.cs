@@ -1169,7 +1169,7 @@ public class ReadSteamHandler
     {
         Actor actor = Director.Instance.Center.at(DataCenter.TKEY.ACTOR) as Actor;
         ByteArray ba = new ByteArray();
-        ba.writeInt((int)SERVER_CODE.C_GAMEINFO);
+        ba.writeInt(SERVER_CODE.C_GAMEINFO);
         ba.writeInt(actor.token.Length);
         ba.writeString(actor.token);
         ba.writeInt(actor.tableID.Length);
@@ -1182,7 +1182,7 @@ public class ReadSteamHandler
         Actor actor = Director.Instance.Center.at(DataCenter.TKEY.ACTOR) as Actor;
 
         ByteArray ba = new ByteArray();
-        ba.writeInt((int)SERVER_CODE.C_LINK_TABLE);
+        ba.writeInt(SERVER_CODE.C_LINK_TABLE);
         ba.writeInt(actor.token.Length);
         ba.writeString(actor.token);
         ba.writeInt(actor.tableID.Length);

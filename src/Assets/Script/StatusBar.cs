@@ -15,9 +15,9 @@ public class StatusBar : MonoBehaviour {
 		bar.transform.SetParent (node.transform);
 		bar.transform.localScale = Vector3.one;
 
-		ExplorerSprite es = node.GetComponent<ExplorerSprite> ();
-		if (null != es) {
-			float height = es.viewSize.y;
+		ExplorerSprite explorerSprite = node.GetComponent<ExplorerSprite> ();
+		if (null != explorerSprite) {
+			float height = explorerSprite.viewSize.y;
 			bar.transform.localPosition = new Vector3 (0, height, 0);
 		}
 
@@ -28,16 +28,16 @@ public class StatusBar : MonoBehaviour {
 		dict = new Dictionary<Status.TYPE, GameObject> ();
 	}
 	public void addStatus(Status item) {
-		StatusIcon si = null;
+		StatusIcon statusIcon = null;
 		if (!dict.ContainsKey(item.type)) {
 			GameObject icon = Tools.createPrefab ("StatusIcon", item.type.ToString(), gameObject.transform);
-			si = icon.GetComponent<StatusIcon> ();
+			statusIcon = icon.GetComponent<StatusIcon> ();
 			dict [item.type] = icon;
-			si.reset (item.icon, item.timeInterval);
-			gameObject.GetComponent<RectTransform> ().sizeDelta += new Vector2 (si.viewSize.x, 0);
+			statusIcon.reset (item.icon, item.timeInterval);
+			gameObject.GetComponent<RectTransform> ().sizeDelta += new Vector2 (statusIcon.viewSize.x, 0);
 		} else {
-			si = dict [item.type].GetComponent<StatusIcon> ();
-			si.updateLeftTime (item.timeInterval);
+			statusIcon = dict [item.type].GetComponent<StatusIcon> ();
+			statusIcon.updateLeftTime (item.timeInterval);
 		}
 	}
 

@@ -135,17 +135,17 @@ public class DeckLayer : MonoBehaviour, ITouch
 		unfrozen ();
 	}
 	
-	public Item findTheItemByCard (Card item)
+	public Item findTheItemByCard (Card card)
 	{
-		if (item == null) {
+		if (card == null) {
 			return null;
 		}
-		foreach (Item card in cardList) {
-			if (card.isEmpty) {
+		foreach (Item slot in cardList) {
+			if (slot.isEmpty) {
 				continue;
 			}
-			if (card.cardItem.serialNo == item.serialNo) {
-				return card;
+			if (slot.cardItem.serialNo == card.serialNo) {
+				return slot;
 			}
 		}
 		return null;

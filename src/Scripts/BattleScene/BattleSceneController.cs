@@ -77,7 +77,7 @@ public class BattleSceneController : SceneController {
 	}
 
     private void OnEnable() {
-        dispatcher.addEventListeners(new EventDispatcher.eventHandle(eventHandle), new Event.EVENT[] {
+        dispatcher.addEventListeners(eventHandle, new Event.EVENT[] {
             Event.EVENT.SOCKET_KEEP_ALIVE,
             Event.EVENT.GAME_START,
             Event.EVENT.CLICK_EXPLORER,
@@ -175,8 +175,8 @@ public class BattleSceneController : SceneController {
 			}
             break;
         case Event.EVENT.GET_TREASURE_BOX:
-            int _p = (int)e.userInfo[0] * 10 + (int)e.userInfo[1];
-            Explorer _role1 = battleMgr.getExplorerByPosition(_p);
+            int _position = (int)e.userInfo[0] * 10 + (int)e.userInfo[1];
+            Explorer _role1 = battleMgr.getExplorerByPosition(_position);
 			if (_role1 != null && !_role1.hasTreasureBox ()) {
 				bool _free = e.userInfo.Count > 5 ? Extension.toBool(e.userInfo [5]) : false;
 				_role1.didGetTheTreasureBox((string)e.userInfo[2], (int)e.userInfo[3], _free);
@@ -194,9 +194,9 @@ public class BattleSceneController : SceneController {
 			updateBustPoint ((int)e.userInfo[3], _fSeatID, delayToRecover: 0, orignalValue: -1);
 
 			DeckLayer _deck = _isActor ? deckOwner : deckEnemy;
-			Player _p1 = battleMgr.getPlayerBySeatID (_fSeatID);
+			Player _fPlayer = battleMgr.getPlayerBySeatID (_fSeatID);
 			foreach (Card _card in e.userInfo[4] as ArrayList) {
-				if(_p1.addCard(_card)) {
+				if(_fPlayer.addCard(_card)) {
 					Vector3 _pos = _fBox == null ? Vector3.zero : _fBox.transform.position;
 					_deck.addCard(_card, _pos);
 				}
@@ -212,9 +212,9 @@ public class BattleSceneController : SceneController {
 			updateBustPoint (Extension.toInt(e.userInfo[4]), Extension.toInt(e.userInfo[0]), delayToRecover: 0, orignalValue: -1);
 
 			DeckLayer _deck1 = _isActor1 ? deckOwner : deckEnemy;
-			Player _p2 = battleMgr.getPlayerBySeatID (_tSeatID);
+			Player _tPlayer = battleMgr.getPlayerBySeatID (_tSeatID);
 			foreach (Card _card in e.userInfo[5] as ArrayList) {
-				if(_p2.addCard(_card)) {
+				if(_tPlayer.addCard(_card)) {
 					Vector3 _pos = _tBox == null ? Vector3.zero : _tBox.transform.position;
 					_deck1.addCard(_card, _pos);
 				}
@@ -232,10 +232,10 @@ public class BattleSceneController : SceneController {
 			}
 
 			DeckLayer _deck2 = _isActor2 ? deckOwner : deckEnemy;
-			Player _p3 = battleMgr.getPlayerBySeatID (_seatID);
+			Player _seatPlayer = battleMgr.getPlayerBySeatID (_seatID);
 			foreach (Card _card in _cards) {
 				GameObject _box = Extension.random<GameObject>(_boxes);
-				if(_p3.addCard(_card)) {
+				if(_seatPlayer.addCard(_card)) {
 					_deck2.addCard(_card, _box == null ? Vector3.zero : _box.transform.position);
 				}
 			}
@@ -329,8 +329,8 @@ public class BattleSceneController : SceneController {
                 if (e.userInfo.Count > 0 && e.userInfo[0] is Card) {
                     Card _card = e.userInfo[0] as Card;
                     if (_card.targetNumber <= 0) {
-                        int _eid = _card.targetType == 1 ? battleMgr.getEnemyOfPlayer(actor.seatID).seatID : actor.seatID;
-						battleMgr.playCard (_card.serialNo, _eid);
+                        int _targetSeatID = _card.targetType == 1 ? battleMgr.getEnemyOfPlayer(actor.seatID).seatID : actor.seatID;
+						battleMgr.playCard (_card.serialNo, _targetSeatID);
 						deckOwner.resetCardCDTime(battleMgr.cdForCard);
 						return;
                     }

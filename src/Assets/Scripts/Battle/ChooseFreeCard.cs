@@ -14,23 +14,23 @@ public class ChooseFreeCard : MonoBehaviour,ITouch
 	}
 
 	public static void autoSelect(){
-		List<int> arr = Director.Instance.Center.battle.freeCardIdToChoosed;
-		if (null != arr && arr.Count > 0) {
-			Card card = new Card(-1,arr[0]);
+		List<int> freeCards = Director.Instance.Center.battle.freeCardIdToChoosed;
+		if (null != freeCards && freeCards.Count > 0) {
+			Card card = new Card(-1,freeCards[0]);
 			sendRequest(card);
 		}
 	}
 
 	static void sendRequest(Card item){
 		Actor actor=Director.Instance.Center.at(DataCenter.TKEY.ACTOR) as Actor;
-		ByteArray obj=new ByteArray();
-		obj.writeInt(ReadSteamHandler.SERVER_CODE.C_SELECT_CARD);
-		obj.writeInt(actor.token.Length);
-		obj.writeString(actor.token);
-		obj.writeInt(actor.tableID.Length);
-		obj.writeString(actor.tableID);
-		obj.writeInt(item.iD);
-		Director.Instance.sendDataToServer(obj);
+		ByteArray data=new ByteArray();
+		data.writeInt(ReadSteamHandler.SERVER_CODE.C_SELECT_CARD);
+		data.writeInt(actor.token.Length);
+		data.writeString(actor.token);
+		data.writeInt(actor.tableID.Length);
+		data.writeString(actor.tableID);
+		data.writeInt(item.iD);
+		Director.Instance.sendDataToServer(data);
 	}
 
 	void sendRequest(){
@@ -46,11 +46,11 @@ public class ChooseFreeCard : MonoBehaviour,ITouch
 
 		Fade fade = new Fade (0.8f, 0);
 		gameObject.transform.FindChild ("contentBackground").gameObject.runAction (new Sequence (fade, func));
-		foreach (Item obj in list) {
-			if(obj.cardItem.iD == item.iD){
-				obj.node.GetComponent<CardSprite>().unSelected();
-				obj.cardItem.serialNo = item.serialNo;
-				deck.addItemFromChoosePanel(obj);
+		foreach (Item freeItem in list) {
+			if(freeItem.cardItem.iD == item.iD){
+				freeItem.node.GetComponent<CardSprite>().unSelected();
+				freeItem.cardItem.serialNo = item.serialNo;
+				deck.addItemFromChoosePanel(freeItem);
 				break;
 			}
 		}
@@ -58,7 +58,7 @@ public class ChooseFreeCard : MonoBehaviour,ITouch
 	}
 
 	void showFreeCards(){
-		GameObject obj = gameObject.transform.FindChild ("contentBackground").gameObject;
+		GameObject contentBackground = gameObject.transform.FindChild ("contentBackground").gameObject;
 		//根据数量确定间距
 		List<int> freeCards = Director.Instance.Center.battle.freeCardIdToChoosed;
 		float allWidth = 116.25f*4;
@@ -67,12 +67,12 @@ public class ChooseFreeCard : MonoBehaviour,ITouch
 		for (int i = 0; i < freeCards.Count; i++) {
 			Card card = new Card(-1,freeCards[i]);
 			Item item = new Item(card,true);
-			item.setParent(obj.transform);
+			item.setParent(contentBackground.transform);
 			item.localRotation = new Vector3(45,60,60);
 			item.localPosition = new Vector3(allWidth,0,0);
-			Move move1 = new Move (1, new Vector3(-allWidth/2+space+i*2*space,30,0),true);
-			Rotate rotate1 = new Rotate (1, new Vector3 (0, 0, 0),false);
-			item.node.runAction(new EaseExponentialOut(new Spawn(move1,rotate1)));
+			Move move = new Move (1, new Vector3(-allWidth/2+space+i*2*space,30,0),true);
+			Rotate rotate = new Rotate (1, new Vector3 (0, 0, 0),false);
+			item.node.runAction(new EaseExponentialOut(new Spawn(move,rotate)));
 			list.Add(item);
 		}
 		//初始化时间进度条

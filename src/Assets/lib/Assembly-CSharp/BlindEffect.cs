@@ -30,7 +30,7 @@ public class BlindEffect : Effect {
 	{
 	}
 
-	private void bind(IElement e, ArrayList context)
+	private void blind(IElement e, ArrayList context)
 	{
 		var target = e as Player;
 		var controller = getBattleSceneController ();
@@ -81,7 +81,7 @@ public class BlindEffect : Effect {
 
 	}
 
-	private void unbind(IElement e, ArrayList context)
+	private void unblind(IElement e, ArrayList context)
 	{
 		var target = e as Player;
 		var controller = getBattleSceneController ();
@@ -96,8 +96,8 @@ public class BlindEffect : Effect {
 		}
 		var dict = context [1] as Dictionary<int, string>;
 		foreach (var key in dict.Keys) {
-			int serial = target.seatID * 10 + key;
-			var role = target.getExplorerByPosition (serial);
+			int position = target.seatID * 10 + key;
+			var role = target.getExplorerByPosition (position);
 			var box = role.updateTreasureBoxId (dict [key]);
 			if (null != box) {
 				GameObject boxObject = controller.treasureBoxByInfo (box);
@@ -124,9 +124,9 @@ public class BlindEffect : Effect {
 	public override void executeEffect(IElement e, ArrayList context)
 	{
 		if (type == TYPE.BLIND) {
-			this.bind (e, context);
+			this.blind (e, context);
 		} else {
-			unbind (e, context);
+			unblind (e, context);
 		}
 	}
 

@@ -32,10 +32,10 @@ public class BustEffect : Effect {
 				mark.transform.position += new Vector3 (0f, rect.height / Director.Instance.scaler + 200f/scaler);
 			}
 
-			int serialNo = (int)context [0] / 1000;
+			int seconds = (int)context [0] / 1000;
 			var timerObj = mark.transform.FindChild ("RoundTimer").gameObject;
 			var timer = timerObj.GetComponent<RoundTimer> ();
-			timer.start (serialNo);
+			timer.start (seconds);
 			var labelComponent = mark.transform.FindChild ("Text").gameObject.GetComponent<Text> ();
 			labelComponent.text = "爆掉";
 
@@ -47,7 +47,7 @@ public class BustEffect : Effect {
 				if (role.position == position) {
 					role.treasureBoxDidOpen ();
 				} else {
-					controller.updateTreasureBoxTime(role, serialNo);
+					controller.updateTreasureBoxTime(role, seconds);
 				}
 			}
 

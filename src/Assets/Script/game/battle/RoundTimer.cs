@@ -46,16 +46,16 @@ public class RoundTimer :MonoBehaviour {
 			return;
 		}
 
-		int m = roundSeconds / 60;
-		int s = Mathf.Max(0, roundSeconds - m * 60);
-		string sec = System.String.Empty;
-		if (s > 9) {
-			sec = System.String.Format ("{0}:{1}", m, s);
+		int minutes = roundSeconds / 60;
+		int seconds = Mathf.Max(0, roundSeconds - minutes * 60);
+		string text = System.String.Empty;
+		if (seconds > 9) {
+			text = System.String.Format ("{0}:{1}", minutes, seconds);
 		} else {
-			sec = System.String.Format ("{0}:0{1}", m, s);
+			text = System.String.Format ("{0}:0{1}", minutes, seconds);
 		}
 
-		countdown.text = sec;
+		countdown.text = text;
 	}
 
 

@@ -25,8 +25,7 @@ public class StatusIcon : MonoBehaviour {
 
 	public Vector2 viewSize {
 		get{
-			Vector2 size = gameObject.GetComponent<RectTransform> ().sizeDelta;
-			return size;
+			return gameObject.GetComponent<RectTransform> ().sizeDelta;
 		}	
 	}
 }

@@ -24,15 +24,15 @@ public class GameOverPanel : MonoBehaviour
 
     public void showRewards(List<Thing> things){
         Transform content = this.transform.FindChild ("rewards").FindChild("content");
-        GameObject go =Resources.Load ("Prefabs/NewUI/MaterialsCell", typeof(GameObject))as GameObject;
+        GameObject cellPrefab =Resources.Load ("Prefabs/NewUI/MaterialsCell", typeof(GameObject))as GameObject;
         foreach (Thing thing in things) {
-            GameObject bg = Instantiate (go);
-            bg.transform.SetParent (content);
-            bg.transform.localScale = Vector3.one;
+            GameObject cell = Instantiate (cellPrefab);
+            cell.transform.SetParent (content);
+            cell.transform.localScale = Vector3.one;
             if (thing is Currency) {
-                bg.GetComponent <MaterialsCell>().reset((thing as Currency).iconName(),(thing as Currency).total,true);
+                cell.GetComponent <MaterialsCell>().reset((thing as Currency).iconName(),(thing as Currency).total,true);
             } else if (thing is Goods) {
-                bg.GetComponent<MaterialsCell> ().reset ((thing as Goods).iconName (), (thing as Goods).total, true);
+                cell.GetComponent<MaterialsCell> ().reset ((thing as Goods).iconName (), (thing as Goods).total, true);
             }
         }
         transform.FindChild ("Button").gameObject.GetComponent<UnityEngine.UI.Button>().interactable = true;
@@ -52,10 +52,10 @@ public class GameOverPanel : MonoBehaviour
 
 		GameObject winNode = Tools.createPrefab ("NewUI/GameWinAnimation", "winNode", transform);
         if (!isWin) {
-            Transform Node = winNode.transform.FindChild ("js_shengli_shenzi");
-            Transform Node2 = winNode.transform.FindChild ("js_shengli_lizi");
-            Node.GetComponent<Image> ().sprite = Resources.Load("Animations/Battle/js_shengli_pingzi", typeof(Sprite)) as Sprite;
-            Node2.GetComponent<Image> ().sprite = Resources.Load("Animations/Battle/js_shengli_juzi", typeof(Sprite)) as Sprite;
+            Transform firstCharNode = winNode.transform.FindChild ("js_shengli_shenzi");
+            Transform secondCharNode = winNode.transform.FindChild ("js_shengli_lizi");
+            firstCharNode.GetComponent<Image> ().sprite = Resources.Load("Animations/Battle/js_shengli_pingzi", typeof(Sprite)) as Sprite;
+            secondCharNode.GetComponent<Image> ().sprite = Resources.Load("Animations/Battle/js_shengli_juzi", typeof(Sprite)) as Sprite;
         }
 
 		Transform bottom = winNode.transform.FindChild("js_shengli_guang");
@@ -76,10 +76,10 @@ public class GameOverPanel : MonoBehaviour
 
 		GameObject failNode = Tools.createPrefab ("NewUI/GameFailAnimation", "failNode", transform);
 
-        string go_Format = "fire-{0}";
+        string nameFormat = "fire-{0}";
 		for(int i = 1;i <= 4;i++)
 		{
-			string goName = string.Format(go_Format,i);
+			string goName = string.Format(nameFormat,i);
 			Transform node = failNode.transform.FindChild (goName);
             if (null == node)
             {

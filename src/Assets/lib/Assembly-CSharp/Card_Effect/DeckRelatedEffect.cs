@@ -45,8 +45,8 @@ public class DeckRelatedEffect : Effect {
 				flood.transform.localPosition = new Vector3(0, boxsizeDelta.y * 0.231f , 0);
 				flood.transform.localRotation = Quaternion.Euler(new Vector3(0f, 0f, 180f));
 			}
-			Move m = new Move(time, Vector3.zero, true);
-			flood.runAction(m);
+			Move move = new Move(time, Vector3.zero, true);
+			flood.runAction(move);
 		} else {
 
 			targetDeck.frozeAllEmptySlots();

@@ -183,12 +183,12 @@ public class ExplorerSprite : MonoBehaviour
     //重启影子
     private void resetShadow(int size)
     {
-        string Di = "zd_role_di" + size;
+        string shadowName = "zd_role_di" + size;
 
         if (null != transform.FindChild("shadow"))
         {
             Image shadow_Image = transform.FindChild ("shadow").gameObject.GetComponent<Image> ();
-            shadow_Image.sprite = Tools.loadSprite("UI/Battle/ui_battle",Di+".png");
+            shadow_Image.sprite = Tools.loadSprite("UI/Battle/ui_battle",shadowName+".png");
             shadow_Image.SetNativeSize ();
             return;
         }
@@ -199,7 +199,7 @@ public class ExplorerSprite : MonoBehaviour
         shadow.transform.localPosition = new Vector3(0.0f, -1 * viewSize.y * 0.5f, 0.0f);
 
         Image tImage = shadow.AddComponent<Image>();
-        tImage.sprite = Tools.loadSprite("UI/Battle/ui_battle",Di+".png");
+        tImage.sprite = Tools.loadSprite("UI/Battle/ui_battle",shadowName+".png");
         tImage.SetNativeSize();
     }
         

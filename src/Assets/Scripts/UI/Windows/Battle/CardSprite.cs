@@ -29,8 +29,7 @@ public class CardSprite : MonoBehaviour {
 
 	public bool isCardBack ()
 	{
-		bool is_show = !content.activeSelf;
-		return is_show;
+		return !content.activeSelf;
 	}
 
 	public void showCardContent(string icon,string cardName,string iconOfType){
@@ -51,8 +50,7 @@ public class CardSprite : MonoBehaviour {
 
 	public bool isInCoolDown{
 		get{
-			bool is_show = mark.activeSelf;
-			return is_show;
+			return mark.activeSelf;
 		}
 	}
 
@@ -87,16 +85,16 @@ public class CardSprite : MonoBehaviour {
 		if (null != node) {
 			return;
 		}
-		GameObject player = new GameObject ("selected");
-		player.transform.SetParent (gameObject.transform);
-		player.transform.localPosition = Vector3.zero;
-		player.transform.SetSiblingIndex (0);
+		GameObject selectedNode = new GameObject ("selected");
+		selectedNode.transform.SetParent (gameObject.transform);
+		selectedNode.transform.localPosition = Vector3.zero;
+		selectedNode.transform.SetSiblingIndex (0);
 
-		RawImage headPic = player.AddComponent<RawImage> ();
-		headPic.texture = Resources.Load ("UI/Battle/zd_kapaitx") as Texture2D;
-		headPic.SetNativeSize ();
-		player.transform.localRotation = Quaternion.Euler (Vector3.zero);
-		player.transform.localScale = new Vector3 (0.75f, 0.75f, 1);
+		RawImage selectedImage = selectedNode.AddComponent<RawImage> ();
+		selectedImage.texture = Resources.Load ("UI/Battle/zd_kapaitx") as Texture2D;
+		selectedImage.SetNativeSize ();
+		selectedNode.transform.localRotation = Quaternion.Euler (Vector3.zero);
+		selectedNode.transform.localScale = new Vector3 (0.75f, 0.75f, 1);
 	}
 
 	public void unSelected(){
