@@ -70,25 +70,25 @@ namespace WEATHER
 		{
             
 			int seatId = -1;
-			Player p =  (context[0] as Player);
-			if(null == p)
-				p = player;
+			Player target =  (context[0] as Player);
+			if(null == target)
+				target = player;
            
-			if (null != p)
-				seatId = p.seatID;
+			if (null != target)
+				seatId = target.seatID;
 			if (seatId == -1)
 				return;
 
 			BattleSceneController sc = getBattleSceneController();
 
-			Transform tsPoo = sc.canvas.transform.FindChild (particle + seatId);
-			if (null != tsPoo)
+			Transform particleRoot = sc.canvas.transform.FindChild (particle + seatId);
+			if (null != particleRoot)
 			{
-				Transform ts = tsPoo.FindChild ("Particle System");
-				if (null != ts) {
-					ts.gameObject.GetComponent<ParticleSystem> ().Stop ();
+				Transform particleNode = particleRoot.FindChild ("Particle System");
+				if (null != particleNode) {
+					particleNode.gameObject.GetComponent<ParticleSystem> ().Stop ();
 				}
-				MonoBehaviour.Destroy (tsPoo.gameObject);
+				MonoBehaviour.Destroy (particleRoot.gameObject);
 			}
 		}
 
@@ -97,11 +97,11 @@ namespace WEATHER
 		
 			BattleSceneController sc = getBattleSceneController();
 
-			GameObject poo = Tools.loadPrefab("Prefabs/" + particle, particle + player.seatID,sc.canvas.transform);
-			poo.transform.localPosition = localPosition;
-			GameObject particleS = poo.transform.FindChild("Particle System").gameObject;
+			GameObject particleRoot = Tools.loadPrefab("Prefabs/" + particle, particle + player.seatID,sc.canvas.transform);
+			particleRoot.transform.localPosition = localPosition;
+			GameObject particleNode = particleRoot.transform.FindChild("Particle System").gameObject;
 		
-			Renderer render = particleS.GetComponent<ParticleSystem> ().GetComponent<Renderer> ();
+			Renderer render = particleNode.GetComponent<ParticleSystem> ().GetComponent<Renderer> ();
 			if(null != render)
 			{
 				render.sortingLayerName = AppConfig.SORT_LAYER_UI;
@@ -112,13 +112,13 @@ namespace WEATHER
 			{
 				if (Director.Instance.Center.actor.seatID == seatId)
 				{
-					poo.transform.FindChild("edge").localPosition = new Vector3 (-6.0f, -419.0f, 0.0f);
-					poo.transform.FindChild("edge_1").localPosition = new Vector3 (79.4f, -543.0f, 0.0f);
+					particleRoot.transform.FindChild("edge").localPosition = new Vector3 (-6.0f, -419.0f, 0.0f);
+					particleRoot.transform.FindChild("edge_1").localPosition = new Vector3 (79.4f, -543.0f, 0.0f);
 				}
 				else
 				{
-					poo.transform.FindChild("edge").localPosition = new Vector3 (-6.0f, -63.0f, 0.0f);
-					poo.transform.FindChild("edge_1").localPosition = new Vector3 (79.4f, -61.0f, 0.0f);
+					particleRoot.transform.FindChild("edge").localPosition = new Vector3 (-6.0f, -63.0f, 0.0f);
+					particleRoot.transform.FindChild("edge_1").localPosition = new Vector3 (79.4f, -61.0f, 0.0f);
 				}
 			}
 		}

@@ -14,15 +14,15 @@ public class TransferEffect : Effect {
         Event evt = context[0] as Event;
         if (evt.name == Event.EVENT.C_INVALID_PLAY_CARD)
         {
-            int seatdID = Extension.toInt(evt.userInfo[0]);
-            Card c = evt.userInfo[1] as Card;
-            Item item = getBattleMgr().findTheNeedCardItem(seatdID, c.iD);
+            int seatID = Extension.toInt(evt.userInfo[0]);
+            Card card = evt.userInfo[1] as Card;
+            Item item = getBattleMgr().findTheNeedCardItem(seatID, card.iD);
             if (null == item)
             {
-                item = new Item(c, true);
+                item = new Item(card, true);
                 item.localPosition = Vector3.zero;
             }
-            item.seatID = seatdID;
+            item.seatID = seatID;
             evt.userInfo.Clear();
             evt.userInfo.Add(item);
         }
@@ -95,11 +95,11 @@ public class SwapDeckEffect :  Effect
         }
 
     }
-    private void animateCard(Item child, Card item, bool isActor, DeckLayer targetDeck, Vector3 scaler)
+    private void animateCard(Item item, Card card, bool isActor, DeckLayer targetDeck, Vector3 scaler)
     {
-        child.cardItem = item;
+        item.cardItem = card;
         Scale scale1 = new Scale(0.2f, new Vector3(scaler.x + 0.3f, scaler.y + 0.3f, 1));
-        Move move = new Move(0.2f, child.node.transform.localPosition + new Vector3(0, 10, 0), true);
+        Move move = new Move(0.2f, item.node.transform.localPosition + new Vector3(0, 10, 0), true);
         Scale scale2 = new Scale(0.1f, new Vector3(0.1f, scaler.y, 1));
         Scale scale3 = new Scale(0.15f, scaler);
         CallFunc cCallFunc1 = new CallFunc(delegate
@@ -107,21 +107,21 @@ public class SwapDeckEffect :  Effect
 
             if (isActor)
             {
-                child.node.GetComponent<CardSprite>().showCardContent(item.icon, item.name, item.typeIcon());
+                item.node.GetComponent<CardSprite>().showCardContent(card.icon, card.name, card.typeIcon());
 
             }
             else
             {
-                child.node.GetComponent<CardSprite>().showCardBack();
+                item.node.GetComponent<CardSprite>().showCardBack();
             }
         });
         CallFunc cCallFunc2 = new CallFunc(delegate
         {
 
-            targetDeck.addItem(child);
+            targetDeck.addItem(item);
 
         });
-        child.node.runAction(new Sequence(scale1, move, scale2, cCallFunc1, scale3, cCallFunc2));
+        item.node.runAction(new Sequence(scale1, move, scale2, cCallFunc1, scale3, cCallFunc2));
 
     }
 }
@@ -251,13 +251,13 @@ public class WashAwayDeckEffect : Effect
                     continue;
                 }
                 Move m1 = new Move(0.1f, cardNode.transform.localPosition + new Vector3(0, 10, 0), true);
-                int r = Tools.random(-10, 10);
+                int angle = Tools.random(-10, 10);
 
-                Rotate r1 = new Rotate(0.1f, new Vector3(0, 0, r), true);
-                Rotate r2 = new Rotate(0.1f, new Vector3(0, 0, -r), true);
-                r = Tools.random(-40, 40);
-                Rotate r3 = new Rotate(0.2f, new Vector3(0, 0, r), true);
-                Rotate r4 = new Rotate(0.2f, new Vector3(0, 0, -r), true);
+                Rotate r1 = new Rotate(0.1f, new Vector3(0, 0, angle), true);
+                Rotate r2 = new Rotate(0.1f, new Vector3(0, 0, -angle), true);
+                angle = Tools.random(-40, 40);
+                Rotate r3 = new Rotate(0.2f, new Vector3(0, 0, angle), true);
+                Rotate r4 = new Rotate(0.2f, new Vector3(0, 0, -angle), true);
                 Move m2 = new Move(0.5f, cardNode.transform.localPosition + new Vector3(-400, isActor ? -60 : 60, 0), true);
                 CallFunc func = new CallFunc(delegate
                 {

@@ -211,7 +211,6 @@ public class ThreatenEffect : KeyEffect
         
         int position = player.seatID * 10 + Extension.toInt(context[1]);
         Explorer explorer = player.getExplorerByPosition(position);
-        float scaler = Director.Instance.scaler;
         BattleSceneController controller = getBattleSceneController();
         showCard(item, controller.canvas.transform, false);
         SpriteAnimation threatenEffect = SpriteAnimation.create("zz_xiaolian", "Animations/Threaten/", 1f / 24f);

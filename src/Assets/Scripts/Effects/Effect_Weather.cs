@@ -75,10 +75,10 @@ namespace WEATHER
             Vector3 startVec = new Vector3(-1 * Screen.width * 0.5f + widht * 0.5f, Screen.height * 0.5f - height * 0.5f, 0);
             for (int i = 0; i < row; i++)
             {
-                float x = i * height;
+                float y = i * height;
                 for (int j = 0; j < col; j++)
                 {
-                    array.Add(startVec + new Vector3(j * widht, x * -1, 0));
+                    array.Add(startVec + new Vector3(j * widht, y * -1, 0));
                 }
             }
             return array;
@@ -163,8 +163,8 @@ namespace WEATHER
             SoundManager.instance.stopSound(AppConfig.SOUND_RAIN);
             BattleSceneController controller = getBattleSceneController();
             GameObject rainNode = controller.canvas.transform.FindChild("Rain").gameObject;
-            GameObject weather = rainNode.transform.FindChild("Particle System").gameObject;
-            weather.GetComponent<ParticleSystem>().Stop();
+            GameObject particle = rainNode.transform.FindChild("Particle System").gameObject;
+            particle.GetComponent<ParticleSystem>().Stop();
             Object.Destroy(rainNode);
             
 

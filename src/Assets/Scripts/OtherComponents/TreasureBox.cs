@@ -8,8 +8,8 @@ public class TreasureBox : MonoBehaviour
 {
 	public Sprite theFirstFrame;
 
-	private float millisecond = -1;
-	private float deltaTime;
+	private float duration = -1;
+	private float leftTime;
 	public int explorerIndex;
 	private string pokerNumber;
 	private bool isOpened = true;
@@ -65,8 +65,8 @@ public class TreasureBox : MonoBehaviour
 	private void begin(string number, float millisecond = 3000, bool confused = false)
 	{
 		isOpened = false;
-		this.millisecond = millisecond / 1000;
-		this.deltaTime = this.millisecond;
+		this.duration = millisecond / 1000;
+		this.leftTime = this.duration;
 		this.pokerNumber = number;
 		GameObject panelContainer = gameObject.transform.FindChild("BoxTimer").gameObject;
 		panelContainer.SetActive(true);
@@ -167,8 +167,7 @@ public class TreasureBox : MonoBehaviour
 	{
 		get
 		{
-			Vector2 ret = gameObject.GetComponent<RectTransform>().sizeDelta / Director.Instance.scaler;
-			return ret;
+			return gameObject.GetComponent<RectTransform>().sizeDelta / Director.Instance.scaler;
 		}
 	}
 
@@ -215,8 +214,8 @@ public class TreasureBox : MonoBehaviour
 		gameObject.transform.FindChild("BoxTimer").gameObject.SetActive(false);
 		gameObject.transform.FindChild("NumberSprite").gameObject.SetActive(false);
 		GameObject box = gameObject.transform.FindChild("boxSprite").gameObject;
-		SpriteAnimation baoZha = SpriteAnimation.create(file, path(), box);
-		baoZha.play(() =>
+		SpriteAnimation explosion = SpriteAnimation.create(file, path(), box);
+		explosion.play(() =>
 		{
 			next();
 		});
@@ -261,8 +260,8 @@ public class TreasureBox : MonoBehaviour
 
 	public void waterFilmEffect()
 	{
-		Transform fire = transform.FindChild("tx_qipao");
-		if (null != fire)
+		Transform existing = transform.FindChild("tx_qipao");
+		if (null != existing)
 		{
 			return;
 		}
@@ -300,8 +299,7 @@ public class TreasureBox : MonoBehaviour
 
 	private string path()
 	{
-		string ret = "Animations/TreasureBox/";
-		return ret;
+		return "Animations/TreasureBox/";
 	}
 
 	public void playOpenEffectForLottery()
@@ -366,8 +364,8 @@ public class TreasureBox : MonoBehaviour
 		GameObject panelContainer = gameObject.transform.FindChild("BoxTimer").gameObject;
 		panelContainer.SetActive(false);
 		GameObject box = gameObject.transform.FindChild("boxSprite").gameObject;
-		SpriteAnimation bb = SpriteAnimation.create("hb_mutan", path(), box, 0.0833333358f);
-		bb.play(() =>
+		SpriteAnimation burnedEffect = SpriteAnimation.create("hb_mutan", path(), box, 1f / 12f);
+		burnedEffect.play(() =>
 		{
 			next();
 		});
@@ -485,23 +483,23 @@ public class TreasureBox : MonoBehaviour
 
 	public void FixedUpdate()
 	{
-		if (isOpened || deltaTime <= 0)
+		if (isOpened || leftTime <= 0)
 		{
 			return;
 		}
-		deltaTime = Mathf.Max(0, deltaTime - Time.fixedDeltaTime);
-		float per = deltaTime / millisecond;
+		leftTime = Mathf.Max(0, leftTime - Time.fixedDeltaTime);
+		float per = leftTime / duration;
 		panel.GetComponent<Image>().fillAmount = per;
 	}
 
-	public void updateLeftTime(float deta)
+	public void updateLeftTime(float seconds)
 	{
 		if (isOpened)
 		{
 			return;
 		}
-		this.millisecond = deta;
-		deltaTime = deta;
+		this.duration = seconds;
+		leftTime = seconds;
 	}
 
 	public void updatePoker(string poker = null)

@@ -23,11 +23,11 @@ public class WindBreakerEffect : Effect
 		Item item = getBattleMgr().findTheNeedCardItem (effectContext.invokerSeatID, cardIdByEffect (Effect.TYPE.NONE));
 		showCard (item, sc.canvas.transform, false);
 
-		Embattle battle = sc.findEmbattleBySeatId(player.seatID);
-		ExplorerSprite sprite = battle.explorerSpineAtIndex(explorer.position).GetComponent<ExplorerSprite>();
+		Embattle embattle = sc.findEmbattleBySeatId(player.seatID);
+		ExplorerSprite sprite = embattle.explorerSpineAtIndex(explorer.position).GetComponent<ExplorerSprite>();
 
 		GameObject windbreaker = new GameObject ("windbreaker");
-		windbreaker.transform.SetParent (battle.gameObject.transform);
+		windbreaker.transform.SetParent (embattle.gameObject.transform);
 		windbreaker.transform.localScale = Vector3.one;
 		windbreaker.transform.SetSiblingIndex (0);
 		Image image = windbreaker.AddComponent<Image> ();
@@ -40,11 +40,11 @@ public class WindBreakerEffect : Effect
 
 		windbreaker.transform.localPosition = explorerCenter + new Vector3 (direct * ( sprite.viewSize.x * 0.25f + windbreakerSize.x * 0.5f ), 0.0f, 0.0f);
 
-		Timer t = new Timer (context[1].toFloat (), delegate ()
+		Timer timer = new Timer (context[1].toFloat (), delegate ()
 			{
 				GameObject.DestroyImmediate(windbreaker);
 			});
-		t.start();
+		timer.start();
 	}
 
 	

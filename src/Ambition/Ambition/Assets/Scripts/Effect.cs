@@ -90,7 +90,7 @@ public class Effect :IVisitor{
 		Director.Instance.Center.databaseSearch(sql, (result) => {
 			if(result.ContainsKey("CardID"))
 			{
-				cardID = ((object)result["CardID"]).toInt();
+				cardID = result["CardID"].toInt();
 			}
 		});
 		return cardID;
@@ -297,8 +297,7 @@ public class Effect :IVisitor{
 	}
 
 	public virtual int seatIDAsKey(EffectContext context){
-		int contextSeat = context.invokerSeatID == -1? context.seatID : context.invokerSeatID;
-		return contextSeat;
+		return context.invokerSeatID == -1? context.seatID : context.invokerSeatID;
 	}
 
 	public void showCard (Item item, Transform parent, bool notDestroy = false) {
@@ -330,23 +329,23 @@ public class Effect :IVisitor{
 		BattleSceneController controller = getBattleSceneController();
 		GameObject explorerSprite = controller.explorerSprite(role);
 		ExplorerSprite node = explorerSprite.GetComponent<ExplorerSprite>();
-		int flagX = node.flipX?1:-1;
+		int signX = node.flipX?1:-1;
 		// 探险者的按钮坐落在脚底，将其向左移动其viewSize的一半，意味着按钮的中心势必缺失了身体的一半，因此需要加上这一半
 		Vector3 position = explorerSprite.transform.localPosition + new Vector3 (0, viewSize.y * 0.5f, 0);
-		position = position + new Vector3(flagX * (node.viewSize.x * 0.25f + viewSize.x * 0.5f), 0, 0);
+		position = position + new Vector3(signX * (node.viewSize.x * 0.25f + viewSize.x * 0.5f), 0, 0);
 		position += delta;
 
-		Vector3 a = new Vector3(30, 30, 0) / scaler;
+		Vector3 cornerInset = new Vector3(30, 30, 0) / scaler;
 		switch (dir) {
 		case DIRECTION.LEFT_TOP:
-			position = position + new Vector3(a.x - viewSize.x * 0.5f, viewSize.y * 0.5f - a.y, 0);
+			position = position + new Vector3(cornerInset.x - viewSize.x * 0.5f, viewSize.y * 0.5f - cornerInset.y, 0);
 			
 			break;
 		case DIRECTION.RIGHT_TOP:
-			position = position + (viewSize * 0.5f).toVector3() + a;
+			position = position + (viewSize * 0.5f).toVector3() + cornerInset;
 			break;
 		case DIRECTION.RIGHT_TO_CENTER:
-			position = position + a;
+			position = position + cornerInset;
 			break;
 		}
 		return explorerSprite.transform.parent.TransformPoint(position);
@@ -377,8 +376,8 @@ public class Effect :IVisitor{
 
 	public void debugErrorInfo(params object[] appendInfo) {
 		string info = string.Format("the invoked effect:{0} occur an error;", type.ToString());
-		foreach (object temp in appendInfo) {
-			info = info + temp.ToString() + ";";
+		foreach (object part in appendInfo) {
+			info = info + part.ToString() + ";";
 		}
 		Debug.Log(info);
 	}

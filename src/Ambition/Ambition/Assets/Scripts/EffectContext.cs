@@ -11,10 +11,10 @@ public sealed class EffectContext {
 
     public EffectContext (Effect.TYPE type, int seatID) : this(type, -1, seatID){}
 
-    public EffectContext (Effect.TYPE type, int invoker,int seatID) {
+    public EffectContext (Effect.TYPE type, int invokerSeatID,int seatID) {
         this.type = type;
         this.seatID = seatID;
-        this.invokerSeatID = invoker;
+        this.invokerSeatID = invokerSeatID;
         this.userInfo = new ArrayList ();
 
     }

@@ -17,8 +17,8 @@ public class FrozenEffect : Effect{
 
 		Item cardItem = getBattleMgr().findTheNeedCardItem(effectContext.invokerSeatID, cardIdByEffect());
 		this.showCard(cardItem, controller.canvas.transform, false);
-		string embattleAgreement = target.isActor()? "embattleOwner" : "embattleEnemy";
-		GameObject embattle = controller.explorersPanel.transform.FindChild(embattleAgreement).gameObject;
+		string embattleName = target.isActor()? "embattleOwner" : "embattleEnemy";
+		GameObject embattle = controller.explorersPanel.transform.FindChild(embattleName).gameObject;
 
 		SoundManager.instance.playSound(AppConfig.SOUND_FREEZER);
 		//定格动画

@@ -15,8 +15,8 @@ public class HailHitTreasureBox : Effect{
 		int col = target.seatID * 10 + Extension.toInt(context[0]); 
 		Explorer role = target.getExplorerByPosition(col);
 		BattleSceneController controller = getBattleSceneController();
-		int deattack = Extension.toInt(context[1]);
-		controller.updateBustPoint(deattack, target.seatID);
+		int bustPoint = Extension.toInt(context[1]);
+		controller.updateBustPoint(bustPoint, target.seatID);
 
 		TreasureBoxInfo targetBox = role.treasureBoxDidOpen();
 		if (targetBox == null) {

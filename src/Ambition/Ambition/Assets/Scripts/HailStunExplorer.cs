@@ -32,13 +32,13 @@ public class HailStunExplorer : Effect{
 
 			Move flyEffect = new Move(0.1f, explorerNode.transform.position, false);
 
-			CallFunc frozenEffect = new CallFunc(() => {
+			CallFunc stunEffect = new CallFunc(() => {
 
 				explorerNode.GetComponent<ExplorerSprite>().dizzy();
 				GameObject.Destroy(iceCube);
 			});
 
-			iceCube.runAction(new Sequence (flyEffect, frozenEffect));
+			iceCube.runAction(new Sequence (flyEffect, stunEffect));
 
 
 			new PELVABEX.Timer(Extension.toFloat(context[1])/1000.0f, () => {

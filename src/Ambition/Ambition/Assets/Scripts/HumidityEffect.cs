@@ -19,9 +19,9 @@ public class HumidityEffect : Effect {
 			debugErrorInfo("not found the box (role's position)", role.position);
 			return;
 		}
-		int type = Extension.toInt(context[1]); // 1:食品 其他:衣物
+		int treasureType = Extension.toInt(context[1]); // 1:食品 其他:衣物
 		int durability = Extension.toInt(context[2]); // 耐久值
-		string icon = type==1?"tx_chaoshi":"ty_xzganzao";
+		string icon = treasureType==1?"tx_chaoshi":"ty_xzganzao";
 		string status = "_0";
 
 		if (durability < 10) {

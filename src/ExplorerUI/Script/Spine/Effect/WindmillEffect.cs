@@ -20,16 +20,16 @@ public class WindmillEffect : KeyEffect
 
 
 		
-		Embattle battle = sc.findEmbattleBySeatId (player.seatID);
-		ExplorerSprite sprite = battle.explorerSpineAtIndex (explorer.position).GetComponent<ExplorerSprite> ();
+		Embattle embattle = sc.findEmbattleBySeatId (player.seatID);
+		ExplorerSprite sprite = embattle.explorerSpineAtIndex (explorer.position).GetComponent<ExplorerSprite> ();
 		
-		GameObject windmillStick = Tools.createPrefab ("NewUI/Windmill", "Windmill", battle.transform);
+		GameObject windmillStick = Tools.createPrefab ("NewUI/Windmill", "Windmill", embattle.transform);
 		Vector2 windmillSize = windmillStick.GetComponent<RectTransform> ().sizeDelta;
 
 		int direct = sprite.flipX ? -1 : 1;
 		Vector3 explorerCenter = sprite.gameObject.transform.localPosition + new Vector3 (0.0f, windmillSize.y * 0.5f, 0.0f);
 		explorerCenter += new Vector3 (direct * (sprite.viewSize.x * 0.5f * sprite.scaler + windmillSize.x * 0.5f + 20.0f), 0.0f, 0.0f);
-		windmillStick.transform.position = battle.transform.TransformPoint(explorerCenter);
+		windmillStick.transform.position = embattle.transform.TransformPoint(explorerCenter);
 		
 		Rotate rt = new Rotate (0.3f,new Vector3(0.0f,0.0f,360.0f),true);
 		CallFunc func = new CallFunc (delegate() {
@@ -38,10 +38,10 @@ public class WindmillEffect : KeyEffect
 
 		windmillStick.transform.FindChild("part-1").gameObject.runAction (new Sequence (new Repeat (3, rt), func));
 
-		Event.EVENT effect = (Event.EVENT)(context[0].toInt());
-		Event tick = new Event (effect);
-		tick.userInfo.Add (player.seatID);
-		tick.userInfo.AddRange (context.GetRange (1,context.Count - 1));
-		sc.eventHandle (tick);
+		Event.EVENT uiEvent = (Event.EVENT)(context[0].toInt());
+		Event evt = new Event (uiEvent);
+		evt.userInfo.Add (player.seatID);
+		evt.userInfo.AddRange (context.GetRange (1,context.Count - 1));
+		sc.eventHandle (evt);
 	}
 }

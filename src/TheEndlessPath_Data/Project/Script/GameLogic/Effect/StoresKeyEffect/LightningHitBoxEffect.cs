@@ -13,7 +13,7 @@ public class LightningHitBoxEffect : Effect
         TreasureBoxInfo boxInfo = role.treasureBoxDidOpen();
         if (null == boxInfo)
         {
-            debugErrorInfo(new object[] { "not found the treasure box,(role's position)", role.position });
+            debugErrorInfo("not found the treasure box,(role's position)", role.position);
             return;
         }
 

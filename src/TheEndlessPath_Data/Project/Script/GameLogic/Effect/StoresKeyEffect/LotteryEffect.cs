@@ -8,14 +8,14 @@ public class LotteryEffect : KeyEffect
         BattleSceneController controller = getBattleSceneController();
         showTheCard(controller, e, context);
 
-        int seatId_;
-        int slot_;
-        findTheSeatAndSlot(out seatId_, out slot_, e, context);
+        int seatID;
+        int slot;
+        findTheSeatAndSlot(out seatID, out slot, e, context);
 
-        Player player = getBattleMgr().getPlayerBySeatID(seatId_);
-        int position = seatId_ * 10 + ((int)slot_).toInt();
+        Player player = getBattleMgr().getPlayerBySeatID(seatID);
+        int position = seatID * 10 + slot;
         Explorer role = player.getExplorerByPosition(position);
-        controller.updateBustPoint(context[2].toInt(), seatId_);
+        controller.updateBustPoint(context[2].toInt(), seatID);
 
         GameObject boxNode = controller.treasureBoxOfExplorer(role);
         if (null == boxNode)

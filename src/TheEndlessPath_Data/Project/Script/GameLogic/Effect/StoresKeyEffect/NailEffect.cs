@@ -25,8 +25,8 @@ public class NailEffect : KeyEffect
 
         GameObject node = new GameObject("nailNode");
         node.transform.SetParent(controller.canvas.transform);
-        RawImage clip = node.AddComponent<RawImage>();
-        clip.texture = Resources.Load("Animations/Nail/dz_dz", typeof(Texture2D)) as Texture2D;
+        RawImage nailImage = node.AddComponent<RawImage>();
+        nailImage.texture = Resources.Load("Animations/Nail/dz_dz", typeof(Texture2D)) as Texture2D;
         node.transform.position = offsetOfTreasureBox(role, Effect.DIRECTION.RIGHT_TOP);
         if(NailEffect.TARGET.NAIL_BOX == target)
         {

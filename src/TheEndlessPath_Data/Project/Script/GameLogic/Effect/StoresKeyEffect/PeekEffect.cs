@@ -66,7 +66,7 @@ public class PeekEffect : Effect
         if (null == number || System.String.Empty == number)
             return "";
 
-        System.String c = number.Substring(0, 1);
-        return "0" == c ? "10" : c;
+        System.String first = number.Substring(0, 1);
+        return "0" == first ? "10" : first;
     }
 }

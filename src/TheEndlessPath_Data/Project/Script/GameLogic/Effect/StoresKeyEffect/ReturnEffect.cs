@@ -18,7 +18,7 @@ public class ReturnEffect : KeyEffect
         TreasureBoxInfo boxInfo = role.treasureBoxDidOpen();
         if(null == boxInfo)
         {
-            debugErrorInfo(new object[] { "not found the treasure box,(the card's id,role's position)", card.cardItem.iD, role.position });
+            debugErrorInfo("not found the treasure box,(the card's id,role's position)", card.cardItem.iD, role.position);
             card.destory();
             return;
         }

@@ -11,18 +11,18 @@ public class ScrapingFlyEffect : Effect
 
         BattleSceneController controller = getBattleSceneController();
 
-        SpriteAnimation freezeEffect = SpriteAnimation.create("tf_chuizou", "Animations/Typhoon/");
-        freezeEffect.setParent(controller.canvas.transform);
-        freezeEffect.position = offsetOfTreasureBox(role, Effect.DIRECTION.CENTER);
-        freezeEffect.finishedToRemoved = true;
-        freezeEffect.play(delegate(int frameIndex) 
+        SpriteAnimation blowAwayEffect = SpriteAnimation.create("tf_chuizou", "Animations/Typhoon/");
+        blowAwayEffect.setParent(controller.canvas.transform);
+        blowAwayEffect.position = offsetOfTreasureBox(role, Effect.DIRECTION.CENTER);
+        blowAwayEffect.finishedToRemoved = true;
+        blowAwayEffect.play(delegate(int frameIndex) 
         {            
             if (frameIndex == 3)
             {
                 TreasureBoxInfo boxInfo = role.treasureBoxDidOpen();
                 if (null == boxInfo)
                 {
-                    debugErrorInfo(new object[] { "not found the treasure box,(role's position)", role.position });
+                    debugErrorInfo("not found the treasure box,(role's position)", role.position);
                     return;
                 }
 
