@@ -1,295 +1,403 @@
 using UnityEngine;
-using System.Collections;
-using System.Collections.Generic;
+public class Effect :IVisitor{
+	public Effect(){}
 
-public class TransferEffect : Effect {
+	public const string BREAK = "BREAK";
 
-	public TransferEffect()
-	{
-
+	public enum DIRECTION{
+		RIGHT_TOP,		
+		LEFT_TOP,
+		CENTER,
+		RIGHT_TO_CENTER
 	}
 
-    public override void executeEffect(IElement e, ArrayList context)
-    {
-        Event evt = context[0] as Event;
-        if (evt.name == Event.EVENT.C_INVALID_PLAY_CARD)
-        {
-            int seatID = Extension.toInt(evt.userInfo[0]);
-            Card card = evt.userInfo[1] as Card;
-            Item item = getBattleMgr().findTheNeedCardItem(seatID, card.iD);
-            if (null == item)
-            {
-                item = new Item(card, true);
-                item.localPosition = Vector3.zero;
-            }
-            item.seatID = seatID;
-            evt.userInfo.Clear();
-            evt.userInfo.Add(item);
-        }
-        sendEvent(evt);
-    }
-
-}
-
-public class TrashEffect : Effect {
-
-	public TrashEffect()
+	public enum TYPE
 	{
+		NONE = -1,
+		TRANSFER = 1998, // 转手
+		TRASH = 1999, // 弃牌
+		KEY = 2000, // 兑换
+		GREED = 2001, // 贪婪
+		THREATEN = 2002, // 威胁 
+		PEEK = 2003, // 窥探
+		RETURN = 2004, // 收回
+		FROZEN = 2006, // 定格
+		FROZEN_END = 20060,
+		HEIST = 2008,	// 抢夺
+		BLIND = 2009,	// 冥顽
+		BLIND_END = 20090,
+		BOMB = 2010,	// 炸弹
+		TORCH = 2011,	// 火把//天气咒术
+		WATER_BAG = 2012,	// 水囊
+		UMBRELLA = 2013,	// 雨伞
+		LIGHTNING_ROD = 2014,	// 避雷针//天气咒术
+		WINDBREAKER = 2015,	// 防风外套
+		POO = 2016,		// 便便
+		HUMIDITY_BOX = 2017,	 //受潮的箱子
+		SCRAPING_FLY_BOX = 2018, // 刮伤的箱子
+		BURY_BOX = 2019,	// 掩埋的箱子
+		BURNING_BOX = 2020,	// 燃烧的箱子
+		BURNED_BOX = 2021,	// 焚毁的箱子
+		LIGHT_BOX = 2022,	// 发光的箱子
+		LIGHTNING_HIT = 2023,	// 遭雷击
+		LIGHTNING_AVOID = 2024,	// 雷击中断
+		CURSE_LIGHTNING_HIT = 2025,  //punish's lighting weather
+		CURSE_HAILRAIN_HIT = 2026,
+		CURSE_FIRBALLRAIN_HIT = 2027, // 火球雨
+		MAGIC_WAND = 2028, // 魔法杖
+		LOTTERY = 2029,	// 都有奖
 
+		ICE_CUBE = 2030,	// 冰雹
+		NAIL = 2031,		// 钉子
+		VACUUM = 2032,		// 真空
+		BUBBLE = 2033,		// 泡泡
+		CARDIOTONIC = 2034,	// 强心剂
+		SECCOTINE = 2035,	// 速干胶
+		KITE = 2036,		// 风筝
+		WINDMILL = 2037,	// 风车
+		FROZEN_EXPLORER = 2038,	// 冻结探险者
+
+		FLOOD_WASH_AWAY_DECK = 2039,	// 水灾卡组
+		LIGHTNING_HIT_BOX = 2040,	// 雷雨 targetBox
+		DECK_RELATED_EFFECT = 2041,	// 牌库相关model
+		BURN_DOWN_DECK = 2042,	// 炼金术死神 model
+
+		SUNSTROKE = 2043,	// 暑热 model
+		ROLL_UP_EXPLORER = 2044,	// 諝狼 model
+		POLLUTE_EXPLORER = 2045,	// PollActor 
+		SWAP_DECK = 2046,	// 接力卡组 model
+		HAIL_HIT_BOX = 2047,
+		HAIL_STUN_EXPLORER = 2048,
+
+		BUST = 22005, // 爆牌点
+		BUST_END = 22006,
+
+		POKER = 3000, // 重开牌面
+		WEATHER = 3001, // 天气
+	}
+	public bool invokeByTreasureBox = false;
+	
+	public TYPE type;
+	public EffectContext effectContext;
+	
+	public Item invoker;
+
+	public virtual int cardIdByEffect(TYPE type = TYPE.NONE){
+
+		int cardID = -1;
+		int effectID = (int)(type == TYPE.NONE? this.type : type);
+		string sql = "select CardID from Effect where EffectID = '"+effectID+"'";
+		Director.Instance.Center.databaseSearch(sql, (result) => {
+			if(result.ContainsKey("CardID"))
+			{
+				cardID = result["CardID"].toInt();
+			}
+		});
+		return cardID;
 	}
 
-}
-
-public class SwapDeckEffect :  Effect
-{
-
-	public SwapDeckEffect()
+	public static Effect create (TYPE type)
 	{
+		Effect effect = null;
+		switch (type)
+		{
+		case TYPE.TRANSFER:
+			effect = new TransferEffect();
+			break;
+		case TYPE.TRASH:
+			effect = new TrashEffect();
+			break;
+		case TYPE.BUST:
+		case TYPE.BUST_END:
+			effect = new BustEffect();
+			break;
+		case TYPE.KEY:
+			effect = new KeyEffect();
+			break;
+		case TYPE.GREED:
+			effect = new GreedEffect();
+			break;
+		case TYPE.PEEK:
+			effect = new PeekEffect();
+			break;
+		case TYPE.THREATEN:
+			effect = new ThreatenEffect();
+			break;
+		case TYPE.RETURN:
+			effect = new ReturnEffect();
+			break;
+		case TYPE.FROZEN:
+		case TYPE.FROZEN_END:
+			effect = new FrozenEffect();
+			break;
+		case TYPE.HEIST:
+			effect = new HeistEffect();
+			break;
+		case TYPE.BLIND:
+		case TYPE.BLIND_END:
+			effect = new BlindEffect();
+			break;
+		case TYPE.POKER:
+			effect = new PokerEffect();
+			break;
+		case TYPE.BOMB:
+			effect = new BombEffect();
+			break;
+		case TYPE.TORCH:
+			effect = new TorchEffect();
+			break;
+		case TYPE.WATER_BAG:
+			effect = new WaterBagEffect();
+			break;
+		case TYPE.UMBRELLA:
+			effect = new UmbrellaEffect();
+			break;
+		case TYPE.LIGHTNING_ROD:
+			effect = new LightningRodEffect();
+			break;
+		case TYPE.WINDBREAKER:
+			effect = new WindBreakerEffect();
+			break;
+		case TYPE.POO:
+			effect = new PooEffect();
+			break;
+		case TYPE.HUMIDITY_BOX:
+			effect = new HumidityEffect();
+			break;
+		case TYPE.SCRAPING_FLY_BOX:
+			effect = new ScrapingFlyEffect();
+			break;
+		case TYPE.BURY_BOX:
+			effect = new BuryEffect();
+			break;
+		case TYPE.BURNING_BOX:
+			effect = new BurningEffect();
+			break;
+		case TYPE.BURNED_BOX:
+			effect = new BurnedEffect();
+			break;
+		case TYPE.LIGHT_BOX:
+			effect = new LightEffect();
+			break;
+		case TYPE.LIGHTNING_HIT:
+			effect = new LightningHitEffect();
+			break;
+		case TYPE.LIGHTNING_AVOID:
+			effect = new LightningAvoidEffect();
+			break;
+		case TYPE.CURSE_LIGHTNING_HIT:
+			effect = new CurseLightningHitEffect();
+			break;
+		case TYPE.CURSE_HAILRAIN_HIT:
+			effect = new CurseHailRainHitEffect();
+			break;
+		case TYPE.CURSE_FIRBALLRAIN_HIT:
+			effect = new CurseFireballRainHitEffect();
+			break;
+		case TYPE.MAGIC_WAND:
+			effect = new MagicWandEffect();
+			break;
+		case TYPE.LOTTERY:
+			effect = new LotteryEffect();
+			break;
 
+		case TYPE.WEATHER:
+			effect = new WeatherEffect();
+			break;
+		case TYPE.FROZEN_EXPLORER:
+			effect = new FrozenExplorerEffect();
+			break;
+
+		case TYPE.FLOOD_WASH_AWAY_DECK:
+			effect = new WashAwayDeckEffect();
+			break;
+
+		case TYPE.CARDIOTONIC:
+			effect = new CardiotonicEffect();
+			break;
+		case TYPE.LIGHTNING_HIT_BOX:
+			effect = new LightningHitBoxEffect();
+			break;
+		case TYPE.DECK_RELATED_EFFECT:
+			effect = new DeckRelatedEffect();
+			break;
+
+		case TYPE.BURN_DOWN_DECK:
+			effect = new BurnDownDeckEffect();
+			break;
+
+		case TYPE.SUNSTROKE:
+			effect = new SunstrokeEffect();
+			break;
+		case TYPE.WINDMILL:
+			effect = new WindmillEffect();
+			break;
+		case TYPE.KITE:
+			effect = new KiteEffect();
+			break;
+		
+		case TYPE.ICE_CUBE:
+			effect = new IceCubeEffect();
+			break;
+
+		case TYPE.NAIL:
+			effect = new NailEffect();
+			break;
+
+		case TYPE.BUBBLE:
+			effect = new BubbleEffect ();
+			break;
+		
+		case TYPE.SECCOTINE:
+			effect = new SeccotineEffect ();
+			break;
+
+		case TYPE.VACUUM:
+			effect = new VacuumEffect ();
+			break;
+		
+		case TYPE.ROLL_UP_EXPLORER:
+			effect = new RollUpExplorerEffect ();
+			break;
+
+		case TYPE.POLLUTE_EXPLORER:
+			effect = new PolluteExplorerEffect ();
+			break;
+
+		case TYPE.SWAP_DECK:
+			effect = new SwapDeckEffect ();
+			break;
+
+		case TYPE.HAIL_HIT_BOX:
+			effect = new HailHitTreasureBox ();
+			break;
+
+		case TYPE.HAIL_STUN_EXPLORER:
+			effect = new HailStunExplorer ();
+			break;
+
+		default:
+			effect = new Effect();
+			break;
+		}
+		if (effect != null) {
+			effect.type = type;
+		}
+		return effect;
 	}
-	 
-    public override void executeEffect(IElement e, ArrayList context)
-    {
-        int ownerSeatID = Extension.toInt(context[0]);
-        int targetSeatID = Extension.toInt(context[2]);
-        List<Card> ownerCards = context[1] as List<Card>;
-        List<Card> targetCards = context[3] as List<Card>;
 
-        if (ownerCards.Count <= 0 && targetCards.Count <= 0)
-        {
-            return;
-        }
-        Player owner = getBattleMgr().getPlayerBySeatID(ownerSeatID);
-        Player target = getBattleMgr().getPlayerBySeatID(targetSeatID);
-        owner.clearAllCards();
-        target.clearAllCards();
-        owner.addCards(ownerCards);
-        target.addCards(targetCards);
-        BattleSceneController controller = getBattleSceneController();
-        DeckLayer ownerDeck = controller.deckBySeatID(ownerSeatID);
-        DeckLayer targetDeck = controller.deckBySeatID(targetSeatID);
-        List<Item> ownerList = ownerDeck.clearAllCards();
-        List<Item> targetList = targetDeck.clearAllCards();
-        swapCards(ownerDeck, ownerList, targetCards, targetDeck);
-        swapCards(targetDeck, targetList, ownerCards, ownerDeck);
+	public virtual void executeEffect(IElement e, System.Collections.ArrayList context){
+		Debug.Log("executeEffect");
+		nextEffect ();
+	}
 
-    }
-    private void swapCards(DeckLayer ownerDeck, List<Item> list, List<Card> newCards, DeckLayer targetDeck)
-    {
-        bool isActor = targetDeck.isActorDeck();
-        Vector3 scaler = ownerDeck.isActorDeck()?Vector3.one:new Vector3(0.59f,0.59f,1);
+	// invoke next card's effect
+	public void nextEffect(){
+		Director.Instance.Dispatcher.sendEvent(new Event(Event.EVENT.EFFECT_NEXT));
+	}
 
-        if (null != list && list.Count > 0)
-        {
-            int n = 0;
-            for (int i = 0; i < list.Count; i++)
-            {
-                Item item = list[i];
-                if (null == item.node || n >= newCards.Count)
-                {
-                    continue;
-                }
-                animateCard(item, newCards[n++], isActor, targetDeck, scaler);
-            }
+	public virtual int seatIDAsKey(EffectContext context){
+		return context.invokerSeatID == -1? context.seatID : context.invokerSeatID;
+	}
 
-        }
+	public void showCard (Item item, Transform parent, bool notDestroy = false) {
+		if (item == null) {
+			Debug.Log("error:---effect--showCard found a null-----"+ type.ToString());
+		} else {
+			Vector3 toOffset = item.seatID == getActor().seatID? new Vector3 (-297, -120, 0) : new Vector3 (-297, 334, 0);
+			item.setParent (parent);
+			item.localPosition = toOffset;
+			item.show();
+			if (!notDestroy)
+				item.startSelfDestructTimer(null);
+		}
+	}
 
-    }
-    private void animateCard(Item item, Card card, bool isActor, DeckLayer targetDeck, Vector3 scaler)
-    {
-        item.cardItem = card;
-        Scale scale1 = new Scale(0.2f, new Vector3(scaler.x + 0.3f, scaler.y + 0.3f, 1));
-        Move move = new Move(0.2f, item.node.transform.localPosition + new Vector3(0, 10, 0), true);
-        Scale scale2 = new Scale(0.1f, new Vector3(0.1f, scaler.y, 1));
-        Scale scale3 = new Scale(0.15f, scaler);
-        CallFunc cCallFunc1 = new CallFunc(delegate
-        {
 
-            if (isActor)
-            {
-                item.node.GetComponent<CardSprite>().showCardContent(card.icon, card.name, card.typeIcon());
+	/// <summary>
+	/// 计算宝箱左上、右上的位置坐标,用来设置特效的中心点
+	/// </summary>
+	/// <returns>The of treasure box.</returns>
+	/// <param name="role">探险者.</param>
+	/// <param name="dir">Dir.</param>
+	/// <param name="delta">delta 补偿量</param>
+	public Vector3 offsetOfTreasureBox(Explorer role, DIRECTION dir, Vector3 delta = new Vector3()) {
+		float scaler = Director.Instance.scaler;
+		Vector2 viewSize = new Vector2 (100, 100) / scaler;
 
-            }
-            else
-            {
-                item.node.GetComponent<CardSprite>().showCardBack();
-            }
-        });
-        CallFunc cCallFunc2 = new CallFunc(delegate
-        {
 
-            targetDeck.addItem(item);
+		BattleSceneController controller = getBattleSceneController();
+		GameObject explorerSprite = controller.explorerSprite(role);
+		ExplorerSprite node = explorerSprite.GetComponent<ExplorerSprite>();
+		int signX = node.flipX?1:-1;
+		// 探险者的按钮坐落在脚底，将其向左移动其viewSize的一半，意味着按钮的中心势必缺失了身体的一半，因此需要加上这一半
+		Vector3 position = explorerSprite.transform.localPosition + new Vector3 (0, viewSize.y * 0.5f, 0);
+		position = position + new Vector3(signX * (node.viewSize.x * 0.25f + viewSize.x * 0.5f), 0, 0);
+		position += delta;
 
-        });
-        item.node.runAction(new Sequence(scale1, move, scale2, cCallFunc1, scale3, cCallFunc2));
+		Vector3 cornerInset = new Vector3(30, 30, 0) / scaler;
+		switch (dir) {
+		case DIRECTION.LEFT_TOP:
+			position = position + new Vector3(cornerInset.x - viewSize.x * 0.5f, viewSize.y * 0.5f - cornerInset.y, 0);
+			
+			break;
+		case DIRECTION.RIGHT_TOP:
+			position = position + (viewSize * 0.5f).toVector3() + cornerInset;
+			break;
+		case DIRECTION.RIGHT_TO_CENTER:
+			position = position + cornerInset;
+			break;
+		}
+		return explorerSprite.transform.parent.TransformPoint(position);
 
-    }
-}
+	} 
 
-public class WeatherEffect : Effect
-{
+	/// <summary>
+	/// Removes the treasure box.
+	/// </summary>
+	/// <param name="role">Role.</param>
+	/// <param name="controller">Controller.</param>
+	public void removeTreasureBox(Explorer role, BattleSceneController controller) {
+		if (null == controller || null == role || !role.hasTreasureBox()) {
+			return;
+		}
+		TreasureBoxInfo treasureBoxInfo = role.treasureBoxDidOpen();
+		if (treasureBoxInfo == null) {
+			Debug.Log("not found the targetBox of role: " + role.position);
+		} else {
+			GameObject possessBox = controller.treasureBoxByInfo(treasureBoxInfo);
+			if (null != possessBox) {
+				possessBox.GetComponent<TreasureBox>().destory();
+			} else {
+				Debug.Log(string.Format("not found the targetBox's sprite (boxid:{0},role:{1})", treasureBoxInfo.boxId, role.position));
+			}
+		}
+	}
 
-	public WeatherEffect()
+	public void debugErrorInfo(params object[] appendInfo) {
+		string info = string.Format("the invoked effect:{0} occur an error;", type.ToString());
+		foreach (object part in appendInfo) {
+			info = info + part.ToString() + ";";
+		}
+		Debug.Log(info);
+	}
+
+	public void sendEvent(Event e)
 	{
-
+		Director.Instance.Dispatcher.sendEvent(e);
 	}
-    
-    public override void executeEffect(IElement e, ArrayList context)
-    {
-        KIND from = (KIND)Extension.toInt(context[0]);
-        KIND to = (KIND)Extension.toInt(context[1]);
-        getBattleMgr().weatherId = (int)to;
-        if (from == to)
-        {
-            Debug.Log("the same weather!!");
-            nextEffect();
-            return;
-        }
-        
-        WEATHER.Weather stoper = create(from);
-        stoper.player = e as Player;
-        stoper.stop(context);
-        if ((int)to >= 0)
-        {
-            var weather = create(to);
-            weather.player = e as Player;
-            weather.execute(context);
-        }
-        else
-        {
-            Debug.Log("there is no weather!!");
-            nextEffect();
-        }
 
-    }
-    private WEATHER.Weather create(KIND weatherId)
-    {
-        WEATHER.Weather weather = null;
-        switch (weatherId)
-        {
+	public Actor getActor(){
+		return Director.Instance.Center.at(DataCenter.TKEY.ACTOR) as Actor;
+	}
 
-            case KIND.SUNNY:
-                weather = new WEATHER.Sunny();
-                break;
-            case KIND.SCORCHING_SUN:
-                 weather = new WEATHER.ScorchingSun();
-                break;
-            case KIND.HEAVY_RAIN:
-                 weather = new WEATHER.HeavyRain();
-                break;
-            case KIND.HEAVY_SNOW:
-                 weather = new WEATHER.HeavySnow();
-                break;
-            case KIND.TYPHOON:
-                 weather = new WEATHER.Typhoon();
-                break;
-            case KIND.HAZE:
-                 weather = new WEATHER.Haze();
-                break;
-            case KIND.GOLDEN_RAIN:
-                 weather = new WEATHER.GoldenRain();
-                break;
-            case KIND.FIREBALL_RAIN:
-                 weather = new WEATHER.FireballRain();
-                break;
-            case KIND.HAIL_RAIN:
-                 weather = new WEATHER.HailRain();
-                break;
-            case KIND.THUNDERBALT_DISASTER:
-                 weather = new WEATHER.ThunderbaltDisaster();
-                break;
-
-        }
-        return weather ?? new WEATHER.Weather();
-    }
-
-    private enum KIND
-    {
-        SUNNY,
-        SCORCHING_SUN,
-        HEAVY_RAIN,
-        HEAVY_SNOW,
-        TYPHOON,
-        HAZE,
-        GOLDEN_RAIN,
-        THUNDERBALT_DISASTER,
-        HAIL_RAIN,
-        FIREBALL_RAIN,
-    }
-}
-
-
-public class WashAwayDeckEffect : Effect
-{
-	public WashAwayDeckEffect()
+	public Battle getBattleMgr()
 	{
-
+		return Director.Instance.Center.at (DataCenter.TKEY.BATTLE) as Battle;
 	}
-    
-    public override void executeEffect(IElement e, ArrayList context)
-    {
-        var player = e as Player;
-        BattleSceneController controller = getBattleSceneController();
-        player.clearAllCards();
-        DeckLayer targetDeck = player.isActor() ? controller.OwnerDeck : controller.EnemyDeck;
-        if (null != targetDeck)
-        {
-            washAwayCards(targetDeck, targetDeck.clearAllCards());
-        }
 
-    }
-    private void washAwayCards(DeckLayer targetDeck, List<Item> list)
-    {
-        bool isActor = targetDeck.isActorDeck();
-        if (null != list && list.Count > 0)
-        {
-            foreach (Item child in list)
-            {
-                GameObject cardNode = child.node;
-                if (null == cardNode)
-                {
-                    continue;
-                }
-                Move m1 = new Move(0.1f, cardNode.transform.localPosition + new Vector3(0, 10, 0), true);
-                int angle = Tools.random(-10, 10);
-
-                Rotate r1 = new Rotate(0.1f, new Vector3(0, 0, angle), true);
-                Rotate r2 = new Rotate(0.1f, new Vector3(0, 0, -angle), true);
-                angle = Tools.random(-40, 40);
-                Rotate r3 = new Rotate(0.2f, new Vector3(0, 0, angle), true);
-                Rotate r4 = new Rotate(0.2f, new Vector3(0, 0, -angle), true);
-                Move m2 = new Move(0.5f, cardNode.transform.localPosition + new Vector3(-400, isActor ? -60 : 60, 0), true);
-                CallFunc func = new CallFunc(delegate
-                {
-                    Object.Destroy(cardNode);
-                });
-
-                cardNode.runAction(new Sequence(m1, r1, r2, r3, r4, m2, func));
-
-            }
-
-        }
-        Transform floodNode = targetDeck.transform.FindChild("flood");
-        if (null != floodNode)
-        {
-            Vector2 size = floodNode.GetComponent<RectTransform>().sizeDelta;
-            Vector3 offset = Vector3.zero;
-            if (isActor)
-            {
-                offset = new Vector3(0, -1 * size.y, 0);
-            }
-            else
-            {
-                offset = new Vector3(0, size.y * 0.231f, 0);
-            }
-            Move m = new Move(1.4f, offset, true);
-            CallFunc func = new CallFunc(delegate
-            {
-                Object.Destroy(floodNode.gameObject);
-            });
-
-            floodNode.gameObject.runAction(new Sequence(m, func));
-        }
-
-    }
+	public BattleSceneController getBattleSceneController()
+	{
+		return Director.Instance.getActiveSceneController () as BattleSceneController;
+	}
 }
