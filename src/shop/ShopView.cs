@@ -149,15 +149,15 @@ public class ShopView : MonoBehaviour, ScrollGridDelegate {
 	}
 	
 	public void scrollGridCellAtIndex(ScrollGridView view, ref ScrollGridCell cell, int index) {
-		MaterialsCell c = cell as MaterialsCell;
-		if(null == c) {
-			cell = c = MaterialsCell.create();
-			c.grayIfZero = true;
+		MaterialsCell materialsCell = cell as MaterialsCell;
+		if(null == materialsCell) {
+			cell = materialsCell = MaterialsCell.create();
+			materialsCell.grayIfZero = true;
 		}
 		if(shopScrollView == view) {
-			c.item = goodsInShop[index];
+			materialsCell.item = goodsInShop[index];
 		} else {
-			c.item = goodsInKnapsack[index];
+			materialsCell.item = goodsInKnapsack[index];
 		}
 	}
 	
@@ -204,9 +204,9 @@ public class ShopView : MonoBehaviour, ScrollGridDelegate {
 	
 	
 	//背包中的物品出售时---修改显示效果
-	public void updateKnapsackSelectedItem(Goods item, bool buySuccess) {
-		Tools.showTips(buySuccess ? "出售成功" : "出售失败", transform);
-		if(buySuccess) {
+	public void updateKnapsackSelectedItem(Goods item, bool sellSuccess) {
+		Tools.showTips(sellSuccess ? "出售成功" : "出售失败", transform);
+		if(sellSuccess) {
 			for(var i = 0; i < goodsInKnapsack.Count; i++) {
 				if(goodsInKnapsack[i].classId == item.classId) {
 					goodsInKnapsack[i].total = knapsack.totalOfGoods(item.classId);

@@ -10,13 +10,12 @@ public class StoryPanel : MonoBehaviour{
 	
 	public static StoryPanel create(Transform parent){
 		var go = Tools.createPrefab("NewUI/StoryPanel", "storyPanel", parent);
-		var panel = go.GetComponent<StoryPanel>();
-		return panel;
+		return go.GetComponent<StoryPanel>();
 	}
 	
 	public void reset(List<ChapterStoryInfo> list, int startIndex){
 		for(var i=0;i<4;i++){
-			var des = transform.FindChild(string.Format("description-{0}", i + 1));
+			var description = transform.FindChild(string.Format("description-{0}", i + 1));
 			if(i + startIndex < list.Count){
 				var info = list[i + startIndex];
 				if(info.isSpine()){
@@ -24,9 +23,9 @@ public class StoryPanel : MonoBehaviour{
 				}else{
 					createPveImage(info.resource, i);
 				}
-				des.GetComponent<Text>().text = info.description;
+				description.GetComponent<Text>().text = info.description;
 			}else{
-				des.gameObject.SetActive(false);
+				description.gameObject.SetActive(false);
 			}
 		}
 	}

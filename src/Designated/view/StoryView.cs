@@ -14,10 +14,10 @@ public class StoryView : MonoBehaviour{
 		if(fromBtn || (null != chapterInfo && chapterInfo.isNew)){
 			if(null != chapterInfo) chapterInfo.isNew = false;
 			Director.Instance.Center.actor.save();
-			var go2 = Tools.createPrefab("NewUI/StoryView", "StoryView", parent);
-			var panel2 = go2.GetComponent<StoryView>();
-			panel2.callback = closedCallback;
-			return panel2;
+			var go = Tools.createPrefab("NewUI/StoryView", "StoryView", parent);
+			var view = go.GetComponent<StoryView>();
+			view.callback = closedCallback;
+			return view;
 		}
 		return null;
 	}

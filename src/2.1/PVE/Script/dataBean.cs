@@ -57,9 +57,7 @@ public class PVE : Thing
 	/// </summary>
 	public List<ChapterStoryInfo> getStoryOfChapter()
 	{
-		List<ChapterStoryInfo> storyList = ChapterStoryInfo.getStoryInfosByChapterId(this.selectedChapter);
-		
-		return storyList;
+		return ChapterStoryInfo.getStoryInfosByChapterId(this.selectedChapter);
 	}
 
 	public void resetSize(int size)
@@ -192,10 +190,10 @@ public class PVE : Thing
 
 		this.resouces.Clear();
 		List<object> res = info["resources"] as List<object>;
-		foreach(Dictionary<string,object> res1 in res)
+		foreach(Dictionary<string,object> resourceInfo in res)
 		{
-			Goods newItem = Goods.create(res1["classid"].toInt(), "INGREDIENT");
-			newItem.total = res1["count"].toInt();
+			Goods newItem = Goods.create(resourceInfo["classid"].toInt(), "INGREDIENT");
+			newItem.total = resourceInfo["count"].toInt();
 			this.resouces.Add(newItem);
 		}
 
@@ -320,10 +318,10 @@ public class PVE : Thing
 		// every room is just two option
 		for (int index = 0; index < 2; index++)
 		{
-			Dictionary<string, object> temp = selections[index] as Dictionary<string, object>;
-			target.selections[index].resultId = temp["result_id"].toInt();
-			target.selections[index].itemId = temp["classid"].toInt();
-			target.selections[index].total = temp["count"].toInt();
+			Dictionary<string, object> selection = selections[index] as Dictionary<string, object>;
+			target.selections[index].resultId = selection["result_id"].toInt();
+			target.selections[index].itemId = selection["classid"].toInt();
+			target.selections[index].total = selection["count"].toInt();
 			target.selections[index].readDataFromDatabase();
 		}
 	}
@@ -395,11 +393,11 @@ public class PVE : Thing
 		foreach(string posInfo in canExploreRooms)
 		{
 			split(posInfo, out x, out y);
-			Room tempRoom = roomAt(x,y);
-			if(tempRoom != null && tempRoom.status == Room.STATUS.LOCK)
+			Room room = roomAt(x,y);
+			if(room != null && room.status == Room.STATUS.LOCK)
 			{
-				tempRoom.status = Room.STATUS.SELECTABLE;
-				cachedRoom.Add(tempRoom);
+				room.status = Room.STATUS.SELECTABLE;
+				cachedRoom.Add(room);
 			}
 		}
 		
@@ -409,8 +407,8 @@ public class PVE : Thing
 		List<string> horizontalPathChanges =  new List<string>();
 		
 		// 上下通道
-		List<object> tempPaths = info["paths4vertical4visible"] as List<object>;
-		foreach(string pathInfo in tempPaths)
+		List<object> visibleVerticalPaths = info["paths4vertical4visible"] as List<object>;
+		foreach(string pathInfo in visibleVerticalPaths)
 		{
 			if(this.verticalPaths.Contains(pathInfo))
 				continue;
@@ -420,8 +418,8 @@ public class PVE : Thing
 		}
 
 		// 左右通道
-		List<object> tempPaths2 = info["paths4horizontal4visible"] as List<object>;
-		foreach(string pathInfo in tempPaths2)
+		List<object> visibleHorizontalPaths = info["paths4horizontal4visible"] as List<object>;
+		foreach(string pathInfo in visibleHorizontalPaths)
 		{
 			if(this.horizontalPaths.Contains(pathInfo))
 				continue;
@@ -622,8 +620,8 @@ public class PVE : Thing
 			}
 		}
 		
-		bool skipKey = !info.result.readRewards(result);
-		info.skipToShowResult = skipKey && !info.needBattle;
+		bool noRewards = !info.result.readRewards(result);
+		info.skipToShowResult = noRewards && !info.needBattle;
 		// 最后播放选择资源减少的动画
 		this.sendEvent(Event.EVENT.PVE_SELECTION_RESULT, info, index, costGoods);
 	}
@@ -769,8 +767,7 @@ public class PVE : Thing
 			return tips[0];
 		}else
 		{
-			int ran = Tools.random(0, tips.Count);
-			return tips[ran];
+			return tips[Tools.random(0, tips.Count)];
 		}
 	}
 
@@ -901,11 +898,11 @@ public sealed class SelectionResult
 		if(rewards.ContainsKey("EMPLOYEE")) 
 		{
 			// is a new explorer and return the object of the explorer to the last root window.
-			int exploredId = rewards["EMPLOYEE"].toInt();
-			bool newExplorer = Director.Instance.Center.book.didGetAExplorer(exploredId, false);
+			int explorerId = rewards["EMPLOYEE"].toInt();
+			bool newExplorer = Director.Instance.Center.book.didGetAExplorer(explorerId, false);
 			if(newExplorer)
 			{
-				this.explorerAsPrize = new Explorer(exploredId);
+				this.explorerAsPrize = new Explorer(explorerId);
 			}
 		}
 

@@ -108,8 +108,8 @@ public sealed class Room
     {
         get
         {
-            var x = poker.Substring(0, 1);
-            return "0" == x ? "10" : x;
+            var number = poker.Substring(0, 1);
+            return "0" == number ? "10" : number;
         }
     }
 

@@ -158,15 +158,15 @@ public class PveScene: SceneController{
 				panel2.resetDungeon(pve().rooms,pve().size);
 			}
 			
-			List<Room> updaterooms = e.userInfo[0] as List<Room>;
-			panel2.updateRooms (updaterooms);
+			List<Room> updatedRooms = e.userInfo[0] as List<Room>;
+			panel2.updateRooms (updatedRooms);
 
 			//路径更新
-			List<string> solves = e.userInfo[1] as List<string>;
-			panel2.refreshPath (solves,true);
+			List<string> verticalPaths = e.userInfo[1] as List<string>;
+			panel2.refreshPath (verticalPaths,true);
 
-			List<string> notSolves = e.userInfo[2] as List<string>;
-			panel2.refreshPath (notSolves,false);
+			List<string> horizontalPaths = e.userInfo[2] as List<string>;
+			panel2.refreshPath (horizontalPaths,false);
 
 			PVE pveModule = pve();
 			updateSanity (pveModule.sanity);
@@ -177,31 +177,31 @@ public class PveScene: SceneController{
 			//玩家移动更新
 		case Event.EVENT.PVE_UPATE_ROOM:
 			//判断是否放下来了
-			bool canExample = e.userInfo[0].toBool();
+			bool succeeded = e.userInfo[0].toBool();
 			//房间点击还原
 			roomPanel.ignoreClicked = false;
-			if (!canExample){
+			if (!succeeded){
 				//房间点击
 				break;
 			}
 			RoomPanel panel4 = scrollView.GetComponent<RoomPanel>();
 			bool direct = e.userInfo[1].toBool();
-			Room exampleRoom = e.userInfo[2] as Room;
+			Room targetRoom = e.userInfo[2] as Room;
 			if (direct){
-				showAndMoveRoomDetailToSmallPoker(exampleRoom , delegate() {
-					if (!exampleRoom.isFinish){
+				showAndMoveRoomDetailToSmallPoker(targetRoom , delegate() {
+					if (!targetRoom.isFinish){
 						//不是第一次翻开
-						panel4.showRoomBack(exampleRoom);
+						panel4.showRoomBack(targetRoom);
 					}else{
-						panel4.grayRoom (exampleRoom,true);
+						panel4.grayRoom (targetRoom,true);
 						//检测是否走出迷宫了
-						checkIfWalkingOutTheDungeon(exampleRoom);
+						checkIfWalkingOutTheDungeon(targetRoom);
 					}
 				});
 				SoundManager.instance.playMusic("background-scene",true);
 			} else{
-				panel4.flipRoomPoker (exampleRoom,delegate() {
-					animateShowingRoomDetail (exampleRoom);
+				panel4.flipRoomPoker (targetRoom,delegate() {
+					animateShowingRoomDetail (targetRoom);
 				});
 			}
 			break;
@@ -213,8 +213,8 @@ public class PveScene: SceneController{
 				topResources.reduceGasToValue(e.userInfo[2].toInt());
 			} else{
 				Goods target = e.userInfo[1] as Goods;
-				int resultValue = e.userInfo[2].toInt();
-				updateResources(target,resultValue,false);
+				int resourceIndex = e.userInfo[2].toInt();
+				updateResources(target,resourceIndex,false);
 			}
 			break;
 		case Event.EVENT.PVE_SHOP_UPDATE:
@@ -278,8 +278,8 @@ public class PveScene: SceneController{
 			bool isLeaveDungeon = e.userInfo[0].toBool();
 			SelectionResult result = e.userInfo[1] as SelectionResult;
 			if (isLeaveDungeon){
-				initExitDungeonPanel(result,delegate(int arg0) {
-					if (arg0 == 1){
+				initExitDungeonPanel(result,delegate(int index) {
+					if (index == 1){
 						actor.sendRequestUpdateChapterInfo (pve ().selectedChapter);
 						Director.Instance.Center.achievement.updateCahce ();
 						Director.Instance.popScene();
@@ -310,18 +310,18 @@ public class PveScene: SceneController{
 				Transform alert = transform.FindChild("alertViewMood");
 				alert.GetComponent<AlertView>().alertDidGetPack(e.userInfo[0] as PackInfo);
 
-				PackPanel panel3 = PackPanel.create(e.userInfo[0] as PackInfo,alert);
-				panel3.transform.localPosition = new Vector3(0,-369);
+				PackPanel packPanel = PackPanel.create(e.userInfo[0] as PackInfo,alert);
+				packPanel.transform.localPosition = new Vector3(0,-369);
 
-				panel3.listenToBuyAction(delegate() {
+				packPanel.listenToBuyAction(delegate() {
 					Actor actor = Director.Instance.Center.actor;
-					int self = actor.money(actor.transMoneyType(panel3.info.currencyType));
-					if (self < panel3.info.price){
+					int owned = actor.money(actor.transMoneyType(packPanel.info.currencyType));
+					if (owned < packPanel.info.price){
 						Tools.showTips("钱不够!",transform);
-						panel3.setBuyEnable (true);
+						packPanel.setBuyEnable (true);
 						return;
 					}
-					Director.Instance.Center.recharge.buyBundle (panel3.info.bundleId,pve().selectedChapter);
+					Director.Instance.Center.recharge.buyBundle (packPanel.info.bundleId,pve().selectedChapter);
 				});
 			}
 			break;
@@ -463,8 +463,8 @@ public class PveScene: SceneController{
 		//心情对应的图片
 		level = Mathf.Max (1, 4 - level + 1);
 		level = Mathf.Min (level,4);
-		string sep = string.Format ("pve_expression_0{0}.png",level);
-		pveResourceBar.FindChild ("Mood").GetComponent<Image> ().sprite = Tools.loadSprite("UI/PVE/ui_pve",sep);
+		string spriteName = string.Format ("pve_expression_0{0}.png",level);
+		pveResourceBar.FindChild ("Mood").GetComponent<Image> ().sprite = Tools.loadSprite("UI/PVE/ui_pve",spriteName);
 		//检测是否有内心独白，显示
 		showSolioquy (sanity);
 	}
@@ -510,11 +510,11 @@ public class PveScene: SceneController{
 		
 	//更新资源值/value-3
 	private void updateResources(Goods info,int index,bool init){
-		string str = string.Format ("value-{0}", index);
-		if (!pveResourceBar.FindChild (str)) {
+		string slotName = string.Format ("value-{0}", index);
+		if (!pveResourceBar.FindChild (slotName)) {
 			return;
 		}
-		IconAndNumber slot = pveResourceBar.FindChild(str).GetComponent<IconAndNumber>();
+		IconAndNumber slot = pveResourceBar.FindChild(slotName).GetComponent<IconAndNumber>();
 		if(null != slot){
 
 			if (init){
@@ -550,17 +550,17 @@ public class PveScene: SceneController{
 			return;
 		}
 		Team team = Director.Instance.Center.actor.team;
-		foreach (Barrage map in info.result.barrageList) {
+		foreach (Barrage barrage in info.result.barrageList) {
 			//是否是现在拥有的探险家
-			if (!team.containsExplorer (map.explorerId)) {
+			if (!team.containsExplorer (barrage.explorerId)) {
 				continue;
 			}
-			List<string> array = map.randomTip ();
-			if (array.Count <= 0) {
+			List<string> tips = barrage.randomTip ();
+			if (tips.Count <= 0) {
 				continue;
 			}
 			BarragePanel panel = transform.FindChild ("BarragePanel").GetComponent<BarragePanel> ();
-			panel.addTips (array);
+			panel.addTips (tips);
 		}
 	}
 
@@ -591,11 +591,11 @@ public class PveScene: SceneController{
 			return;
 		}
 		info.result.alreadyUpdateResources = true;
-		foreach (string str in info.result.rewardsMoney.Keys) {
-			int value = info.result.rewardsMoney [str];
+		foreach (string key in info.result.rewardsMoney.Keys) {
+			int value = info.result.rewardsMoney [key];
 			if (value == 0)
 				continue;
-			switch (str) {
+			switch (key) {
 			case "GAS":
 				topResources.updateGas (value, true);
 				break;
@@ -775,12 +775,12 @@ public class PveScene: SceneController{
 		theBox.localPosition = new Vector3(0,36);
 		Move move = new Move (0.2f, new Vector3 (0,232),true);
 
-		Scale _scale = new Scale (0.2f, Vector3.one);
+		Scale scale = new Scale (0.2f, Vector3.one);
 		Fade fade = new Fade(0.2f,1);
 		Move move2 = new Move (0.1f, new Vector3(0,90),true);
-		Scale _scale2 = new Scale (0.1f, new Vector3 (0.8f, 1f, 1f));
+		Scale scale2 = new Scale (0.1f, new Vector3 (0.8f, 1f, 1f));
 
-		CallFunc call2 = new CallFunc (delegate() {
+		CallFunc openBox = new CallFunc (delegate() {
 			theBox.GetComponent<Image>().sprite = Tools.loadSprite("UI/PVE/ui_pve","export_box_open.png");
 
 			SpriteAnimation spriteA = SpriteAnimation.create("export_b","Animations/PVE/",0.041666668f);
@@ -801,18 +801,18 @@ public class PveScene: SceneController{
 			Transform rewardsNode = resultPanel.transform.FindChild("rewardsPanel");
 			animateShowRewardsMoney (rewardsNode, theBox.position, result, delegate() {
 				delayToShowSpecialRewards (resultPanel, result);
-				Transform btn2 = resultPanel.transform.FindChild ("reset");
-				btn2.gameObject.SetActive (true);
-				btn2.GetComponent<Button> ().onClick.AddListener (delegate() {
+				Transform resetBtn = resultPanel.transform.FindChild ("reset");
+				resetBtn.gameObject.SetActive (true);
+				resetBtn.GetComponent<Button> ().onClick.AddListener (delegate() {
 					if (null != callback) {
 						callback (0);
 					}
 					SoundManager.instance.playSound (AppConfig.SOUND_BUTTON_CLICK);
 				});
-				Transform btn = resultPanel.transform.FindChild ("exit");
-				btn.gameObject.SetActive (true);
+				Transform exitBtn = resultPanel.transform.FindChild ("exit");
+				exitBtn.gameObject.SetActive (true);
 				//离开按钮
-				btn.GetComponent<Button> ().onClick.AddListener (delegate() {
+				exitBtn.GetComponent<Button> ().onClick.AddListener (delegate() {
 					if (null != callback) {
 						callback (1);
 					}
@@ -820,7 +820,7 @@ public class PveScene: SceneController{
 				});
 			});
 		});
-		theBox.gameObject.runAction(new Sequence (new Spawn (move, _scale,fade), new Spawn (move2, _scale2), call2));
+		theBox.gameObject.runAction(new Sequence (new Spawn (move, scale,fade), new Spawn (move2, scale2), openBox));
 
 	}
 
@@ -1129,9 +1129,9 @@ public class PveScene: SceneController{
 
 	//场景保存
 	public override SceneContext saveSceneContext(){
-		SceneContext sc = base.saveSceneContext ();
-		sc.push(new object[]{ scrollView.GetComponent<ScrollRect> ().content.anchoredPosition });
-		return sc;
+		SceneContext context = base.saveSceneContext ();
+		context.push(new object[]{ scrollView.GetComponent<ScrollRect> ().content.anchoredPosition });
+		return context;
 	}
 
 	//恢复

@@ -53,23 +53,23 @@ public class RoomPanel : MonoBehaviour, ITouch {
 	}
 
 	public void refreshPath (List<string> paths, bool isVertical) {
-		foreach (string p in paths) {
-			GameObject path = pathNode.childByName (p);
+		foreach (string pathName in paths) {
+			GameObject path = pathNode.childByName (pathName);
 			if (null != path) {
 				continue;
 			}
 			RoomPoker one;
 			RoomPoker two;
 			if (isVertical) {
-				getConjointRoomsByVerticalPath (p, out one, out two);
+				getConjointRoomsByVerticalPath (pathName, out one, out two);
 			} else {
-				getConjointRoomsByHorizonalPath (p, out one, out two);
+				getConjointRoomsByHorizonalPath (pathName, out one, out two);
 			}
 			if (null == one || null == two) {
 				continue;
 			}
 
-			path = new GameObject (p);
+			path = new GameObject (pathName);
 			RawImage channel1 = path.AddComponent<RawImage> ();
 			channel1.texture = Resources.Load ("UI/PVE/pve_channel_1", typeof(Texture2D)) as Texture2D;
 			channel1.SetNativeSize ();
@@ -206,9 +206,9 @@ public class RoomPanel : MonoBehaviour, ITouch {
 			return;
 		}
 
-		float wp = smallPokerSize.x * newSize + pathSize * (newSize - 1) + edge.left + edge.right;
-		float hp = smallPokerSize.y * newSize + pathSize * (newSize - 1) + edge.top + edge.bottom;
-		scrollView.contentSize = new Vector2 (Mathf.Max(wp, scrollView.viewPointSize.x), Mathf.Max(hp, scrollView.viewPointSize.y));
+		float width = smallPokerSize.x * newSize + pathSize * (newSize - 1) + edge.left + edge.right;
+		float height = smallPokerSize.y * newSize + pathSize * (newSize - 1) + edge.top + edge.bottom;
+		scrollView.contentSize = new Vector2 (Mathf.Max(width, scrollView.viewPointSize.x), Mathf.Max(height, scrollView.viewPointSize.y));
 
 		pathNode.GetComponent<RectTransform>().sizeDelta = scrollView.contentSize;
 		pathNode.transform.localPosition = new Vector3 (scrollView.contentSize.x * 0.5f, -1.0f * scrollView.contentSize.y * 0.5f, 0);

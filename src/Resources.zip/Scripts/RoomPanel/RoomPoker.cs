@@ -117,13 +117,13 @@ public class RoomPoker : MonoBehaviour {
 		title.GetComponent<Text>().text = item.eventName;
 		this.autoResizeFont (title.GetComponent<Text> (), isSmallPoker ? 18 : 36, true);
 
-		GameObject icon2 = transform.FindChild("icon").gameObject;
-		icon2.SetActive(true);
-		RawImage iconImage = icon2.GetComponent<RawImage> ();
-		iconImage.texture = Resources.Load ("UI/PVE/Events/" + item.resourceID, typeof(Texture2D)) as Texture2D;;
+		GameObject eventIcon = transform.FindChild("icon").gameObject;
+		eventIcon.SetActive(true);
+		RawImage iconImage = eventIcon.GetComponent<RawImage> ();
+		iconImage.texture = Resources.Load ("UI/PVE/Events/" + item.resourceID, typeof(Texture2D)) as Texture2D;
 		iconImage.SetNativeSize ();
 		if(isSmallPoker) {
-			icon2.transform.localScale = new Vector3( 0.373f , 0.373f , 1);			
+			eventIcon.transform.localScale = new Vector3( 0.373f , 0.373f , 1);			
 		}
 	}
 
@@ -194,12 +194,12 @@ public class RoomPoker : MonoBehaviour {
 		descPanel.gameObject.setAlpha (0);
 
 		Action delay = new Delay (0.5f);
-		Action a0 = new CallFunc(()=>{
+		Action appear = new CallFunc(()=>{
 			descPanel.gameObject.setAlpha(1);
 			descPanel.transform.localScale = new Vector3(0.2f , 0.2f , 1);
 		});
-		Action a1 = new Scale (0.3f, new Vector3 (1.2f, 1.2f, 1));
-		Action a2 = new Scale (0.1f, Vector3.one);
+		Action scaleUp = new Scale (0.3f, new Vector3 (1.2f, 1.2f, 1));
+		Action scaleDown = new Scale (0.1f, Vector3.one);
 		Action finished = new CallFunc (() => {
 			float delayOpened = 0;
 			bool hiddenSelection = item.selections[0].hidden || item.selections[1].hidden;
@@ -237,7 +237,7 @@ public class RoomPoker : MonoBehaviour {
 			}
 		});			
 
-		descPanel.gameObject.runAction (new Sequence (delay, a0, a1 ,a2, finished));
+		descPanel.gameObject.runAction (new Sequence (delay, appear, scaleUp ,scaleDown, finished));
 	}
 
 	public void resetSelectionsEnable (bool enable) {
@@ -252,8 +252,7 @@ public class RoomPoker : MonoBehaviour {
 
 	private Knapsack knapsack {
 		get {
-			Knapsack knapsack = Director.Instance.Center.knapsack;
-			return knapsack;
+			return Director.Instance.Center.knapsack;
 		}
 	}
 
@@ -324,8 +323,8 @@ public class RoomPoker : MonoBehaviour {
 		Action rotateLeft = new Rotate(0.05f , new Vector3(0 , 0 , 5) , false);
 		Action roateNormal = new Rotate(0.05f , Vector3.zero , false);
 		Action rotateRight = new Rotate(0.05f , new Vector3(0 , 0 , -5) , false);
-		Action re = new Sequence(rotateLeft , roateNormal , rotateRight , roateNormal);
-		gameObject.runAction(new Repeat(3, re));
+		Action shakeOnce = new Sequence(rotateLeft , roateNormal , rotateRight , roateNormal);
+		gameObject.runAction(new Repeat(3, shakeOnce));
 	}
 	
 	public void showBack () {

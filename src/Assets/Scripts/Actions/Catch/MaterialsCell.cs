@@ -11,8 +11,7 @@ public class MaterialsCell : ScrollGridCell
     public static MaterialsCell create(Transform parent = null)
     {
         GameObject go = Tools.createPrefab("NewUI/MaterialsCell", "MaterialsCell", parent);
-        MaterialsCell cell = go.GetComponent<MaterialsCell>();
-        return cell;
+        return go.GetComponent<MaterialsCell>();
     }
 
     public override void reset ()
@@ -31,14 +30,14 @@ public class MaterialsCell : ScrollGridCell
 
         if (delay > 0f)
         {
-            Action act1 = new Delay(delay);
-            Action act2 = new CallFunc(() =>
+            Action wait = new Delay(delay);
+            Action show = new CallFunc(() =>
             {
                 gameObject.setAlpha(1f);
             });
 
             gameObject.setAlpha(0f);
-            gameObject.runAction(new Sequence(act1, act2));
+            gameObject.runAction(new Sequence(wait, show));
         }
     }
 
@@ -60,20 +59,20 @@ public class MaterialsCell : ScrollGridCell
         trans.localScale = Vector3.zero;
 
         // 飞到对应位置
-        Action act1 = new Move(0.3f, toPos, true);
-        Action act2 = new Scale(0.3f, Vector3.one);
-        Action act3 = new CallFunc(() =>
+        Action move = new Move(0.3f, toPos, true);
+        Action scale = new Scale(0.3f, Vector3.one);
+        Action showText = new CallFunc(() =>
         {
             transform.FindChild("Text").gameObject.SetActive(true);
         });
 
         if (delay > 0f)
         {
-            trans.gameObject.runAction(new Sequence(new Delay(delay), new Spawn(act1, act2), act3));
+            trans.gameObject.runAction(new Sequence(new Delay(delay), new Spawn(move, scale), showText));
         }
         else
         {
-            trans.gameObject.runAction(new Sequence(new Spawn(act1, act2), act3));
+            trans.gameObject.runAction(new Sequence(new Spawn(move, scale), showText));
         }
     }
 

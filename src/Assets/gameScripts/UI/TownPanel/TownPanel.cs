@@ -76,8 +76,7 @@ public class TownPanel : MonoBehaviour {
 	}
 	
 	private IEnumerator loadAndPlay(string video) {
-		string path = "";
-		path = "pve_video/mp4/" + video + "_v.mp4";
+		string path = "pve_video/mp4/" + video + "_v.mp4";
 		Debug.Log (path);
 		scrMedia.Load(path);
 		yield return null;
@@ -91,17 +90,17 @@ public class TownPanel : MonoBehaviour {
 	
 	public void reset(ChapterInfo info, bool fromUnlock = false) {
 		this.info = info;
-		Text name = transform.FindChild ("townName").GetComponent<Text> ();
-		name.text = info.townName;
+		Text townName = transform.FindChild ("townName").GetComponent<Text> ();
+		townName.text = info.townName;
 		if (info.isLock) {
 			resetChildsVisible(false);
 			if (info.chapterId != 1) {
 				if (null != transform.FindChild ("townLock")) {
 					transform.FindChild ("townLock").GetComponent<TownLock> ().resetResources (info.unLockNeededResources);
 				} else {
-					GameObject tmp = Tools.createPrefab ("NewUI/TownLock", "townLock", transform);
-					if (null != tmp) {
-						tmp.GetComponent<TownLock> ().resetResources (info.unLockNeededResources);
+					GameObject townLock = Tools.createPrefab ("NewUI/TownLock", "townLock", transform);
+					if (null != townLock) {
+						townLock.GetComponent<TownLock> ().resetResources (info.unLockNeededResources);
 					}
 				}
 			} else {
