@@ -43,10 +43,10 @@ public class SoundManager : MonoBehaviour
             PlayerPrefs.SetString(AppConfig.SETTING_SOUND, value.ToString());
             if(!value)
             {
-                efxSources.ForEach((obj) =>
+                efxSources.ForEach((source) =>
                 {
-                    obj.Stop();
-                    obj.clip = null;
+                    source.Stop();
+                    source.clip = null;
                 });
 
                 soundQueue.Clear();
@@ -110,11 +110,11 @@ public class SoundManager : MonoBehaviour
             return;
         }
         
-        efxSources.ForEach((obj) =>
+        efxSources.ForEach((source) =>
         {
-            if (!obj.isPlaying)
+            if (!source.isPlaying)
             {
-                obj.clip = null;
+                source.clip = null;
             }
         });
 
@@ -194,11 +194,11 @@ public class SoundManager : MonoBehaviour
 
     public void stopSound(string sound)
     {
-        var lst = findTheSoundAtQueue(sound);
-        lst.Reverse();
-        lst.ForEach((obj) =>
+        var indexes = findTheSoundAtQueue(sound);
+        indexes.Reverse();
+        indexes.ForEach((index) =>
         {
-            soundQueue.RemoveAt(obj);
+            soundQueue.RemoveAt(index);
         });        
 
         foreach (var item in efxSources)
@@ -232,7 +232,6 @@ public class SoundManager : MonoBehaviour
     private AudioClip loadAudioClip(string fileName)
     {
         string path = "Audio/" + fileName;
-        AudioClip clip = Resources.Load(path, typeof(AudioClip)) as AudioClip;
-        return clip;
+        return Resources.Load(path, typeof(AudioClip)) as AudioClip;
     }
 }

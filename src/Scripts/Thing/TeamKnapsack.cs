@@ -62,9 +62,9 @@ public class TeamKnapsack : Thing
 	{
 		if (null == team || team.isEmpty || null == explorersNotHas || explorersNotHas.Count <= 0)
 			return;
-		team.teamMembers.ForEach ((obj) => 
+		team.teamMembers.ForEach ((member) => 
 		                          {
-			Explorer role = findExplorerNotGetByClassId(obj.classId);
+			Explorer role = findExplorerNotGetByClassId(member.classId);
 			if(null != role)
 			{
 				this.explorersNotHas.Remove(role);

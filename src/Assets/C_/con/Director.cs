@@ -147,16 +147,16 @@ public class Director {
         }
 
         GameObject[] gameObjects = currentScene.GetRootGameObjects();
-        foreach (var obj in gameObjects)
+        foreach (var root in gameObjects)
         {
-            activeController = obj.GetComponent<SceneController>();
+            activeController = root.GetComponent<SceneController>();
             if (null != activeController)
             {
                 break;
             }
             else
             {
-                activeController = obj.GetComponentInChildren<SceneController>();
+                activeController = root.GetComponentInChildren<SceneController>();
                 if (null != activeController)
                 {
                     break;
@@ -238,15 +238,15 @@ public class Director {
         Scene activeScene = SceneManager.GetActiveScene();
         GameObject[] gameObjects = activeScene.GetRootGameObjects();
         GameObject target = null;
-        foreach (GameObject obj in gameObjects)
+        foreach (GameObject root in gameObjects)
         {
-            if (targetName == obj.name)
+            if (targetName == root.name)
             {
-                target = obj;
+                target = root;
                 break;
             }
 
-            Transform sub = obj.transform.FindChild(targetName);
+            Transform sub = root.transform.FindChild(targetName);
             if (null != sub)
             {
                 target = sub.gameObject;

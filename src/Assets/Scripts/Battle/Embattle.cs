@@ -103,7 +103,7 @@ public class Embattle : MonoBehaviour,ITouch
 		ExplorerSprite script_UI = node.GetComponent<ExplorerSprite> ();
 		script_UI.resetRole (role);
 		script_UI.flipX = !isActor;
-		role.obj = node;
+		role.node = node;
 		return node;
 	}
 

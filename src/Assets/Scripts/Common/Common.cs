@@ -11,10 +11,10 @@ public class MTouch{
 	private Touch touch;
 	public Vector2 position{
 		get{
-			return type == TYPE.TOUCH ? touch.position : offset;
+			return type == TYPE.TOUCH ? touch.position : pointerPosition;
 		}
 	}
-	private Vector2 offset;
+	private Vector2 pointerPosition;
 	public EVENT touchEvent = EVENT.NONE;
 	public bool shouldStopDrag = false;
 	
@@ -27,13 +27,13 @@ public class MTouch{
 	
 	public MTouch(Vector2 point,EVENT touchEvent){
 		type = TYPE.MOUSE;
-		offset = point;
+		pointerPosition = point;
 		this.touchEvent = touchEvent;
 	}
 	
 	public MTouch(PointerEventData eventData,EVENT touchEvent){
 		type = TYPE.EVENT;
-		offset = new Vector2(eventData.position.x,eventData.position.y);
+		pointerPosition = new Vector2(eventData.position.x,eventData.position.y);
 		this.touchEvent = touchEvent;
 	}
 

@@ -163,10 +163,10 @@ public class HttpRequestOrder
                 requestUrl = "user/registerBeta";
                 break;
             case REQUEST.REGISTER:
-                string temp1 = "nickname=nickname";
+                string nickname = "nickname=nickname";
                 string uid = "&hezuoname=" + context[0].ToString();
                 string hezuotype = "&hezuotype=" + context[1].ToString();
-                requestUrl = "user/register?" + md5Ecode(temp1 + uid + hezuotype);
+                requestUrl = "user/register?" + md5Ecode(nickname + uid + hezuotype);
                 break;
 
             case REQUEST.HEART_BEAT:
@@ -255,8 +255,8 @@ public class HttpRequestOrder
             case REQUEST.TEAM_ADD_EQUIPMENT_TO_EXPLORER:      
                 string content22 = "tk=" + getActor().token;
                 string teamno = "&teamno=" + (int)context[0];
-                string position1 = "&position=" + (int)context[1]; ;
-                string knapstackid = "&knapsackid=" + (int)context[2]; ;
+                string position1 = "&position=" + (int)context[1];
+                string knapstackid = "&knapsackid=" + (int)context[2];
                 requestUrl = "game/addEquipment2Employee?" + md5Ecode(content22 + teamno + position1 + knapstackid);
                 break;
 
@@ -523,11 +523,11 @@ public class HttpRequestOrder
 
         string prefix = requestUrl.Substring(0, index);
         requestUrl = requestUrl.Substring(index, requestUrl.Length - index);
-        int index1 = requestUrl.IndexOf("&");
+        int nextParamIndex = requestUrl.IndexOf("&");
 
-        if (index1 >= 0)
+        if (nextParamIndex >= 0)
         {
-            requestUrl = requestUrl.Substring(index1, requestUrl.Length - index1);
+            requestUrl = requestUrl.Substring(nextParamIndex, requestUrl.Length - nextParamIndex);
         }
         else
         {

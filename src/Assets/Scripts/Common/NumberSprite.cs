@@ -97,9 +97,9 @@ public class NumberSprite : MonoBehaviour
                     img = go.AddComponent<RawImage>();
                     go.transform.SetParent(gameObject.transform);
                     go.transform.localScale = Vector3.one;
-                    Vector3 temP = go.transform.localPosition;
-                    temP.z = 0;
-                    go.transform.localPosition = temP;
+                    Vector3 localPosition = go.transform.localPosition;
+                    localPosition.z = 0;
+                    go.transform.localPosition = localPosition;
                 }
                 img.transform.localRotation = Quaternion.Euler(Vector3.zero);
                 img.texture = im;

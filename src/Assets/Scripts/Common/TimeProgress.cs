@@ -5,7 +5,7 @@ using UnityEngine.UI;
 public class TimeProgress : MonoBehaviour
 {
     private Image mark;
-    private float millisecond = -1;
+    private float duration = -1;
     [HideInInspector]
     public float deltaTime = 0f;
     private timeProgressFinished callback;
@@ -24,7 +24,7 @@ public class TimeProgress : MonoBehaviour
     public void reset(float time, timeProgressFinished callback = null)
     {
         isFinished = false;
-        millisecond = time;
+        duration = time;
         deltaTime = time;
         this.callback = callback;
     }
@@ -33,7 +33,7 @@ public class TimeProgress : MonoBehaviour
     {
         isFinished = false;
         loop = true;
-        millisecond = time;
+        duration = time;
         deltaTime = time;
         this.callback = callback;
     }
@@ -46,7 +46,7 @@ public class TimeProgress : MonoBehaviour
 
     public void updateLeftTime(float delta)
     {
-        millisecond += delta;
+        duration += delta;
         deltaTime += delta;
     }
 
@@ -58,10 +58,10 @@ public class TimeProgress : MonoBehaviour
             return;
         }
         deltaTime -= Time.fixedDeltaTime;
-        float fillAm = (float)Math.Round(deltaTime / millisecond, 3);
-        mark.fillAmount = fillAm;
+        float fillAmount = (float)Math.Round(deltaTime / duration, 3);
+        mark.fillAmount = fillAmount;
 
-        isFinished = fillAm <= 0;
+        isFinished = fillAmount <= 0;
         if (isFinished)
         {
             if (this.callback != null)
@@ -71,7 +71,7 @@ public class TimeProgress : MonoBehaviour
             if (loop)
             {
                 isFinished = false;
-                deltaTime = millisecond;
+                deltaTime = duration;
             }
         }
     }

@@ -214,7 +214,7 @@ public class pelvabexSocket
             writeEvent.Set();
         }
 
-        STATE tmp = state;
+        STATE previousState = state;
         state = STATE.RUNNING;
 
         readThread = new Thread(new ThreadStart(didReceive));
@@ -223,7 +223,7 @@ public class pelvabexSocket
         writeThread = new Thread(new ThreadStart(handleWriteQueue));
         writeThread.Start();
 
-        if (tmp == STATE.RECONNECT && receivedHandle != null)
+        if (previousState == STATE.RECONNECT && receivedHandle != null)
         {
             ByteArray data = new ByteArray();
             data.writeInt(ReadSteamHandler.SERVER_CODE.C_RECONNECT);

@@ -221,8 +221,8 @@ public class DataCenter  {
             return;
         }
       
-        HttpRequestOrder reqBind = HttpRequestOrder.create( HttpRequestOrder.REQUEST.BIND_PELVABEX_ID , gameCenterID , pelvabexId , 1 );
-        reqBind.setOrderContext( gameCenterID , pelvabexId , 1 , "login" );
+        HttpRequestOrder reqBind = HttpRequestOrder.create( HttpRequestOrder.REQUEST.BIND_PELVABEX_ID , gameCenterID , pelvabexId , Actor.PLATFORM.GAMECENTER );
+        reqBind.setOrderContext( gameCenterID , pelvabexId , Actor.PLATFORM.GAMECENTER , "login" );
         reqBind.send();
         
        
@@ -902,8 +902,7 @@ public class DataCenter  {
 
 	public void sendEvent( Event.EVENT sEvent , params object[] list )
     {
-        ArrayList temp = new ArrayList( list );
-        sendEvent(sEvent, temp);
+        sendEvent(sEvent, new ArrayList( list ));
     }
 
     public void sendEvent(Event.EVENT sEvent, ArrayList context)

@@ -101,9 +101,7 @@ public class SceneController : MonoBehaviour
 
     public Canvas findCanvas()
     {
-        Canvas canvas = gameObject.GetComponent<Canvas>();
-
-        return canvas;
+        return gameObject.GetComponent<Canvas>();
     }
 
 
@@ -136,35 +134,35 @@ public class SceneController : MonoBehaviour
     {
         float fixedRatio = AppConfig.DEFAULT_RESOLUTION.x/AppConfig.DEFAULT_RESOLUTION.y;
         float currentRatio = (float) Screen.width/(float) Screen.height;
-        float m_MatchWidthOrHeight = 0.0f;
+        float matchWidthOrHeight = 0.0f;
         if (currentRatio < fixedRatio)
         {
-            m_MatchWidthOrHeight = fixedRatio/currentRatio;
+            matchWidthOrHeight = fixedRatio/currentRatio;
         }
         GameObject go = GameObject.Find("Canvas");
-        CanvasScaler cs = go.transform.GetComponent<CanvasScaler>();
-        cs.matchWidthOrHeight = m_MatchWidthOrHeight == 0.0f ? 1 : 0;
+        CanvasScaler canvasScaler = go.transform.GetComponent<CanvasScaler>();
+        canvasScaler.matchWidthOrHeight = matchWidthOrHeight == 0.0f ? 1 : 0;
 
-        Director.Instance.scaler = calculateCanvasScaler(cs.matchWidthOrHeight);
+        Director.Instance.scaler = calculateCanvasScaler(canvasScaler.matchWidthOrHeight);
         Debug.Log("scaler:"+Director.Instance.scaler);
     }
 
 
-    private float calculateCanvasScaler(float m_MatchWidthOrHeight)
+    private float calculateCanvasScaler(float matchWidthOrHeight)
     {
         float logWidth = Mathf.Log(Screen.width/AppConfig.DEFAULT_RESOLUTION.x, 2);
         float logHeight = Mathf.Log(Screen.height/AppConfig.DEFAULT_RESOLUTION.y, 2);
-        float logWeightedAverage = Mathf.Lerp(logWidth, logHeight, m_MatchWidthOrHeight);
+        float logWeightedAverage = Mathf.Lerp(logWidth, logHeight, matchWidthOrHeight);
         float scaleFactor = Mathf.Pow(2, logWeightedAverage);
         return scaleFactor;
     }
 
     private TouchSorter findTheTouchSorter(ITouch listener)
     {
-        foreach (var p in this.touchListeners)
+        foreach (var sorter in this.touchListeners)
         {
-            if (p.target == listener)
-                return p;
+            if (sorter.target == listener)
+                return sorter;
         }
         return null;
     }
@@ -180,10 +178,10 @@ public class SceneController : MonoBehaviour
 
     public void removeTouchListener(ITouch listener)
     {
-        TouchSorter s = findTheTouchSorter(listener);
-        if (s != null)
+        TouchSorter sorter = findTheTouchSorter(listener);
+        if (sorter != null)
         {
-            this.touchListeners.Remove(s);
+            this.touchListeners.Remove(sorter);
         }
     }
 
@@ -196,9 +194,9 @@ public class SceneController : MonoBehaviour
     {
         if (Input.touchCount <= 0 || touchListeners.Count <= 0)
             return;
-        Touch tc = Input.GetTouch(0);
+        Touch touch = Input.GetTouch(0);
 
-        switch (tc.phase)
+        switch (touch.phase)
         {
             case TouchPhase.Began:
                 this.next.Clear();
@@ -217,29 +215,29 @@ public class SceneController : MonoBehaviour
                 break;
 
             case TouchPhase.Moved:
-                MTouch[] mlist = MTouch.transToMTouch(Input.touches, MTouch.EVENT.MOVE);
+                MTouch[] moveList = MTouch.transToMTouch(Input.touches, MTouch.EVENT.MOVE);
                 foreach (var item in next)
                 {
-                    item.target.touchedMoved(mlist);
+                    item.target.touchedMoved(moveList);
                 }
 
                 break;
 
             case TouchPhase.Ended:
 
-                MTouch[] mlist1 = MTouch.transToMTouch(Input.touches, MTouch.EVENT.END);
+                MTouch[] endList = MTouch.transToMTouch(Input.touches, MTouch.EVENT.END);
                 foreach (var item in next)
                 {
-                    item.target.touchedEnd(mlist1);
+                    item.target.touchedEnd(endList);
                 }
                 this.next.Clear();
                 break;
 
             case TouchPhase.Canceled:
-                MTouch[] mlist3 = MTouch.transToMTouch(Input.touches, MTouch.EVENT.CANCEL);
+                MTouch[] cancelList = MTouch.transToMTouch(Input.touches, MTouch.EVENT.CANCEL);
                 foreach (var item in next)
                 {
-                    item.target.touchedCancel(mlist3);
+                    item.target.touchedCancel(cancelList);
                 }
                 break;
         }
@@ -321,8 +319,7 @@ public class SceneController : MonoBehaviour
     public virtual SceneContext saveSceneContext()
     {
         UnityEngine.SceneManagement.Scene scene = gameObject.scene;
-        var context = new SceneContext(scene.name, this.GetType());
-        return context;
+        return new SceneContext(scene.name, this.GetType());
     }
 
     public virtual void recoverScene(SceneContext context)

@@ -81,32 +81,32 @@ public class Achievements : Thing {
 	}
 	
 	private List<AchievementInfo> readNewListFromServer(Dictionary<string,object> info) {
-		List<AchievementInfo> tmpList = new List<AchievementInfo>();
+		List<AchievementInfo> newList = new List<AchievementInfo>();
 		
-		List<object> tmp = info["achievements"] as List<object>;
+		List<object> achievements = info["achievements"] as List<object>;
 		
-		foreach (Dictionary<string,object> data in tmp) {
+		foreach (Dictionary<string,object> data in achievements) {
 			AchievementInfo newInfo = new AchievementInfo(data["achieve_id"].toInt(),data["achieve_subid"].toInt());
 			newInfo.process = data["process"].toInt();
 			newInfo.milestone = data["milestone"].toInt();
 			newInfo.isFinish = data["isfinish"].toBool();
 			newInfo.isRewards = data["isreward"].toBool();
 			newInfo.orderId = data["item_order"].toInt();
-			Dictionary<string,object> tmpRewards = data["rewards"] as Dictionary<string,object>;
-			if(tmpRewards.ContainsKey("GAS")){
-				newInfo.rewards [0] = tmpRewards ["GAS"].toInt ();
+			Dictionary<string,object> rewards = data["rewards"] as Dictionary<string,object>;
+			if(rewards.ContainsKey("GAS")){
+				newInfo.rewards [0] = rewards ["GAS"].toInt ();
 			}
-			if(tmpRewards.ContainsKey("COIN")){
-				newInfo.rewards [1] = tmpRewards ["COIN"].toInt ();
+			if(rewards.ContainsKey("COIN")){
+				newInfo.rewards [1] = rewards ["COIN"].toInt ();
 			}
-			if(tmpRewards.ContainsKey("MONEY")){
-				newInfo.rewards [2] = tmpRewards ["MONEY"].toInt ();
+			if(rewards.ContainsKey("MONEY")){
+				newInfo.rewards [2] = rewards ["MONEY"].toInt ();
 			}
 			
-			tmpList.Add(newInfo);
+			newList.Add(newInfo);
 		}
 		
-		return tmpList;
+		return newList;
 	}
 	
 	public AchievementInfo findAchievementInfo(int iD, int subId) {
@@ -131,16 +131,16 @@ public class Achievements : Thing {
 	
 	public override void updateInfosFromServer(Dictionary<string,object> info) {
 		List<AchievementInfo> listFromServer = readNewListFromServer (info);
-		List<AchievementInfo> toDeleteItems = items.FindAll (delegate(AchievementInfo obj) {
+		List<AchievementInfo> toDeleteItems = items.FindAll (delegate(AchievementInfo item) {
 			foreach(AchievementInfo server in listFromServer) {
-				if(server.isEqual(obj)) {
+				if(server.isEqual(item)) {
 					return false;
 				}
 			}
 			return true;
 		});
-		foreach(AchievementInfo info2 in toDeleteItems) {
-			items.Remove(info2);
+		foreach(AchievementInfo deleted in toDeleteItems) {
+			items.Remove(deleted);
 		}
 		
 		List<AchievementInfo> toAddItems = new List<AchievementInfo> ();

@@ -47,7 +47,7 @@ public class Actor : Thing {
 		maxChapters = 0;
 		unlockChapter = 0;
 		team = null;
-		bindPlatform = 0;
+		bindPlatform = PLATFORM.NONE;
 		Thing.recover(this);
 		moneys = (moneys == null) ? new SerializableDictionary<MONEY, int>() : moneys;
 		team = (null == team) ? new Team() : team;
@@ -166,18 +166,18 @@ public class Actor : Thing {
 			List<Goods> updated = new List<Goods>();
 			Knapsack knapsack = Director.Instance.Center.knapsack;
 			if(-1 == classId) {
-				info.unLockNeededResources.ForEach(delegate(Goods obj) {
-					if (obj.total <= 0 && null != knapsack.findTheGoodsByClassId (obj.classId)) {
-						obj.total = 1;
-						updated.Add (obj);
+				info.unLockNeededResources.ForEach(delegate(Goods resource) {
+					if (resource.total <= 0 && null != knapsack.findTheGoodsByClassId (resource.classId)) {
+						resource.total = 1;
+						updated.Add (resource);
 					}
 				});
 			} else {
 				for(int i = 0 ; i < info.unLockNeededResources.Count ; ++i) {
-					Goods obj = info.unLockNeededResources[i];
-					if(classId == obj.classId && -1 == obj.total) {
-						obj.total = 1;
-						updated.Add (obj);
+					Goods resource = info.unLockNeededResources[i];
+					if(classId == resource.classId && -1 == resource.total) {
+						resource.total = 1;
+						updated.Add (resource);
 						break;
 					}
 				}
@@ -214,10 +214,10 @@ public class Actor : Thing {
 			changed = true;
 		}
 		
-		bool lock1 = (chapterId > unlockChapter);
-		if (lock1 != found.isLock) {
+		bool locked = (chapterId > unlockChapter);
+		if (locked != found.isLock) {
 			changed = true;
-			found.isLock = lock1;
+			found.isLock = locked;
 		}
 
 		bool discover = chapterId <= this.chapter;
@@ -346,11 +346,11 @@ public class Actor : Thing {
 		}
 		
 		if (info.ContainsKey ("reward")) {
-			Dictionary<string,object> tmp = info["reward"] as Dictionary<string,object>;
+			Dictionary<string,object> rewards = info["reward"] as Dictionary<string,object>;
 			string[] moneyType = new string[] {"GAS","COIN","MONEY","SANITY"};
 			foreach (string str in moneyType) {
-				if(tmp.ContainsKey(str)) {
-					packRewards[MoneyType(str)] = tmp[str].toInt();
+				if(rewards.ContainsKey(str)) {
+					packRewards[MoneyType(str)] = rewards[str].toInt();
 				}
 			}
 		}
@@ -487,8 +487,8 @@ public sealed class ChapterInfo {
 	
 	public bool isMeetUnlockCondition() {
 		int needResource = unLockNeededResources.Count;
-		unLockNeededResources.ForEach (delegate(Goods obj) {
-			if(obj.total == 1) {
+		unLockNeededResources.ForEach (delegate(Goods resource) {
+			if(resource.total == 1) {
 				needResource -- ;
 			}
 		});
@@ -499,8 +499,8 @@ public sealed class ChapterInfo {
 		process = info["process"].toInt();
 		milestone = info ["milestone"].toInt ();
 		resources.Clear ();
-		List<object> tmp = info["resources"] as List<object>;
-		foreach(object obj in tmp) {
+		List<object> resourceIds = info["resources"] as List<object>;
+		foreach(object obj in resourceIds) {
 			resources.Add(Goods.create (obj.toInt(), "INGREDIENT"));
 		}
 		
@@ -588,8 +588,7 @@ public sealed class ChapterInfo {
 	
 	public string weatherIcon {
 		get {
-			string str = weatherIcons [weatherId] + ".png";
-			return str;
+			return weatherIcons [weatherId] + ".png";
 		}
 	}
 	public string countryIcon {
@@ -598,8 +597,7 @@ public sealed class ChapterInfo {
 			if (index <= 0 || index >= countryIcons.Length) {
 				return "pve_flower_heitao.png";
 			}
-			string str = countryIcons [index] + ".png";
-			return str;
+			return countryIcons [index] + ".png";
 		}
 	}
 	

@@ -92,9 +92,9 @@ public class Player : Thing,IElement
     {
         if (null != items) {
             var isActor = this.isActor();
-            items.ForEach((obj) => {
-                if (addCard(obj) && !isActor) {
-                    obj.reInitCardSerialNo();
+            items.ForEach((card) => {
+                if (addCard(card) && !isActor) {
+                    card.reInitCardSerialNo();
                 }
             });
         }
@@ -102,11 +102,11 @@ public class Player : Thing,IElement
 
     public Card getCardBySerialNo(int serialNo)
     {
-        foreach (var obj in cards)
+        foreach (var card in cards)
         {
-            if (serialNo == obj.serialNo)
+            if (serialNo == card.serialNo)
             {
-                return obj;
+                return card;
             }
         }
         return null;
@@ -114,12 +114,12 @@ public class Player : Thing,IElement
 
     public Card removeCard(int cardSerialNo)
     {
-        var temp = getCardBySerialNo(cardSerialNo);
-        if(temp != null)
+        var card = getCardBySerialNo(cardSerialNo);
+        if(card != null)
         {
-            cards.Remove(temp);
+            cards.Remove(card);
         }
-        return temp;
+        return card;
     }
 
     public void clearAllCards()
@@ -158,12 +158,12 @@ public class Player : Thing,IElement
         else
         {
             int index = cards.Count <= 1 ? 0 : Tools.random(0, cards.Count - 1);
-            var obj = cards[index];
+            var card = cards[index];
             if (autoRemoved)
             {
-                cards.Remove(obj);
+                cards.Remove(card);
             }
-            return obj;
+            return card;
         }
     }
 

@@ -39,7 +39,7 @@ public class Explorer : Goods {
   #region non_serialized
   private STATUS _status        = STATUS.NORMAL;
   [NonSerialized]
-  public GameObject obj;
+  public GameObject node;
   #endregion
   #region Card flags
   public EQUIP_BY_CARD equipType = EQUIP_BY_CARD.NONE;
@@ -75,7 +75,7 @@ public class Explorer : Goods {
     readDataFromDatabase();
   }
   ~Explorer() {
-    obj = null;
+    node = null;
   }
   /**
    * copy a one
@@ -83,7 +83,7 @@ public class Explorer : Goods {
   override public Thing copy() {
     Explorer explorer = new Explorer(classId);
     explorer.shallowCopy(this);
-    return explorer as Thing;
+    return explorer;
   }
   public void clearInfoInTeahouse() {
     this.tavernid = -1;
@@ -167,11 +167,11 @@ public class Explorer : Goods {
 
     cards.Clear();
     if (info.ContainsKey("fix_cards")) {
-      List<object> cs = info["fix_cards"] as List<object>;
-      cs.ForEach(delegate(object obj) {
-        List<object> cai = obj as List<object>;
-        if (cai != null && cai.Count > 0) {
-          cards.Add(new Card(Card.ACTION.FIXED, cai[0].toInt()));
+      List<object> fixCards = info["fix_cards"] as List<object>;
+      fixCards.ForEach(delegate(object obj) {
+        List<object> cardInfo = obj as List<object>;
+        if (cardInfo != null && cardInfo.Count > 0) {
+          cards.Add(new Card(Card.ACTION.FIXED, cardInfo[0].toInt()));
         }
       });
     }
@@ -198,8 +198,7 @@ public class Explorer : Goods {
    * find the icon with its name
    **/
   override public string iconName() {
-    string path = "UI/Icon/Explorers/" + icon;
-    return path;
+    return "UI/Icon/Explorers/" + icon;
   }
 
 
@@ -308,14 +307,14 @@ public class Explorer : Goods {
     if (hasTreasureBox()) return false;
 
     Actor actor = Director.Instance.Center.at(DataCenter.TKEY.ACTOR) as Actor;
-    ByteArray brr = new ByteArray();
-    brr.writeInt((int)ReadSteamHandler.SERVER_CODE.C_TREASURE_BOX);
-    brr.writeInt(actor.token.Length);
-    brr.writeString(actor.token);
-    brr.writeInt(actor.tableID.Length);
-    brr.writeString(actor.tableID);
-    brr.writeInt(position % 10);
-    Director.Instance.sendDataToServer(brr);
+    ByteArray data = new ByteArray();
+    data.writeInt(ReadSteamHandler.SERVER_CODE.C_TREASURE_BOX);
+    data.writeInt(actor.token.Length);
+    data.writeString(actor.token);
+    data.writeInt(actor.tableID.Length);
+    data.writeString(actor.tableID);
+    data.writeInt(position % 10);
+    Director.Instance.sendDataToServer(data);
     return true;
   }
   #endregion

@@ -73,14 +73,13 @@ public class Goods : Thing {
   }
 
   public virtual string description() {
-    string des = null == desc || string.Empty == desc ? name : desc;
-    return des;
+    return null == desc || string.Empty == desc ? name : desc;
   }
 
   override public Thing copy() {
     Goods goods = Goods.create(classId, type);
     goods.shallowCopy(this);
-    return goods as Thing;
+    return goods;
   }
 
   #region Overloads operator methods

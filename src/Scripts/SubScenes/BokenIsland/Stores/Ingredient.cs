@@ -20,7 +20,7 @@ public class Ingredient : Goods {
   override public Thing copy() {
     Ingredient goods = new Ingredient(classId);
     goods.shallowCopy(this);
-    return goods as Thing;
+    return goods;
   }
 
   override public void GetObjectData(SerializationInfo info, StreamingContext context) {
@@ -63,7 +63,6 @@ public class Ingredient : Goods {
   #endregion
 
   override public string iconName() {
-    string path = "UI/Icon/Material/" + icon;
-    return path;
+    return "UI/Icon/Material/" + icon;
   }
 }

@@ -33,8 +33,8 @@ public class Knapsack : Thing {
   public List<Goods> copyAllItems { 
     get {
       List<Goods> clonedList = new List<Goods>();
-      foreach (Goods g in items) {
-        clonedList.Add(g.copy() as Goods);
+      foreach (Goods goods in items) {
+        clonedList.Add(goods.copy() as Goods);
       }
       return clonedList;
     } 
@@ -91,7 +91,7 @@ public class Knapsack : Thing {
       }
       save();
     }
-    return goods as Goods;
+    return goods;
   }
   #region Serialization obj attributes
   override public void GetObjectData(SerializationInfo info, StreamingContext context) {
@@ -108,7 +108,7 @@ public class Knapsack : Thing {
   }
 
   override public void updateCahce() {
-    HttpRequestOrder.create(HttpRequestOrder.REQUEST.FOOTPRINT_KNAPSACK, new object[] { "KNAPSACK" }).send();
+    HttpRequestOrder.create(HttpRequestOrder.REQUEST.FOOTPRINT_KNAPSACK, "KNAPSACK").send();
   }
   #endregion
   #region Atomic operation

@@ -48,7 +48,6 @@ public class Medicament : Goods {
   #endregion
 
   override public string iconName() {
-    string path = "UI/Icon/Medicament/" + icon;
-    return path;
+    return "UI/Icon/Medicament/" + icon;
   }
 }

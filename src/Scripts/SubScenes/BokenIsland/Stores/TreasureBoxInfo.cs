@@ -26,8 +26,8 @@ public sealed class TreasureBoxInfo{
   public string pokerNumber{
     get {
       if (null == boxId) return null;
-      string nu = boxId.Substring(0, 1);
-      return "0" == nu ? "10" : nu;
+      string firstDigit = boxId.Substring(0, 1);
+      return "0" == firstDigit ? "10" : firstDigit;
     }
   }
 }

@@ -120,7 +120,7 @@ public class HttpHandler
     void setAllHttpRequestOrdersDirty()
     {
         readLock.WaitOne();
-        queue.ForEach( ( HttpRequestOrder obj ) => { obj.tokenIsDirty = true; } );
+        queue.ForEach( ( HttpRequestOrder order ) => { order.tokenIsDirty = true; } );
         readLock.ReleaseMutex();
     }
 

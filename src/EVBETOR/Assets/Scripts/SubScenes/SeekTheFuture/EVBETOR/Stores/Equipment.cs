@@ -54,8 +54,7 @@ public class Equipment : Goods {
   #endregion
 
   override public string iconName() {
-    string path = "UI/Icon/Equipments/" + icon;
-    return path;
+    return "UI/Icon/Equipments/" + icon;
   }
 
   override public void GetObjectData(SerializationInfo info, StreamingContext context) {
