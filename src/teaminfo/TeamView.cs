@@ -25,8 +25,8 @@ public class TeamView : MonoBehaviour, ScrollGridDelegate {
 		scrollView.enableSelected = false;
         StartCoroutine(initData());
 		//遍历探险者列表
-		var s = list.Count + actor.team.teamMembers.Count;
-		transform.FindChild("infoValue").GetComponent<Text>().text = string.Format("{0}/{1}", s, 15);
+		var explorerCount = list.Count + actor.team.teamMembers.Count;
+		transform.FindChild("infoValue").GetComponent<Text>().text = string.Format("{0}/{1}", explorerCount, 15);
 		//卡牌按钮
 		var cardButton = transform.FindChild("Button");
 		cardButton.GetComponentInChildren<Text>().text = actor.team.totalCards.ToString();
@@ -61,20 +61,20 @@ public class TeamView : MonoBehaviour, ScrollGridDelegate {
 	
 	//调整团队布局组件的大小
 	private void resizeTeamLayer() {
-		var c = teamMembers.Count;
-		if(c == 1) c = 3;
-		var w = teamLayer.GetComponent<RectTransform>().sizeDelta.x / c;
+		var columns = teamMembers.Count;
+		if(columns == 1) columns = 3;
+		var cellWidth = teamLayer.GetComponent<RectTransform>().sizeDelta.x / columns;
 		var layout = teamLayer.GetComponent<GridLayoutGroup>();
-		layout.cellSize = new Vector2(w, layout.cellSize.y);
+		layout.cellSize = new Vector2(cellWidth, layout.cellSize.y);
 	}
 	
 	//调整体格图标效果
 	private void refreshSizeIcons() {
 		var icons = transform.FindChild("teamSizeIcons");
 		for(var i=1;i <= 5;i++) {
-			var t = icons.FindChild("icon-" + i);
-			if(null == t) continue;
-			t.gameObject.SetActive(i <= teamSize);
+			var sizeIcon = icons.FindChild("icon-" + i);
+			if(null == sizeIcon) continue;
+			sizeIcon.gameObject.SetActive(i <= teamSize);
 		}
 	}
 	
@@ -167,23 +167,23 @@ public class TeamView : MonoBehaviour, ScrollGridDelegate {
 	//添加角色体格
 	private void createSpineShadow(Transform targetNode, int size, Vector2 cellSize) {
 		var imageName = "zd_role_di" + size;
-		var go = new GameObject("shadow");
-		go.transform.SetParent(targetNode);
-		go.transform.localScale = Vector3.one;
-		go.transform.localPosition = new Vector3(0, -1 * cellSize.y * 0.5f);
-		var sp = go.AddComponent<Image>();
-		sp.sprite = Tools.loadSprite("UI/Battle/ui_battle", imageName + ".png");
-		sp.SetNativeSize();
+		var shadow = new GameObject("shadow");
+		shadow.transform.SetParent(targetNode);
+		shadow.transform.localScale = Vector3.one;
+		shadow.transform.localPosition = new Vector3(0, -1 * cellSize.y * 0.5f);
+		var shadowImage = shadow.AddComponent<Image>();
+		shadowImage.sprite = Tools.loadSprite("UI/Battle/ui_battle", imageName + ".png");
+		shadowImage.SetNativeSize();
 	}
 	
 	//添加探险者信息面板
 	private void createExplorerInfoPanel(Transform targetNode, Vector3 offset, Vector2 spineSize, Explorer role) {
-		var go = Tools.createPrefab("NewUI/ExplorerTopInfoPanel", "ExplorerTopInfoPanel", targetNode);
+		var panel = Tools.createPrefab("NewUI/ExplorerTopInfoPanel", "ExplorerTopInfoPanel", targetNode);
 		offset += new Vector3(0, spineSize.y, 0);
-		offset += new Vector3(0, go.GetComponent<RectTransform>().sizeDelta.y * 0.5f, 0);
-		go.transform.localPosition = offset;
-		go.transform.FindChild("timeValue").GetComponent<Text>().text = role.unlocktime.ToString() + "'s";
-		go. transform.FindChild("powerValue").GetComponent<Text>().text = role.strength.ToString();
+		offset += new Vector3(0, panel.GetComponent<RectTransform>().sizeDelta.y * 0.5f, 0);
+		panel.transform.localPosition = offset;
+		panel.transform.FindChild("timeValue").GetComponent<Text>().text = role.unlocktime.ToString() + "'s";
+		panel. transform.FindChild("powerValue").GetComponent<Text>().text = role.strength.ToString();
 	}
 	
 	
@@ -291,7 +291,7 @@ public class TeamView : MonoBehaviour, ScrollGridDelegate {
 		}
 		
 		scrollView.reload(false);
-		var s = list.Count + actor.team.teamMembers.Count;
-		transform.FindChild("infoValue").GetComponent<Text>().text = string.Format("{0}/{1}", s, 15);
+		var explorerCount = list.Count + actor.team.teamMembers.Count;
+		transform.FindChild("infoValue").GetComponent<Text>().text = string.Format("{0}/{1}", explorerCount, 15);
 	}
 }

@@ -150,7 +150,7 @@ public class BookView : MonoBehaviour,ScrollGridDelegate
 	//显示探险家详细信息界面
 	public void showExplorerDetailPanel(Explorer role)
 	{
-		if(null==(object)role) return;
+		if(null==role) return;
 		
 		CellInfo cellInfo = scrollView.cellInfoAtIndex(explorerDetailIndex);
 		
@@ -762,7 +762,7 @@ public class BookView : MonoBehaviour,ScrollGridDelegate
 		}
 		
 		Explorer explorer = selectItems[index] as Explorer;
-		if(null == (object)explorer || !explorer.showInBook || explorer.classId == 0)
+		if(null == explorer || !explorer.showInBook || explorer.classId == 0)
 		{
 			return;
 		}

@@ -80,31 +80,31 @@ public class RechargePanel : MonoBehaviour,  PELVABEX.ScrollGridDelegate
         {
             return;
         }
-        List<RechargeInfo> coins = getInfosByIntType("COIN");
-        List<RechargeInfo> gases = getInfosByIntType("GAS");
-        List<RechargeInfo> WAWs = getInfosByIntType("MONEY");
+        List<RechargeInfo> coins = getInfosByType("COIN");
+        List<RechargeInfo> gases = getInfosByType("GAS");
+        List<RechargeInfo> wawCoins = getInfosByType("MONEY");
 
         typeMapIndex.Clear();
         infos.Clear();
         infos.AddRange(coins);
         infos.AddRange(gases);
-        infos.AddRange(WAWs);
+        infos.AddRange(wawCoins);
 
         typeMapIndex[Actor.MONEY.COIN] = 0;
         typeMapIndex[Actor.MONEY.GAS] = coins.Count;
         typeMapIndex[Actor.MONEY.PELVABEX] = coins.Count + gases.Count;
     }
 
-    private List<RechargeInfo> getInfosByIntType(string type)
+    private List<RechargeInfo> getInfosByType(string type)
     {
-        List<RechargeInfo> reStr = new List<RechargeInfo>();
-        infos.ForEach((RechargeInfo obj) =>
+        List<RechargeInfo> result = new List<RechargeInfo>();
+        infos.ForEach((RechargeInfo info) =>
         {
-            if (obj.type == type)
-                reStr.Add(obj);
+            if (info.type == type)
+                result.Add(info);
         });
-        reStr.Sort(new RechargeInfoComparer());
-        return reStr;
+        result.Sort(new RechargeInfoComparer());
+        return result;
     }
 
     public void resetTitle(string title, Color color)
@@ -148,7 +148,7 @@ public class RechargePanel : MonoBehaviour,  PELVABEX.ScrollGridDelegate
         {
             case Event.EVENT.RECHARGE_UPDATE:
                 {
-                    updateInfo((ArrayList)e.userInfo);
+                    updateInfo(e.userInfo);
                 }
                 break;
             case Event.EVENT.RECHARGE_BUY_ITEM:
@@ -274,8 +274,8 @@ public class RechargePanel : MonoBehaviour,  PELVABEX.ScrollGridDelegate
 
     public void updateInfo(ArrayList context)
     {
-        List<RechargeInfo> addList = context[0] as List<RechargeInfo>;
-        foreach (RechargeInfo info in addList)
+        List<RechargeInfo> deleteList = context[0] as List<RechargeInfo>;
+        foreach (RechargeInfo info in deleteList)
         {
             RechargeInfo other = findRechargeInfo(info.iD);
             if (other != null)
@@ -290,8 +290,8 @@ public class RechargePanel : MonoBehaviour,  PELVABEX.ScrollGridDelegate
                 other.update(info);
             }
         }
-        List<RechargeInfo> removeList = context[2] as List<RechargeInfo>;
-        foreach (RechargeInfo info in removeList)
+        List<RechargeInfo> addList = context[2] as List<RechargeInfo>;
+        foreach (RechargeInfo info in addList)
         {
             infos.Add(info);
         }

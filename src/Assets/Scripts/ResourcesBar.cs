@@ -15,20 +15,20 @@ public class ResourcesBar : MonoBehaviour
 
     public Vector3 offsetAtIndex(int index)
     {
-        string[] stringArray = { "Gas", "Coin", "Pelvabex" };
-        if(index >= 0 && index < stringArray.Length)
+        string[] nodeNames = { "Gas", "Coin", "Pelvabex" };
+        if(index >= 0 && index < nodeNames.Length)
         {
-            return transform.FindChild(stringArray[index]).position;
+            return transform.FindChild(nodeNames[index]).position;
         }
         return Vector3.zero;
     }
 
     public void updateResourceAtIndex(int index, int delta)
     {
-        string[] stringArray = { "Gas", "Coin", "Pelvabex" };
-        if (index >= 0 && index < stringArray.Length)
+        string[] nodeNames = { "Gas", "Coin", "Pelvabex" };
+        if (index >= 0 && index < nodeNames.Length)
         {
-            IconAndNumber icon = transform.FindChild(stringArray[index]).GetComponent<IconAndNumber>();
+            IconAndNumber icon = transform.FindChild(nodeNames[index]).GetComponent<IconAndNumber>();
             icon.updateText(Mathf.Max(0, delta + icon.text.toInt()));
             Scale scaleTo = new Scale(0.1f, new Vector3(1.3f, 1.3f, 1f));
             Scale scaleBack = new Scale(0.1f, Vector3.one);

@@ -40,9 +40,9 @@ public class SettingView : MonoBehaviour
         Transform languageSelected = transform.FindChild("languageSelected");
         Dropdown drop = languageSelected.GetComponent<Dropdown>();
         resetTheDropDown(drop);
-        drop.onValueChanged.AddListener((arg0) =>
+        drop.onValueChanged.AddListener((index) =>
         {
-            handleLanguageSelected(drop, arg0);
+            handleLanguageSelected(drop, index);
         });
         if (Application.platform != RuntimePlatform.IPhonePlayer)
         {
@@ -64,7 +64,7 @@ public class SettingView : MonoBehaviour
                         {
                             if (success)
                             {
-                                tryToBind((string)Social.localUser.id,
+                                tryToBind(Social.localUser.id,
                                     Director.Instance.Center.actor.pelvabexId);
                             }
                             else
@@ -80,7 +80,7 @@ public class SettingView : MonoBehaviour
                     }
                     return;
                 }
-                tryToBind((string)Social.localUser.id, Director.Instance.Center.actor.pelvabexId);
+                tryToBind(Social.localUser.id, Director.Instance.Center.actor.pelvabexId);
             });
             return;
         }

@@ -74,11 +74,11 @@ public class LoginSceneController :  SceneController
 					{
 						notice.gameObject.SetActive(true);
 						
-						Dictionary<string,object>deserialize =  Json.Deserialize(httpOrder.errorDescription) as Dictionary<string, object>;
+						Dictionary<string,object>errorInfo =  Json.Deserialize(httpOrder.errorDescription) as Dictionary<string, object>;
 						string text = "前方进入妖星的人数众多，请排队等待";
-						if(null != deserialize && deserialize.ContainsKey("people_ahead"))
+						if(null != errorInfo && errorInfo.ContainsKey("people_ahead"))
 						{
-							int count = (deserialize["people_ahead"]).toInt();
+							int count = (errorInfo["people_ahead"]).toInt();
 							if(count > 0)
 							{
 								 text = string.Format("前方进入妖星的人数众多，请排队等待,前方还有{0}人",count);
@@ -114,8 +114,8 @@ public class LoginSceneController :  SceneController
 		
 		progress = Mathf.Min(Director.Instance.loginProgress,100.0f);
 		progressBar.FindChild("Text").GetComponent<Text>().text = String.Format("{0}%",progress);
-		RectTransform rt = progressBar.FindChild("value").GetComponent<RectTransform>();
-		rt.sizeDelta = new Vector2(720.0f * (progress/100.0f), rt.sizeDelta.y);
+		RectTransform valueRect = progressBar.FindChild("value").GetComponent<RectTransform>();
+		valueRect.sizeDelta = new Vector2(720.0f * (progress/100.0f), valueRect.sizeDelta.y);
 	}
 	
 	//可以绑定或修改名字

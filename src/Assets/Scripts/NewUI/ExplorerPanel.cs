@@ -12,8 +12,8 @@ public class ExplorerPanel: ScrollGridCell
 
 	public static ExplorerPanel create(Explorer role = null)
 	{
-		GameObject obj = Tools.createPrefab ("NewUI/ExplorerPanel", "ExplorerPanel", null);
-		ExplorerPanel panel = obj.GetComponent<ExplorerPanel> ();
+		GameObject node = Tools.createPrefab ("NewUI/ExplorerPanel", "ExplorerPanel", null);
+		ExplorerPanel panel = node.GetComponent<ExplorerPanel> ();
 		panel.resetRole (role);
 		return panel;
 	}
@@ -74,21 +74,21 @@ public class ExplorerPanel: ScrollGridCell
 			image.material = grayMaterial;
 		}
 			
-		Sprite sp = Resources.Load (role.iconName (), typeof(Sprite)) as Sprite;
+		Sprite iconSprite = Resources.Load (role.iconName (), typeof(Sprite)) as Sprite;
 		Image img = this.transform.FindChild ("explorer").FindChild ("icon").GetComponent<Image> ();
-		img.sprite = sp;
+		img.sprite = iconSprite;
 		img.material = grayMaterial;
 
 		Transform cardsPanel = this.transform.FindChild ("cardsPanel");
 		GameObjectExtension.removeAllChild (cardsPanel.gameObject);
 
 		//绑定卡牌
-		GameObject fab = Resources.Load ("Prefabs/NewUI/CardSlot", typeof(GameObject)) as GameObject;
-		if (null != fab) {
-			role.cards.ForEach(delegate(Card obj) {
-				GameObject card = GameObject.Instantiate (fab);
+		GameObject prefab = Resources.Load ("Prefabs/NewUI/CardSlot", typeof(GameObject)) as GameObject;
+		if (null != prefab) {
+			role.cards.ForEach(delegate(Card item) {
+				GameObject card = GameObject.Instantiate (prefab);
 				Image image = card.transform.FindChild("icon").GetComponent<Image>();
-				image.sprite = Tools.loadSprite("UI/Card/ui_cards", obj.icon + ".png");
+				image.sprite = Tools.loadSprite("UI/Card/ui_cards", item.icon + ".png");
 				card.transform.SetParent (cardsPanel);
 				card.transform.localScale = Vector3.one;
 				image.material = grayMaterial;
@@ -150,8 +150,8 @@ public class ExplorerPanelInTeam : MonoBehaviour
 
 	public static ExplorerPanelInTeam create(Explorer role, Transform parent)
 	{
-		GameObject obj = Tools.createPrefab ("NewUI/ExplorerPanelInTeam", "ExplorerPanelInTeam", null);
-		ExplorerPanelInTeam panel = obj.GetComponent<ExplorerPanelInTeam> ();
+		GameObject node = Tools.createPrefab ("NewUI/ExplorerPanelInTeam", "ExplorerPanelInTeam", null);
+		ExplorerPanelInTeam panel = node.GetComponent<ExplorerPanelInTeam> ();
 		panel.role = role;
 		panel.transform.SetParent (parent);
 		panel.transform.localScale = Vector3.one;
@@ -243,17 +243,17 @@ public class ExplorerPanelInTeam : MonoBehaviour
 		GameObjectExtension.removeAllChild (cardsPanel.gameObject);
 
 		//绑定卡牌
-		GameObject fab = Resources.Load ("Prefabs/NewUI/CardPanelInTeam", typeof(GameObject)) as GameObject;
-		if (null != fab) {
-			role.cards.ForEach(delegate(Card obj) {
+		GameObject prefab = Resources.Load ("Prefabs/NewUI/CardPanelInTeam", typeof(GameObject)) as GameObject;
+		if (null != prefab) {
+			role.cards.ForEach(delegate(Card item) {
 
-				GameObject card = GameObject.Instantiate (fab);
+				GameObject card = GameObject.Instantiate (prefab);
 				if(null != card)
 				{
 					card.transform.SetParent (cardsPanel);
 					card.transform.localScale = Vector3.one;
 
-					this.initCardPanelInfo(card.transform, obj);
+					this.initCardPanelInfo(card.transform, item);
 				}
 			});
 		}
@@ -323,13 +323,13 @@ public class IconsEffect: MonoBehaviour
 			//move
 			int x = Tools.random (-100, 100);
 			int y = Tools.random (-100, 100);
-			Move m = new Move (1.4f, iconNode.transform.localPosition + new Vector3 (x, y, 0), true);
-			Spawn sp = new Spawn (new PELVABEX.Action[]{fade, new EaseExponentialOut (m)});
+			Move scatter = new Move (1.4f, iconNode.transform.localPosition + new Vector3 (x, y, 0), true);
+			Spawn appear = new Spawn (new PELVABEX.Action[]{fade, new EaseExponentialOut (scatter)});
 
 			//rotate
-			Rotate ro = new Rotate (0.2f, new Vector3 (0, 180, 0), true);
+			Rotate flip = new Rotate (0.2f, new Vector3 (0, 180, 0), true);
 
-			Move otherm = new Move (0.5f, toOffset, false);
+			Move flyToTarget = new Move (0.5f, toOffset, false);
 
 			CallFunc finished = new CallFunc (delegate() {
 				if(null != callback){
@@ -342,7 +342,7 @@ public class IconsEffect: MonoBehaviour
 				}
 			});
 
-			var seq = new Sequence (new PELVABEX.Action[]{ delay, sp, ro, new EaseExponentialIn(otherm),finished });
+			var seq = new Sequence (new PELVABEX.Action[]{ delay, appear, flip, new EaseExponentialIn(flyToTarget),finished });
 			iconNode.runAction (seq);
 		}
 	}

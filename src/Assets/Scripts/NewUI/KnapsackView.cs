@@ -39,8 +39,7 @@ public class KnapsackView : MonoBehaviour,ScrollGridDelegate
 
 		MaterialsCell materialCell = cell as MaterialsCell;
 		if (null == materialCell) {
-			ScrollGridCell s = MaterialsCell.create ();
-			cell = s; materialCell = s as MaterialsCell;
+			cell = materialCell = MaterialsCell.create ();
 		}
 
 		materialCell.item = this.list [index];
@@ -93,10 +92,10 @@ public class KnapsackView : MonoBehaviour,ScrollGridDelegate
 		this.infoPanel.FindChild ("name").GetComponent<Text> ().text = info.name;
 		this.infoPanel.FindChild ("description").GetComponent<Text> ().text = info.desc;
 
-		Vector2 s = this.infoPanel.GetComponent<RectTransform> ().sizeDelta;
+		Vector2 size = this.infoPanel.GetComponent<RectTransform> ().sizeDelta;
 		float pixelPerUnity = this.infoPanel.GetComponent<Image>().canvas.referencePixelsPerUnit;
-		Vector2 newsize = s / pixelPerUnity;
-		this.infoPanel.position  = offset + new Vector3(0, newsize.y, 0);
+		Vector2 worldSize = size / pixelPerUnity;
+		this.infoPanel.position  = offset + new Vector3(0, worldSize.y, 0);
 
 		this.Invoke ("hideGoodsInfoPanel", 2);
 	}
@@ -122,17 +121,17 @@ public class KnapsackView : MonoBehaviour,ScrollGridDelegate
 
 	public void updateGoods(Goods item)
 	{
-		Goods obj = this.findGoodsByClassId (item.classId);
-		if (null == obj) {
+		Goods existing = this.findGoodsByClassId (item.classId);
+		if (null == existing) {
 			return;
 		}
 
-		int pos = this.list.IndexOf (obj);
+		int pos = this.list.IndexOf (existing);
 		if (item.total <= 0) {
-			this.list.Remove (obj);
+			this.list.Remove (existing);
 			this.scrollView.removeCellAtIndex (pos);
 		} else {
-			obj.total = item.total;
+			existing.total = item.total;
 			this.scrollView.reloadCellAtIndex (pos);
 		}
 	}
@@ -142,21 +141,21 @@ public class KnapsackView : MonoBehaviour,ScrollGridDelegate
 		// 先从数组中删除
 		List<Goods> deleteList = context [0] as List<Goods>;
 		foreach (Goods item in deleteList) {
-			Goods obj = this.findGoodsByClassId (item.classId);
-			if(null != obj){
-				this.list.Remove (obj);
+			Goods existing = this.findGoodsByClassId (item.classId);
+			if(null != existing){
+				this.list.Remove (existing);
 			}
 		}
 
 		//更新数 量
 		List<Goods> updateList = context [1] as List<Goods>;
 		foreach (Goods item in updateList) {
-			Goods obj = this.findGoodsByClassId (item.classId);
-			if (null == obj) {
+			Goods existing = this.findGoodsByClassId (item.classId);
+			if (null == existing) {
 				continue;
 			}
 
-			obj.updateData (item);
+			existing.updateData (item);
 		}
 
 		//增加

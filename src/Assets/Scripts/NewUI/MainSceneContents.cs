@@ -46,7 +46,7 @@ public class MainSceneContents : MonoBehaviour
 	{
 		get
 		{
-			Transform page = this.pageNodeAt(3);
+			Transform page = this.pageNodeAt((int)Navigation.BUTTON.PVP);
 			if (null != page && null != page.FindChild ("PVPView")) {
 				return page.FindChild ("PVPView").GetComponent<PVPView> ();
 			}
@@ -59,7 +59,7 @@ public class MainSceneContents : MonoBehaviour
 	{
 		get
 		{
-			Transform page = this.pageNodeAt(1);
+			Transform page = this.pageNodeAt((int)Navigation.BUTTON.TEAM);
 			if (null != page && null != page.FindChild ("TeamView")) {
 				return page.FindChild ("TeamView").GetComponent<TeamView> ();
 			}
@@ -72,7 +72,7 @@ public class MainSceneContents : MonoBehaviour
 	{
 		get
 		{
-			Transform page = this.pageNodeAt(0);
+			Transform page = this.pageNodeAt((int)Navigation.BUTTON.BOOK);
 			if (null != page && null != page.FindChild ("BookView")) {
 				return page.FindChild ("BookView").GetComponent<BookView> ();
 			}
@@ -85,7 +85,7 @@ public class MainSceneContents : MonoBehaviour
 	{
 		get
 		{
-			Transform page = this.pageNodeAt(2);
+			Transform page = this.pageNodeAt((int)Navigation.BUTTON.PVE);
 			if (null != page && null != page.FindChild ("PVEView")) {
 				return page.FindChild ("PVEView").GetComponent<PVEView> ();
 			}
@@ -98,7 +98,7 @@ public class MainSceneContents : MonoBehaviour
 	{
 		get
 		{
-			Transform page = this.pageNodeAt(4);
+			Transform page = this.pageNodeAt((int)Navigation.BUTTON.ACHIEVEMENT);
 			if (null != page && null != page.FindChild ("AchievementView")) {
 				return page.FindChild ("AchievementView").GetComponent<AchievementView> ();
 			}

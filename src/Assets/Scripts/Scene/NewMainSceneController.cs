@@ -82,9 +82,9 @@ public class NewMainSceneController : SceneController {
                 if (null != view) {
                     view.onClick(delegate {
                         if (Director.Instance.Center.actor.team.isEmpty) {
-                            AlertView.create(AlertView.TYPE.SURE, this.transform, "alertView", delegate(int btnIndex, AlertView view2) {
+                            AlertView.create(AlertView.TYPE.SURE, this.transform, "alertView", delegate(int btnIndex, AlertView alertView) {
                                 Director.Instance.Dispatcher.sendEvent(new Event(Event.EVENT.PVE_CLICK_TOWN_TEAM_PANEL));
-                                Object.Destroy(view2.gameObject);
+                                Object.Destroy(alertView.gameObject);
                             }).resetContent(Localization.value("队伍是空的！"));
                         } else {
                             showLoading();
@@ -273,15 +273,15 @@ public class NewMainSceneController : SceneController {
         tipsNode.gameObject.SetActive(true);
         tipsNode.GetComponentInChildren<Text>().text = content;
         tipsNode.gameObject.stopAllAction();
-        Move s = new Move(0.2f, new Vector3(233, tipsNode.localPosition.y, 0), true);
-        Move _s = new Move(0.01f, new Vector3(222, tipsNode.localPosition.y, 0), true);
-        Delay _d = new Delay(1);
+        Move slideIn = new Move(0.2f, new Vector3(233, tipsNode.localPosition.y, 0), true);
+        Move settle = new Move(0.01f, new Vector3(222, tipsNode.localPosition.y, 0), true);
+        Delay stay = new Delay(1);
         Move end = new Move(0.1f, new Vector3(498, tipsNode.localPosition.y, 0), true);
-        CallFunc _c = new CallFunc(()=>{
+        CallFunc hide = new CallFunc(()=>{
             tipsNode.gameObject.SetActive(false);
         });
 
-        tipsNode.gameObject.runAction(new Sequence(s,_s, _d, end, _c));
+        tipsNode.gameObject.runAction(new Sequence(slideIn,settle, stay, end, hide));
     }
 
     public override void recoverScene(SceneContext context) {

@@ -102,7 +102,7 @@ public class AlertView : MonoBehaviour
 		transform.GetComponent<Mark>().onClicked = (offset)=>{
 			if (null != callback) {
 				GameObject bg = transform.FindChild("background").gameObject;
-				if (!bg.containsPoint((Vector2)offset)) {
+				if (!bg.containsPoint(offset)) {
 					//关闭界面
 					callback.Invoke(2, this);
 				}

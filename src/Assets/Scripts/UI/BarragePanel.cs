@@ -132,20 +132,19 @@ public class BarragePanel : MonoBehaviour {
 	/// <param name="max">Max.</param>
 	private float random(float min, float max)
 	{
-		float n = 0f;
-		string[] arr = min.ToString ().Split ("." .ToCharArray ());
-		if(arr.Length > 1){
-			n = arr[1].Length;
-			min *= Mathf.Pow (10f, n);
+		float decimals = 0f;
+		string[] parts = min.ToString ().Split ("." .ToCharArray ());
+		if(parts.Length > 1){
+			decimals = parts[1].Length;
+			min *= Mathf.Pow (10f, decimals);
 		}
-		arr = max.ToString ().Split ("." .ToCharArray ());
-		if(arr.Length > 1 && arr[1].Length > n){
-			min *= Mathf.Pow (10f, arr[1].Length - n);
-			n = arr[1].Length;
+		parts = max.ToString ().Split ("." .ToCharArray ());
+		if(parts.Length > 1 && parts[1].Length > decimals){
+			min *= Mathf.Pow (10f, parts[1].Length - decimals);
+			decimals = parts[1].Length;
 		}
-		max *= Mathf.Pow (10f, n);
-		float value = Tools.random ((int)min, (int)max) / Mathf.Pow (10f, n);
-		return value;
+		max *= Mathf.Pow (10f, decimals);
+		return Tools.random ((int)min, (int)max) / Mathf.Pow (10f, decimals);
 	}
 
 	public void addTip(string tip)

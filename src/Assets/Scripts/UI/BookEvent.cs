@@ -33,13 +33,13 @@ public class BookEventCell : ScrollGridCell
 		Image background = this.transform.FindChild("background").GetComponent<Image>();
 
 		if (item is ChapterInfo) {
-			ChapterInfo tmp = item as ChapterInfo;
-			background.sprite = Tools.loadSprite("UI/UIAtlas/ui_book", tmp.townIcon + ".png");
+			ChapterInfo chapter = item as ChapterInfo;
+			background.sprite = Tools.loadSprite("UI/UIAtlas/ui_book", chapter.townIcon + ".png");
 			background.SetNativeSize();
-			textNode.gameObject.SetActive(!tmp.isLock);
-			if (!tmp.isLock) {
+			textNode.gameObject.SetActive(!chapter.isLock);
+			if (!chapter.isLock) {
 				textNode.GetComponent<RectTransform>().sizeDelta = new Vector2(126, 47);
-				textNode.text = string.Format("{0} / {1}", tmp.process, tmp.milestone);
+				textNode.text = string.Format("{0} / {1}", chapter.process, chapter.milestone);
 				if (index % 2 == 0) {
 					textNode.transform.localPosition = new Vector3(221, -29, 0);
 					textNode.alignment = TextAnchor.MiddleRight;
@@ -48,21 +48,21 @@ public class BookEventCell : ScrollGridCell
 					textNode.alignment = TextAnchor.MiddleLeft;
 				}
 			}
-			background.material = tmp.isLock ? Resources.Load ("UI/Shader/GreyShader", typeof(Material)) as Material : null;
+			background.material = chapter.isLock ? Resources.Load ("UI/Shader/GreyShader", typeof(Material)) as Material : null;
 		} else if (item is EventInfo) {
-			EventInfo tmp = item as EventInfo;
+			EventInfo eventInfo = item as EventInfo;
 			background.sprite = Tools.loadSprite("UI/PVE/ui_pve", "pve_card_small02.png");
 			background.SetNativeSize();
 
 			//文本
-			textNode.text = tmp.eventName;
+			textNode.text = eventInfo.eventName;
 			var icon = this.transform.FindChild ("icon");
 			if (null != icon) {
-				icon.GetComponent<Image> ().sprite = Resources.Load ("UI/PVE/Events/" + tmp.icon, typeof(Sprite)) as Sprite;
+				icon.GetComponent<Image> ().sprite = Resources.Load ("UI/PVE/Events/" + eventInfo.icon, typeof(Sprite)) as Sprite;
 			} else {
 				//图片
 				Vector2 cellSize = this.gameObject.GetComponent<RectTransform>().sizeDelta;
-				Transform iconSprite = createRawImageNode("UI/PVE/Events/" + tmp.icon, "icon", this.transform);
+				Transform iconSprite = createRawImageNode("UI/PVE/Events/" + eventInfo.icon, "icon", this.transform);
 				iconSprite.localScale = new Vector3(0.373f, 0.373f, 1f);
 				float spriteY = cellSize.y * 0.5f - iconSprite.GetComponent<RectTransform>().sizeDelta.y * 0.5f * iconSprite.localScale.y;
 				iconSprite.localPosition = new Vector3(0, spriteY, 0);

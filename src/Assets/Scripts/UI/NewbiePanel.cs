@@ -49,12 +49,12 @@ public class NewbiePanel : MonoBehaviour
     private void showButton()
     {
         // button After Last Play
-        Transform trans = transform.FindChild("Button");
-        if (trans.gameObject.activeSelf)
+        Transform button = transform.FindChild("Button");
+        if (button.gameObject.activeSelf)
             return;
 
-        trans.gameObject.SetActive(true);
-        trans.GetComponent<Button>().onClick.AddListener(() =>
+        button.gameObject.SetActive(true);
+        button.GetComponent<Button>().onClick.AddListener(() =>
             {
                 // 回调方法
                 if (null != callback)

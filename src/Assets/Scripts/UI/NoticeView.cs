@@ -60,9 +60,9 @@ public class NoticeView : MonoBehaviour, ScrollGridDelegate
 	public static NoticeView create(List<NoticeInfo> infos, Transform parent)
 	{
 		GameObject go = Tools.createPrefab ("NewUI/Notice", "NoticeView", parent);
-		NoticeView obj = go.GetComponent<NoticeView> ();
-		obj.infoList = new List<NoticeInfo>(infos);
-		return obj;
+		NoticeView view = go.GetComponent<NoticeView> ();
+		view.infoList = new List<NoticeInfo>(infos);
+		return view;
 	}
 
 	public void scrollGridCellAtIndex(ScrollGridView view, ref ScrollGridCell cell, int index)

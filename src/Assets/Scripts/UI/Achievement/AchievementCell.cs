@@ -8,9 +8,9 @@ public class AchievementCell : ScrollGridCell
 
     public static AchievementCell create()
     {
-        GameObject g = Tools.createPrefab("NewUI/AchievementCell", "AchievementCell", null);
-        AchievementCell c = g.GetComponent<AchievementCell>();
-        return c;
+        GameObject node = Tools.createPrefab("NewUI/AchievementCell", "AchievementCell", null);
+        AchievementCell cell = node.GetComponent<AchievementCell>();
+        return cell;
     }
 
     public override void reset()
@@ -188,10 +188,10 @@ public class AchievementCell : ScrollGridCell
         Transform progressBar = transform.FindChild("processBar");
         progressBar.gameObject.SetActive(true);
         
-        Text num = progressBar.FindChild("Text").GetComponent<Text>();
-        num.text = string.Format("{0}/{1}", info.process, info.milestone);
+        Text progressText = progressBar.FindChild("Text").GetComponent<Text>();
+        progressText.text = string.Format("{0}/{1}", info.process, info.milestone);
         
-        float scale = (0 >= info.milestone) ? 1: (float)info.process / (float)info.milestone;
+        float scale = (0 >= info.milestone) ? 1: (float)info.process / info.milestone;
         scale = Mathf.Min(scale, 1.0f);
         progressBar.FindChild("Image").localScale = new Vector3(scale, 1, 1);
     }

@@ -92,15 +92,15 @@ public class AchievementView : MonoBehaviour, ScrollGridDelegate
 
     public void didObtainRewards(ArrayList context, ResourcesBar bar)
     {
-        AchievementInfo rewards = context[0] as AchievementInfo;
-        if(null == rewards)
+        AchievementInfo rewarded = context[0] as AchievementInfo;
+        if(null == rewarded)
         {
             return;
         }
 
         for (int i = 0; i < list.Count; i++)
         {
-            if(list[i].iD == rewards.iD && list[i].subId == rewards.subId)
+            if(list[i].iD == rewarded.iD && list[i].subId == rewarded.subId)
             {
                 list[i].isRewards = true;
                 AchievementCell cell = scrollView.cellAtIndex(i) as AchievementCell;
@@ -116,33 +116,33 @@ public class AchievementView : MonoBehaviour, ScrollGridDelegate
 
     public void updateInfo(ArrayList context)
     {
-        List<AchievementInfo>   delInfo = context[0] as List<AchievementInfo>;
-        foreach(AchievementInfo info in delInfo)
+        List<AchievementInfo>   deleteList = context[0] as List<AchievementInfo>;
+        foreach(AchievementInfo info in deleteList)
         {
-            AchievementInfo copy = findAchievementInfo(info.iD, info.subId);
-            if(null != copy)
+            AchievementInfo existing = findAchievementInfo(info.iD, info.subId);
+            if(null != existing)
             {
-                list.Remove(copy);
+                list.Remove(existing);
             }
         }
 
-        List<AchievementInfo>   updateInfo = context[1] as List<AchievementInfo>;
-        foreach(AchievementInfo info in updateInfo)
+        List<AchievementInfo>   updateList = context[1] as List<AchievementInfo>;
+        foreach(AchievementInfo info in updateList)
         {
-            AchievementInfo copy = findAchievementInfo(info.iD, info.subId);
-            if(null != copy)
+            AchievementInfo existing = findAchievementInfo(info.iD, info.subId);
+            if(null != existing)
             {
-                copy.update(info);
+                existing.update(info);
             }
         }
 
-        List<AchievementInfo>   newInfo = context[2] as List<AchievementInfo>;
-        foreach(AchievementInfo info in newInfo)
+        List<AchievementInfo>   addList = context[2] as List<AchievementInfo>;
+        foreach(AchievementInfo info in addList)
         {
             list.Add(info);
         }
 
-        if(0 < delInfo.Count || 0 < updateInfo.Count || 0 < newInfo.Count)
+        if(0 < deleteList.Count || 0 < updateList.Count || 0 < addList.Count)
         {
             list.Sort(new AchievementComparer());
             scrollView.reload(false);

@@ -86,16 +86,16 @@ public class Navigation : MonoBehaviour
 			if (null != buttonList[index].transform.FindChild("flag"))
 				return;
 
-			GameObject new_go = new GameObject("flag");
-			RawImage raw = new_go.AddComponent<RawImage>();
+			GameObject flag = new GameObject("flag");
+			RawImage raw = flag.AddComponent<RawImage>();
 			
             // 感叹号红点
 			raw.texture = Resources.Load ("UI/Common/ty_down_tishi", typeof(Texture2D)) as Texture2D;
 			raw.SetNativeSize();
 			
-			new_go.transform.SetParent(buttonList[index].transform);
-			new_go.transform.localScale = Vector3.one;
-			new_go.transform.localPosition = new Vector3(44, 66, 0);
+			flag.transform.SetParent(buttonList[index].transform);
+			flag.transform.localScale = Vector3.one;
+			flag.transform.localPosition = new Vector3(44, 66, 0);
 		}
 		else
 		{
@@ -108,32 +108,32 @@ public class Navigation : MonoBehaviour
 
 	private void buttonChangeStatus(BUTTON index, bool isSelected, bool animate)
 	{
-		int eindex = (int)index;
-		if (eindex < 0 || eindex >= buttonList.Count)
+		int buttonIndex = (int)index;
+		if (buttonIndex < 0 || buttonIndex >= buttonList.Count)
 			return;
 
 		// 换图标
-		Image img = buttonList[eindex].transform.FindChild("icon").GetComponent<Image>();
+		Image img = buttonList[buttonIndex].transform.FindChild("icon").GetComponent<Image>();
 		string icon = isSelected ? buttonInfos[index][1] : buttonInfos[index][0];
 		img.sprite = Tools.loadSprite ("UI/Common/ui_common", icon + ".png");
 
 		// 动画
-		Transform icon_trans = buttonList[eindex].transform.FindChild("icon");
+		Transform iconNode = buttonList[buttonIndex].transform.FindChild("icon");
 		if (!animate)
 		{
 			Vector3 finalScale = isSelected ? new Vector3(1.3f, 1.3f, 1f) : Vector3.one;
-			icon_trans.localScale = finalScale;
+			iconNode.localScale = finalScale;
 		}
 		else if (isSelected)
 		{
 			Action act1 = new Scale(0.15f, new Vector3(1, 1.4f, 1));
 			Action act2 = new Scale(0.15f, new Vector3(1.4f, 1.3f, 1f));
 			Action act3 = new Scale(0.15f, new Vector3(1.3f, 1.3f, 1f));
-			icon_trans.gameObject.runAction(new Sequence(act1, act2, act3));
+			iconNode.gameObject.runAction(new Sequence(act1, act2, act3));
 		}
 		else
 		{
-			icon_trans.gameObject.runAction(new Scale(0.15f, Vector3.one));
+			iconNode.gameObject.runAction(new Scale(0.15f, Vector3.one));
 		}
 	}
 

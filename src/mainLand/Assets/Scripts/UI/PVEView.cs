@@ -266,13 +266,13 @@ public class PVEView : MonoBehaviour
 		TownPanel panel = townChild.GetComponent<TownPanel>();
 		if (null != panel) {
 			panel.info.teamMemebersAreDirty = false;
-			List<Explorer> unable = (context[0] as List<Explorer>);
-			foreach (Explorer item in unable) {
+			List<Explorer> removedMembers = (context[0] as List<Explorer>);
+			foreach (Explorer item in removedMembers) {
 				panel.removeMember(item.classId);
 			}
 
-			List<Explorer> able = (context[1] as List<Explorer>);
-			foreach (Explorer item in able) {
+			List<Explorer> addedMembers = (context[1] as List<Explorer>);
+			foreach (Explorer item in addedMembers) {
 				panel.addMember(item);
 			}
 		}
@@ -299,15 +299,15 @@ public class PVEView : MonoBehaviour
 
 	void knapsackAnimation(GameObject knapsack)
 	{
-		PELVABEX.Action a1 = new Move(0.1f, knapsack.transform.localPosition + new Vector3(10.0f, 0, 0), true);
-		PELVABEX.Action a2 = new Move(0.1f, knapsack.transform.localPosition, true);
-		knapsack.runAction(new Sequence(a1, a2));
+		PELVABEX.Action moveAside = new Move(0.1f, knapsack.transform.localPosition + new Vector3(10.0f, 0, 0), true);
+		PELVABEX.Action moveBack = new Move(0.1f, knapsack.transform.localPosition, true);
+		knapsack.runAction(new Sequence(moveAside, moveBack));
 	}
 
-	public void updateKnapsackInfo(ArrayList arg)
+	public void updateKnapsackInfo(ArrayList context)
 	{
 		if (null != knapsackView) {
-			knapsackView.GetComponent<KnapsackView>().updateInfo(arg);
+			knapsackView.GetComponent<KnapsackView>().updateInfo(context);
 		}
 	}
 }

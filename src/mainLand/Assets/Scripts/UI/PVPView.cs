@@ -24,10 +24,10 @@ public class PVPView : MonoBehaviour
 		target.SetActive(true);
 
 		Delay delay = new Delay(6.0f);
-		CallFunc cf = new CallFunc(delegate() {
+		CallFunc hide = new CallFunc(delegate() {
 			target.SetActive(false);
 		});
-		target.runAction(new Sequence(delay, cf));
+		target.runAction(new Sequence(delay, hide));
 	}
 
 	public void onClick(UnityEngine.Events.UnityAction callback)
