@@ -91,14 +91,12 @@ public class Season : MonoBehaviour {
 	}
 
 	private void onInitSeason(PartNode.TYPE type) {
-		int total = children.Count;
 		foreach (PartNode node in this.children) {
 			node.onChangedSeason (type, false, null);
 		}
 	}
 
 	private void onInitDayOrNight(PartNode.TYPE type) {
-		int total = children.Count;
 		foreach (PartNode node in this.children) {
 			node.onChangedDayOrNight (type, false, null);
 		}

@@ -57,13 +57,13 @@ public class TeahouseScene : SceneController {
 			break;
 		
 		case Event.EVENT.TEAHOUSE_UPDATE:
-			List<Explorer> olds = e.userInfo [0] as List<Explorer>;
-			foreach(Explorer item in olds) {
+			List<Explorer> removedRoles = e.userInfo [0] as List<Explorer>;
+			foreach(Explorer item in removedRoles) {
 			 	pageView.removePageByName("role" + item.tavernid.ToString());
 			}
-			List<Explorer> news = e.userInfo [1] as List<Explorer>;
-			for (int i = 0; i < news.Count; i++) {
-				pageView.insertPageContent (createNewPage(news[i]), -1);
+			List<Explorer> addedRoles = e.userInfo [1] as List<Explorer>;
+			for (int i = 0; i < addedRoles.Count; i++) {
+				pageView.insertPageContent (createNewPage(addedRoles[i]), -1);
 			}
 			break;
 
@@ -124,11 +124,11 @@ public class TeahouseScene : SceneController {
 		RectTransform rectTran = node.AddComponent <RectTransform>();
 		rectTran.sizeDelta = pageView.viewPointSize;
 
-		SpineSprite ss = SpineSprite.create (role.spineName, 1.0f, node.transform);
-		ss.nodeName = "spine";
-		ss.playAnimation ("daiji", true);
-		ss.pivot = new Vector2 (0.5f, 0);
-		ss.localPosition = new Vector3 (0, -1 * rectTran.sizeDelta.y * 0.5f, 0);
+		SpineSprite spine = SpineSprite.create (role.spineName, 1.0f, node.transform);
+		spine.nodeName = "spine";
+		spine.playAnimation ("daiji", true);
+		spine.pivot = new Vector2 (0.5f, 0);
+		spine.localPosition = new Vector3 (0, -1 * rectTran.sizeDelta.y * 0.5f, 0);
 		updateRoleInfo (teahouse().roleByIndex(pageView.currentPage));
 		return node;
 	}

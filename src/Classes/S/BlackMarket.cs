@@ -26,12 +26,12 @@ public class BlackMarket : Thing {
 	}
 
 	private Goods itemByMarketId(List<Goods> list, int marketId) {
-		return list.Find((obj) => obj.marketId == marketId);
+		return list.Find((item) => item.marketId == marketId);
 	}
 
 	//items:[{marketid, item_classid, item_type, item_count, price, currency_type}]
 	public void readInfoFromServer(Dictionary<string, object> info) {
-		List<Goods> news = new List<Goods>();
+		List<Goods> serverItems = new List<Goods>();
 		foreach (Dictionary<string, object> dic in info["items"] as List<object>) {
 			Goods goods = Goods.create(dic["item_classid"].toInt(), dic["item_type"].ToString());
 			goods.marketId = dic["marketid"].toInt();
@@ -39,16 +39,16 @@ public class BlackMarket : Thing {
 			goods.total = goods.countPerPack;
 			goods.price = dic["price"].toInt();
 			goods.currencyType = dic["currency_type"].ToString();
-			news.Add(goods);
+			serverItems.Add(goods);
 		}
-		List<Goods> removed = items.FindAll((obj) => null == itemByMarketId(news, obj.marketId));
-		List<Goods> added = news.FindAll((obj) => null == itemByMarketId(items, obj.marketId));
-		List<Goods> changed = items.FindAll((obj) => {
-			Goods newInfo = itemByMarketId(news, obj.marketId);
-			if (null == newInfo || newInfo.price == obj.price) {
+		List<Goods> removed = items.FindAll((item) => null == itemByMarketId(serverItems, item.marketId));
+		List<Goods> added = serverItems.FindAll((item) => null == itemByMarketId(items, item.marketId));
+		List<Goods> changed = items.FindAll((item) => {
+			Goods newInfo = itemByMarketId(serverItems, item.marketId);
+			if (null == newInfo || newInfo.price == item.price) {
 				return false;
 			}
-			obj.price = newInfo.price;
+			item.price = newInfo.price;
 			return true;
 		});
 		foreach (Goods goods in removed) {

@@ -64,18 +64,18 @@ public class BlackMarketScene : WarehouseScene
 			break;
 		case Event.EVENT.BLACKMARKET_UPDATE:
 			pageGridView.pages = Mathf.Max (1, (blackmarket ().totalItems + COUNT_PER_PAGE - 1) / COUNT_PER_PAGE);
-			List<Goods> MovedToKnapsack = e.userInfo [0] as List<Goods>;
-			foreach (Goods goods in MovedToKnapsack) {
+			List<Goods> removedGoods = e.userInfo [0] as List<Goods>;
+			foreach (Goods goods in removedGoods) {
 				pageGridView.removeThing (goods);
 			}
 
-			List<Goods> MovedToBlackmarket = e.userInfo [1] as List<Goods>;
-			foreach (Goods goods in MovedToBlackmarket) {
+			List<Goods> addedGoods = e.userInfo [1] as List<Goods>;
+			foreach (Goods goods in addedGoods) {
 				pageGridView.addThing (goods);
 			}
 
-			List<Goods> GoldChanged = e.userInfo [2] as List<Goods>;
-			foreach (Goods goods in GoldChanged) {
+			List<Goods> changedGoods = e.userInfo [2] as List<Goods>;
+			foreach (Goods goods in changedGoods) {
 			}
 			break;
 		case Event.EVENT.KNAPSACK_UPDATE:

@@ -40,8 +40,8 @@ public class Team : Thing
 	public List<Explorer> copyTeamMembers {
 		get {
 			List<Explorer> list = new List<Explorer> ();
-			foreach (Explorer it in members) {
-				list.Add (it.copy () as Explorer);
+			foreach (Explorer member in members) {
+				list.Add (member.copy () as Explorer);
 			}
 			return list;
 		}
@@ -57,8 +57,8 @@ public class Team : Thing
 		get{
 			HashSet<int> cardIds = new HashSet<int> ();
 			if (null != this.members) {
-				this.members.ForEach ((obj) => {
-					foreach(Card card in obj.cards)
+				this.members.ForEach ((member) => {
+					foreach(Card card in member.cards)
 					{
 						if(cardIds.Contains(card.iD))
 							continue;
@@ -84,8 +84,8 @@ public class Team : Thing
 		get{
 			List<Card> result = new List<Card> ();
 			if (null != this.members) {
-				this.members.ForEach ((obj) => {
-					foreach(Card card in obj.cards)
+				this.members.ForEach ((member) => {
+					foreach(Card card in member.cards)
 					{
 						if(cardInList(result, card))
 							continue;
@@ -140,10 +140,10 @@ public class Team : Thing
 	
 	public Explorer memberByClassId(int classId)
 	{
-		foreach(Explorer actor in this.members)
+		foreach(Explorer member in this.members)
 		{
-			if(actor.classId == classId)
-				return actor;
+			if(member.classId == classId)
+				return member;
 		}
 		return null;
 	}
@@ -152,20 +152,20 @@ public class Team : Thing
 	{
 		bool didUpdate = false;
 		
-		var needDeleteList = members.FindAll ((obj) => {
-			return null == newInfo.memberByClassId(obj.classId);
+		var needDeleteList = members.FindAll ((member) => {
+			return null == newInfo.memberByClassId(member.classId);
 		});
 		
-		var needAddList = newInfo.teamMembers.FindAll ((obj) => {
-			return null == this.memberByClassId(obj.classId);
+		var needAddList = newInfo.teamMembers.FindAll ((member) => {
+			return null == this.memberByClassId(member.classId);
 		});
 		
-		var needUpdateList = members.FindAll ((obj) => {
-			return null != newInfo.memberByClassId(obj.classId);
+		var needUpdateList = members.FindAll ((member) => {
+			return null != newInfo.memberByClassId(member.classId);
 		});
 
-		foreach (Explorer actor in needDeleteList) {
-			removeMember(actor);
+		foreach (Explorer member in needDeleteList) {
+			removeMember(member);
 		}
 				
 		for(int i = 0 ; i < needUpdateList.Count ; i ++)

@@ -30,8 +30,7 @@ public class Warehouse : Thing
 	public List<Goods> itemsAtPageIndex (int index)
 	{
 		PageWareHouse page = pageInfoAtIndex (index);
-		List<Goods> result = null == page ? new List<Goods> () : page.items;
-		return result;
+		return null == page ? new List<Goods> () : page.items;
 	}
 
 	public PageWareHouse pageInfoAtIndex (int index)
@@ -119,8 +118,8 @@ public class Warehouse : Thing
 			string key = "store" + pageNo;
 			if(!info.ContainsKey(key))
 				break;
-			var store1 = info [key] as List<object>;
-			PageWareHouse page = PageWareHouse.createFromInfo(pageNo, key, store1);		
+			var pageItems = info [key] as List<object>;
+			PageWareHouse page = PageWareHouse.createFromInfo(pageNo, key, pageItems);		
 			PageWareHouse oldPage = pageInfoAtIndex(page.pageIndex);
 			if (null == oldPage) {
 				newUpdate = true;
@@ -222,16 +221,16 @@ public class PageWareHouse : Thing
 		PageWareHouse newInfo = newThing as PageWareHouse;		
 		if (null == newInfo)
 			return false;
-		var needDeleteItems = items.FindAll ((obj) => {
-			return null == newInfo.itemByStoreId(obj.storeId);
+		var needDeleteItems = items.FindAll ((goods) => {
+			return null == newInfo.itemByStoreId(goods.storeId);
 		});
 		
-		var needAddItems = newInfo.items.FindAll ((obj) => {
-			return null == this.itemByStoreId(obj.storeId);
+		var needAddItems = newInfo.items.FindAll ((goods) => {
+			return null == this.itemByStoreId(goods.storeId);
 		});
 		
-		var needUpdateItem = items.FindAll ((obj) => {
-			return null != newInfo.itemByStoreId(obj.storeId);
+		var needUpdateItem = items.FindAll ((goods) => {
+			return null != newInfo.itemByStoreId(goods.storeId);
 		});
 		
 		foreach (Goods item in needDeleteItems) {
@@ -241,8 +240,8 @@ public class PageWareHouse : Thing
 					
 		for(int i = 0 ; i < needUpdateItem.Count ; i ++)
 		{
-			Goods cp = needUpdateItem[i];
-			if(!cp.updateData(newInfo.itemByStoreId(cp.storeId)))
+			Goods oldItem = needUpdateItem[i];
+			if(!oldItem.updateData(newInfo.itemByStoreId(oldItem.storeId)))
 			{
 				needUpdateItem.RemoveAt(i);
 				i--;

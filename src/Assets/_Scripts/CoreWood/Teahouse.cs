@@ -24,8 +24,7 @@ public class Teahouse : Thing {
 		}}
 	//Exploration
 	public void requestRefresh() {
-		var order = HttpRequestOrder.create(HttpRequestOrder.REQUEST.TEAHOUSE_REFRESH);
-		order.send();
+		HttpRequestOrder.create(HttpRequestOrder.REQUEST.TEAHOUSE_REFRESH).send();
 	}
 	public void sendRequestRecruitExplorer(int index) {
 		if(index < 0 || index >= roles.Count) {
@@ -57,13 +56,11 @@ public class Teahouse : Thing {
 		if(false == base.checkLastUpdateTimeStamp(newTimeStamp)) {
 			return false;
 		}
-		var order = HttpRequestOrder.create(HttpRequestOrder.REQUEST.TEAHOUSE_GET_INFO);
-		order.send();
+		HttpRequestOrder.create(HttpRequestOrder.REQUEST.TEAHOUSE_GET_INFO).send();
 		return true;
 	}
 	public override void updateCahce() {
-		var order = HttpRequestOrder.create(HttpRequestOrder.REQUEST.FOOTPRINT_TAVERN, "TAVERN");
-		order.send();		
+		HttpRequestOrder.create(HttpRequestOrder.REQUEST.FOOTPRINT_TAVERN, "TAVERN").send();
 	}
 	public Explorer roleByTavernid(int tavernid) {
 		foreach(var person in roles) {
@@ -87,16 +84,16 @@ public class Teahouse : Thing {
 		List<Explorer> news = new List<Explorer>();
 		List<Explorer> olds = new List<Explorer>();
 		List<object> employees = info["employees"] as List<object>;
-		foreach(Dictionary<string, object> item_ in employees) {
-			Explorer info_ = Goods.create(Extension.toInt(item_["item_classid"]), "EMPLOYEE") as Explorer;
-			info_.updateInfosFromServer(item_);
+		foreach(Dictionary<string, object> employee in employees) {
+			Explorer explorer = Goods.create(Extension.toInt(employee["item_classid"]), "EMPLOYEE") as Explorer;
+			explorer.updateInfosFromServer(employee);
 			//find
-			Explorer old = roleByTavernid(info_.tavernid);
+			Explorer old = roleByTavernid(explorer.tavernid);
 			if(null == old) {
-				news.Add(info_);
-				roles.Add(info_);
+				news.Add(explorer);
+				roles.Add(explorer);
 			} else {
-				olds.Add(info_);
+				olds.Add(explorer);
 			}
 		}
 		//delete
@@ -106,9 +103,8 @@ public class Teahouse : Thing {
 		}
 		//更新:更新olds
 		for(int i=0; i<olds.Count; i++) {
-			Explorer info_ = olds[i] as Explorer;
-			bool result = roleByTavernid(info_.tavernid).updateData(info_);
-			if(false == result) {
+			Explorer explorer = olds[i];
+			if(false == roleByTavernid(explorer.tavernid).updateData(explorer)) {
 				olds.RemoveAt(i);
 				--i;
 			}

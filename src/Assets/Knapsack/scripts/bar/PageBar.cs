@@ -7,14 +7,14 @@ public class PageBar : MonoBehaviour {
 
     public GameObject copyItem;
     GridLayoutGroup layout;
-    List<Image> list;
+    List<Image> images;
     int selectedIndex;
 
     void Awake()
     {
         layout = transform.GetComponent<GridLayoutGroup>();
-        list = new List<Image>();
-        list.Add(copyItem.GetComponent<Image>());
+        images = new List<Image>();
+        images.Add(copyItem.GetComponent<Image>());
     }
 
 
@@ -28,12 +28,12 @@ public class PageBar : MonoBehaviour {
         selectedIndex = -1;
         for (int i = 0; i < total - 1; ++i)
         {
-            GameObject go = Instantiate(copyItem) as GameObject;
+            GameObject go = Instantiate(copyItem);
             go.name = "image" + i;
             go.transform.parent = transform;
             go.GetComponent<Image>().color = Color.white;
             go.transform.localScale = Vector3.one;
-            list.Add(go.GetComponent<Image>());
+            images.Add(go.GetComponent<Image>());
         }
 
         selected(0);
@@ -41,13 +41,13 @@ public class PageBar : MonoBehaviour {
 
     public void selected(int index)
     {
-        if (index < 0 || index >= list.Count || selectedIndex == index) return;
-        if (selectedIndex >= 0 && selectedIndex < list.Count)
+        if (index < 0 || index >= images.Count || selectedIndex == index) return;
+        if (selectedIndex >= 0 && selectedIndex < images.Count)
         {
-            list[selectedIndex].color = Color.white;
+            images[selectedIndex].color = Color.white;
         }
         selectedIndex = index;
-        list[selectedIndex].color = Color.black;
+        images[selectedIndex].color = Color.black;
     }
 
 }

@@ -74,12 +74,12 @@ public class TeamLayer : MonoBehaviour , ITouch
         List<Explorer> curTeam = team.teamMembers;
         for (int i = 0;i < curTeam.Count;++i)
         {
-            Explorer exlorer = curTeam[i];
-            willAddExplorer(exlorer);
-            didAddExplorer(exlorer);
-            if(null != exlorer.equipmentItem )
+            Explorer explorer = curTeam[i];
+            willAddExplorer(explorer);
+            didAddExplorer(explorer);
+            if(null != explorer.equipmentItem )
             {
-                equipments[i].GetComponent<EquipmentSlot>().addEquipment(exlorer.equipmentItem);
+                equipments[i].GetComponent<EquipmentSlot>().addEquipment(explorer.equipmentItem);
             }
         }
     }
@@ -308,7 +308,7 @@ public class TeamLayer : MonoBehaviour , ITouch
             return ;
         }
         Vector3 oldPosition = (Vector3)context[0];
-        Vector2 newPosition = (Vector2)gameObject.screenToWorldPosition((Vector3)(Vector2)context[1]);
+        Vector2 newPosition = gameObject.screenToWorldPosition((Vector2)context[1]);
         float alpha = 1.0f;
         if(willAddedSpine.transform.position.y > newPosition.y)
         {
@@ -382,18 +382,18 @@ public class TeamLayer : MonoBehaviour , ITouch
     }
     EquipmentSlot equipmentAtPoint(Vector2 point)
     {
-        EquipmentSlot lis = null;
+        EquipmentSlot ret = null;
         foreach (GameObject item in equipments)
         {
             if (item.containsPoint(point))
             {
                 EquipmentSlot slot = item.GetComponent<EquipmentSlot>();
-                lis = null != slot.item ? slot : null;
+                ret = null != slot.item ? slot : null;
                 goto END;
             }
         }
 END:
-        return lis;
+        return ret;
     }
 
     int positionOfEquipment(EquipmentSlot slot)
@@ -425,8 +425,8 @@ END:
     {
         int startIndex = explorers.IndexOf(spineItem);//起始下标
         Object.Destroy(spineItem.gameObject);
-        EquipmentSlot toAddSlot = equipments[spineItem.role.position - 1].GetComponent<EquipmentSlot>();
-        toAddSlot.unloadEquipment();
+        EquipmentSlot slot = equipments[spineItem.role.position - 1].GetComponent<EquipmentSlot>();
+        slot.unloadEquipment();
         
         int toMoveIndex = findStartGrid(startIndex);
         for (int i = startIndex + 1; i < explorers.Count; ++i)
@@ -524,7 +524,7 @@ END:
                     }
                 }
                 Vector3 screenpos = gameObject.worldToScreenPosition(equipments[index - 1].transform.position);
-                equipmentNode.dragout((Vector2)screenpos, buttom());
+                equipmentNode.dragout(screenpos, buttom());
                 
             }
             else//当前不点探员

@@ -66,8 +66,7 @@ public class WarehouseScene : KnapsackScene
     //warehouse
     protected Warehouse warehouse()
     {
-        Warehouse center = Director.Instance.Center.warehouse;
-        return center;
+        return Director.Instance.Center.warehouse;
     }
     public override void OnEnable()
     {
@@ -87,39 +86,39 @@ public class WarehouseScene : KnapsackScene
                     pageGridView.resetDirtyFlagAtPage(pageIndex - 1, true);
                     break;
                 }
-                List<Goods> redundance = e.userInfo[1] as List<Goods>;
-                foreach(Goods item in redundance)
+                List<Goods> removedGoods = e.userInfo[1] as List<Goods>;
+                foreach(Goods item in removedGoods)
                 {
                     pageGridView.removeThing(item);
                 }
-                List<Goods> nInserted = e.userInfo[2] as List<Goods>;
-                foreach(Goods item in nInserted)
+                List<Goods> addedGoods = e.userInfo[2] as List<Goods>;
+                foreach(Goods item in addedGoods)
                 {
                     splitGoods(item, delegate(Goods thing)
                     {
                         pageGridView.addThing(thing);    
                     });
                 }
-                List<Goods> total = e.userInfo[3] as List<Goods>;
-                foreach (Goods item in total)
+                List<Goods> updatedGoods = e.userInfo[3] as List<Goods>;
+                foreach (Goods item in updatedGoods)
                 {
-                    List<knapsackCell> didAdded = pageGridView.findCellsOfTheSameThingAtPage(pageIndex - 1, item);
+                    List<knapsackCell> cells = pageGridView.findCellsOfTheSameThingAtPage(pageIndex - 1, item);
                     int cnt = 0;
                     splitGoods(item, delegate(Goods thing)
                     {
-                        if (cnt >= didAdded.Count)
+                        if (cnt >= cells.Count)
                         {
                             pageGridView.addThing(thing);
                         }
                         else
                         {
-                            didAdded[cnt].resetTotal(thing.total);
+                            cells[cnt].resetTotal(thing.total);
                         }
                         ++cnt;
                     });
-                    while (cnt < didAdded.Count)
+                    while (cnt < cells.Count)
                     {
-                        pageGridView.removeThingInCellAtPage(pageIndex - 1, didAdded[cnt]);
+                        pageGridView.removeThingInCellAtPage(pageIndex - 1, cells[cnt]);
                         ++cnt;
                     }
                 }
@@ -137,14 +136,13 @@ public class WarehouseScene : KnapsackScene
 
     protected int tabIndexByGoods(Goods item)
     {
-        int tabIndex = item is Explorer ? 0 : item is Equipment ? 1 : 2;
-        return tabIndex;
+        return item is Explorer ? 0 : item is Equipment ? 1 : 2;
     }
 
     protected void updateMoney(Actor.MONEY key = Actor.MONEY.NONE)
     {
         Actor actor = this.actor();
-        Dictionary<Actor.MONEY,string> monetLevel = new Dictionary<Actor.MONEY, string>()
+        Dictionary<Actor.MONEY,string> names = new Dictionary<Actor.MONEY, string>()
         {
             {Actor.MONEY.COIN,"demonMoney"},
             {Actor.MONEY.GAS,"gasMoney"},
@@ -153,13 +151,13 @@ public class WarehouseScene : KnapsackScene
         Transform currency = gameObject.transform.FindChild("NavigationBar").FindChild("Currency");
         if (key != Actor.MONEY.NONE)
         {
-            currency.FindChild(monetLevel[key]).gameObject.GetComponent<IconAndNumber>().updateText(actor.money(key));
+            currency.FindChild(names[key]).gameObject.GetComponent<IconAndNumber>().updateText(actor.money(key));
         }
         else
         {
-            foreach (Actor.MONEY iter in monetLevel.Keys)
+            foreach (Actor.MONEY iter in names.Keys)
             {
-                currency.FindChild(monetLevel[iter]).gameObject.GetComponent<IconAndNumber>().updateText(actor.money(iter));
+                currency.FindChild(names[iter]).gameObject.GetComponent<IconAndNumber>().updateText(actor.money(iter));
             }//end foreach
         }
 

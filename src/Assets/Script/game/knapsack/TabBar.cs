@@ -34,24 +34,24 @@ public class TabBar : MonoBehaviour {
         {
             case TYPE.KNAPSACK:
                 {
-                    foreach (Transform obj in this.gameObject.transform) {
-                        TabItem tmp = obj.gameObject.GetComponent<TabItem> ();
-                        if (null == tmp) {
+                    foreach (Transform child in this.gameObject.transform) {
+                        TabItem tabItem = child.gameObject.GetComponent<TabItem> ();
+                        if (null == tabItem) {
                             continue;
                         }
-                        tmp.resetImages ("UI/Common/ty_options_selected", "UI/Common/ty_options_uncheck");
-                        this.addListenerToButton (obj.gameObject);
+                        tabItem.resetImages ("UI/Common/ty_options_selected", "UI/Common/ty_options_uncheck");
+                        this.addListenerToButton (child.gameObject);
                     }
 
                     string[] titleStrings = {
                         "物品1","物品2","物品3"
                     };
 
-                    int tmpUnlockNumber = unlockNumber;
+                    int unlockedLeft = unlockNumber;
                     for (int i = 0; i < titleStrings.Length; ++i) {
-                        if (tmpUnlockNumber > 0) {
+                        if (unlockedLeft > 0) {
                             this.buttons [2 + i].GetComponent<TabItem> ().resetInfo (false, titleStrings [i]);
-                            tmpUnlockNumber--;
+                            unlockedLeft--;
                         } else {
                             this.buttons [2 + i].GetComponent<TabItem> ().resetInfo (true, titleStrings [i]);
                         }
@@ -73,13 +73,13 @@ public class TabBar : MonoBehaviour {
                 break;
             case TYPE.NOTICE:
                 {
-                    foreach (Transform obj in this.gameObject.transform) {
-                        TabItem tmp = obj.gameObject.GetComponent<TabItem> ();
-                        if (null == tmp) {
+                    foreach (Transform child in this.gameObject.transform) {
+                        TabItem tabItem = child.gameObject.GetComponent<TabItem> ();
+                        if (null == tabItem) {
                             continue;
                         }
-                        tmp.resetImages ("UI/Notice/gs_options_selected", "UI/Notice/gs_options_uncheck");
-                        this.addListenerToButton (obj.gameObject);
+                        tabItem.resetImages ("UI/Notice/gs_options_selected", "UI/Notice/gs_options_uncheck");
+                        this.addListenerToButton (child.gameObject);
                     }
                 }
                 break;
@@ -105,9 +105,9 @@ public class TabBar : MonoBehaviour {
             return;
         }
 
-        TabItem tmpItemTab = buttons [index].GetComponent<TabItem> ();
-        if (tmpItemTab.isLock) {
-            tmpItemTab.showLockClickedFeekback();
+        TabItem tabItem = buttons [index].GetComponent<TabItem> ();
+        if (tabItem.isLock) {
+            tabItem.showLockClickedFeekback();
             return;
         }
 
@@ -130,8 +130,8 @@ public class TabBar : MonoBehaviour {
     }
 
     public void onClick(Button sender) {
-        TabItem tmp = sender.gameObject.GetComponent<TabItem> ();
-        if (null == tmp) {
+        TabItem tabItem = sender.gameObject.GetComponent<TabItem> ();
+        if (null == tabItem) {
             return;
         }
 

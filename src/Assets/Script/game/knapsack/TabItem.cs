@@ -26,12 +26,12 @@ public class TabItem : MonoBehaviour {
             }
 
             GameObject _lock = new GameObject("Lock");
-            RawImage tmpImg = _lock.AddComponent<RawImage>();
-            tmpImg.texture = Resources.Load ("UI/Common/ty_lock", typeof(Texture2D)) as Texture2D;
+            RawImage image = _lock.AddComponent<RawImage>();
+            image.texture = Resources.Load ("UI/Common/ty_lock", typeof(Texture2D)) as Texture2D;
             _lock.transform.SetParent (this.gameObject.transform);
             _lock.transform.localScale = Vector3.one;
             _lock.transform.localPosition = Vector3.zero;
-            tmpImg.SetNativeSize ();
+            image.SetNativeSize ();
         } else {
             Transform _lock = this.gameObject.transform.FindChild ("Lock");
             if (null != _lock) {
@@ -45,12 +45,12 @@ public class TabItem : MonoBehaviour {
             GameObject txtObj = new GameObject ("text");
             Outline outline = txtObj.AddComponent<Outline> ();
             outline.effectColor = Extension.toColor("432C0CFF");
-            Text tmpTxt = txtObj.AddComponent<Text> ();
-            tmpTxt.text = title;
-            tmpTxt.font = (Font)Resources.GetBuiltinResource (typeof(Font), "Arial.ttf");
-            tmpTxt.color = Extension.toColor ("FFF0A9FF");
-            tmpTxt.alignment = TextAnchor.MiddleCenter;
-            tmpTxt.fontSize = 33;
+            Text label = txtObj.AddComponent<Text> ();
+            label.text = title;
+            label.font = (Font)Resources.GetBuiltinResource (typeof(Font), "Arial.ttf");
+            label.color = Extension.toColor ("FFF0A9FF");
+            label.alignment = TextAnchor.MiddleCenter;
+            label.fontSize = 33;
 
             txtObj.transform.SetParent (this.gameObject.transform);
             txtObj.transform.localScale = Vector3.one;
@@ -76,16 +76,16 @@ public class TabItem : MonoBehaviour {
         }
 
         isSelected = true;
-        RawImage tmpImg = this.gameObject.GetComponent<RawImage> ();
-        tmpImg.texture = this.selectedImage;
-        tmpImg.SetNativeSize ();
+        RawImage image = this.gameObject.GetComponent<RawImage> ();
+        image.texture = this.selectedImage;
+        image.SetNativeSize ();
 
         if (this.selectedImage.texelSize != this.normalImage.texelSize) {
             float invScale = Director.Instance.scaler;
-            Vector3 vec = new Vector3 ((float)(this.selectedImage.width - this.normalImage.width), (float)(this.selectedImage.height - this.normalImage.height), 0)*0.5f/invScale;
+            Vector3 offset = new Vector3 (this.selectedImage.width - this.normalImage.width, this.selectedImage.height - this.normalImage.height, 0)*0.5f/invScale;
 
-            foreach (Transform obj in this.gameObject.transform) {
-                obj.localPosition = vec;
+            foreach (Transform child in this.gameObject.transform) {
+                child.localPosition = offset;
             }
         }
     }
@@ -95,11 +95,11 @@ public class TabItem : MonoBehaviour {
             return;
         }
         isSelected = false;
-        RawImage tmpImg = this.gameObject.GetComponent<RawImage> ();
-        tmpImg.texture = this.normalImage;
-        tmpImg.SetNativeSize ();
-        foreach (Transform obj in this.gameObject.transform) {
-            obj.localPosition = Vector3.zero;
+        RawImage image = this.gameObject.GetComponent<RawImage> ();
+        image.texture = this.normalImage;
+        image.SetNativeSize ();
+        foreach (Transform child in this.gameObject.transform) {
+            child.localPosition = Vector3.zero;
         }
     }
 }

@@ -25,7 +25,7 @@ public class PartNode : MonoBehaviour {
 	public string this[TYPE key] {
 		get {
 			string value = "";
-			Dictionary<TYPE, string> dic = new Dictionary<TYPE, string>{
+			Dictionary<TYPE, string> files = new Dictionary<TYPE, string>{
 				{TYPE.AUTUMN, info.autumn},
 				{TYPE.SPRING, info.spring},
 				{TYPE.SUMMER, info.summer},
@@ -33,8 +33,8 @@ public class PartNode : MonoBehaviour {
 				{TYPE.NIGHT, info.night},
 				{TYPE.DAY, info.day}
 			};
-			if (dic.ContainsKey (key)) {
-				value = dic[key];
+			if (files.ContainsKey (key)) {
+				value = files[key];
 			}
 			return value;
 		}
@@ -89,18 +89,18 @@ public class PartNode : MonoBehaviour {
 		newIcon.transform.localScale = Vector3.one;
 		newIcon.transform.localPosition = Vector3.zero;
 		newIcon.setAlpha (0);
-		Fade fadeout = new Fade (0.8f, 1);
+		Fade fadeIn = new Fade (0.8f, 1);
 		CallFunc finished = new CallFunc (() => {
 			newIcon.name = "icon";
 		});
-		newIcon.runAction (new Sequence(fadeout, finished));
+		newIcon.runAction (new Sequence(fadeIn, finished));
 
 		GameObject oldIcon = transform.FindChild ("icon").gameObject;
-		Fade fadein = new Fade (0.8f, 0);
-		CallFunc finished1 = new CallFunc (() => {
+		Fade fadeOut = new Fade (0.8f, 0);
+		CallFunc destroyOldIcon = new CallFunc (() => {
 			GameObject.DestroyImmediate(oldIcon);
 		});
-		oldIcon.runAction (new Sequence(fadein, finished1));
+		oldIcon.runAction (new Sequence(fadeOut, destroyOldIcon));
 	}
 
 	private void animateChangeOther(string file) {

@@ -93,17 +93,17 @@ public class GoodsInfoTip : UnityEngine.MonoBehaviour
     {
         
         Transform iconT = transform.FindChild ("IconBackground").FindChild ("icon");
-        GameObject iconNode = iconT.gameObject as GameObject;
+        GameObject iconNode = iconT.gameObject;
 		RawImage iconImage = iconNode.GetComponent<RawImage>();
 		iconImage.texture = Resources.Load(item.iconName(), typeof(Texture2D)) as Texture2D;
 		iconImage.SetNativeSize ();
-        GameObject nameNode = transform.FindChild("name").gameObject as GameObject;
+        GameObject nameNode = transform.FindChild("name").gameObject;
         nameNode.GetComponent<Text>().text = item is Explorer ? (item as Explorer).roleName : item.name;
         //简介
-        GameObject descNode = transform.FindChild("description").gameObject as GameObject;
+        GameObject descNode = transform.FindChild("description").gameObject;
         descNode.GetComponent<Text>().text = item.description();
 
-        GameObject sellTitleNode = transform.FindChild("sellTitle").gameObject as GameObject;
+        GameObject sellTitleNode = transform.FindChild("sellTitle").gameObject;
         sellTitleNode.GetComponent<Text>().text = isInMarket ? "价格:" : "出售:";
 
         IconAndNumber priceNode = transform.FindChild ("IconAndNumber").gameObject.GetComponent<IconAndNumber>();

@@ -90,7 +90,7 @@ public class EquipmentSlot : MonoBehaviour
 
 	public void dragout(Vector2 point,float edgeY){
 		//只有可穿戴的装备可以拖动
-		if (!(bool)gameObject.transform.FindChild ("icon")) {
+		if (!gameObject.transform.FindChild ("icon")) {
 			return;
 		}
 		GameObject icon= gameObject.transform.FindChild ("icon").gameObject;
@@ -98,7 +98,7 @@ public class EquipmentSlot : MonoBehaviour
 			originalOffset = icon.transform.position;
 		}
 		isDragOut = true;
-		Vector2 dragPoint = (Vector2)gameObject.screenToWorldPosition (point);
+		Vector2 dragPoint = gameObject.screenToWorldPosition (point);
 		icon.transform.position = dragPoint;
 		float opacity = 1.0f;
 		if (dragPoint.y < originalOffset.y) {

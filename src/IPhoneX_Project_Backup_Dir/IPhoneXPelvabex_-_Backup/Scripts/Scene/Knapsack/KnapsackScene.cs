@@ -64,14 +64,12 @@ public class KnapsackScene : SceneController
 
 	protected Knapsack knapsack()
 	{
-		Knapsack ks = Director.Instance.Center.knapsack;
-		return ks;
+		return Director.Instance.Center.knapsack;
 	}
 
 	protected Actor actor()
 	{
-		Actor a = Director.Instance.Center.actor;
-		return a;
+		return Director.Instance.Center.actor;
 	}
 
 	public virtual void OnEnable()
@@ -356,7 +354,7 @@ public class KnapsackScene : SceneController
 				if(-1 != position)
 				{
 					Explorer explorer = actor().team.teamMembers[position - 1];
-					HttpRequestOrder order = HttpRequestOrder.create(HttpRequestOrder.REQUEST.TEAM_ADD_EQUIPMENT_TO_EXPLORER, teamEditor.teamNo, explorer.position, (selectedThing as Goods).knapsackId);
+					HttpRequestOrder order = HttpRequestOrder.create(HttpRequestOrder.REQUEST.TEAM_ADD_EQUIPMENT_TO_EXPLORER, teamEditor.teamNo, explorer.position, selectedThing.knapsackId);
 					order.setOrderContext(selectedThing, explorer);
 					order.send();
 					explorer.loadEquipment(selectedThing as Equipment);

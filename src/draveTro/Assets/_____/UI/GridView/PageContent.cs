@@ -83,8 +83,8 @@ namespace PELVABEX
                 knapsackCell kc = cell.GetComponent<knapsackCell>();
                 if (null != kc && !kc.isEmpty()) 
                 {
-                    Goods g = kc.thing as Goods;
-                    if (null != g && g.knapsackId == knapsackid) ret.Add(kc);
+                    Goods goods = kc.thing as Goods;
+                    if (null != goods && goods.knapsackId == knapsackid) ret.Add(kc);
                 }
             }
             return ret;
@@ -190,7 +190,7 @@ namespace PELVABEX
             int n = this.row * col;
             if (n > base.transform.childCount)
             {
-                GameObject instance = Instantiate(cell) as GameObject;
+                GameObject instance = Instantiate(cell);
                 instance.transform.parent = base.transform;
                 instance.transform.localScale = new Vector3(1, 1, 1);
                 if (null != cells) cells.Add(instance);

@@ -297,10 +297,10 @@ namespace PELVABEX
         public bool touchedBegin(MTouch[] touches)
         {
             if (!gameObject.containsPoint(touches[0].position)) return false;
-            GameObject willInvoked = childAtPoint(touches[0].position);
-            if (null != willInvoked)
+            GameObject cell = childAtPoint(touches[0].position);
+            if (null != cell)
             {
-                selectedItem = willInvoked.GetComponent<knapsackCell>();
+                selectedItem = cell.GetComponent<knapsackCell>();
                 if (null != selectedItem && !selectedItem.isEmpty())
                 {
                     touchBegan = touches[0].position;
