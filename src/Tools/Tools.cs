@@ -75,10 +75,10 @@ public class Tools
 
     public static Sprite loadSprite(string path, string spriteName)
     {
-        var charSprite = Resources.LoadAll<Sprite>(path);
-        if (charSprite.Length > 0)
+        var sprites = Resources.LoadAll<Sprite>(path);
+        if (sprites.Length > 0)
         {
-            var collection = charSprite.Where(t => t.name == spriteName);
+            var collection = sprites.Where(t => t.name == spriteName);
             if (null != collection && collection.Count() > 0)
             {
                 return collection.First();
@@ -95,23 +95,22 @@ public class Tools
 
     public static string createUniqueId()
     {
-        long i = 1;
+        long hash = 1;
         foreach (byte b in Guid.NewGuid().ToByteArray())
         {
-            i *= (b + 1);
+            hash *= (b + 1);
         }
-        return string.Format("{0:x}", i - DateTime.Now.Ticks);
+        return string.Format("{0:x}", hash - DateTime.Now.Ticks);
     }
 
     private static int lastUniqueId = 0;
 
     public static string createUniqueIdByTime()
     {
-        System.Random rd = new System.Random();
         DateTime time = DateTime.Now;
-        string str = time.ToString("MMddHHmmssfff");
-        int random = System.Threading.Interlocked.Increment(ref lastUniqueId);
-        string id = str + random.ToString();
+        string timeText = time.ToString("MMddHHmmssfff");
+        int serial = System.Threading.Interlocked.Increment(ref lastUniqueId);
+        string id = timeText + serial.ToString();
         return id;
     }
 

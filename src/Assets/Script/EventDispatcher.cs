@@ -301,22 +301,22 @@ public class EventDispatcher
 
     public void onTick ()
     {
-        List<Event> arr = null;
-        List<HttpRequestOrder> orderArr = null;
+        List<Event> events = null;
+        List<HttpRequestOrder> orders = null;
 
         lockEventQueue.WaitOne ();
         if (eventQueue.Count > 0) {
-            arr = new List<Event> (eventQueue);
+            events = new List<Event> (eventQueue);
             eventQueue.Clear ();
         }
         if (httpResponses.Count > 0) {
-            orderArr = new List<HttpRequestOrder> (httpResponses);
+            orders = new List<HttpRequestOrder> (httpResponses);
             httpResponses.Clear ();
         }
         lockEventQueue.ReleaseMutex ();
-        if (arr != null) {
+        if (events != null) {
             bool intercepted = false;
-            foreach (Event e in arr) {
+            foreach (Event e in events) {
                 if (interceptHandle != null && e.isLocalEvent ()) {
                     if (intercepted) {
                         continue;
@@ -331,8 +331,8 @@ public class EventDispatcher
                 }
             }
         }
-        if (orderArr != null && responseHandle != null) {
-            foreach (HttpRequestOrder order in orderArr) {
+        if (orders != null && responseHandle != null) {
+            foreach (HttpRequestOrder order in orders) {
                 responseHandle (order);
             }
         }

@@ -23,27 +23,27 @@ public sealed class FrameInfo
         if (null == asset) {
             return null;
         }
-        Dictionary<string, FrameInfo> dictionary = new Dictionary<string, FrameInfo> ();
-        Dictionary<string, object> dictionary2 = Json.Deserialize (asset.text) as Dictionary<string, object>;
-        if ((dictionary2 != null) && (dictionary2.Count > 0)) {
-            if (dictionary2.ContainsKey ("frames")) {
-                Dictionary<string, object> dictionary3 = dictionary2 ["frames"] as Dictionary<string, object>;
-                foreach (string str in dictionary3.Keys) {
-                    Dictionary<string, object> dictionary4 = dictionary3 [str] as Dictionary<string, object>;
-                    FrameInfo info = new FrameInfo (str);
-                    info.rotated = ((Extension.toBool (dictionary4 ["rotated"])));
-                    info.trimmed = ((Extension.toBool (dictionary4 ["trimmed"])));
-                    Dictionary<string, object> dictionary5 = dictionary4 ["spriteSourceSize"] as Dictionary<string, object>;
-                    info.FrameSize = (new Vector2 ((float)Extension.toInt (dictionary5 ["w"])
-                    , (float)Extension.toInt (dictionary5 ["h"])));
-                    Dictionary<string, object> dictionary6 = dictionary4 ["sourceSize"] as Dictionary<string, object>;
-                    info.size = (new Vector2 ((float)Extension.toInt (dictionary6 ["w"])
-                    , (float)Extension.toInt (dictionary6 ["h"])));
-                    dictionary [str] = info;
+        Dictionary<string, FrameInfo> result = new Dictionary<string, FrameInfo> ();
+        Dictionary<string, object> json = Json.Deserialize (asset.text) as Dictionary<string, object>;
+        if ((json != null) && (json.Count > 0)) {
+            if (json.ContainsKey ("frames")) {
+                Dictionary<string, object> framesJson = json ["frames"] as Dictionary<string, object>;
+                foreach (string name in framesJson.Keys) {
+                    Dictionary<string, object> frameJson = framesJson [name] as Dictionary<string, object>;
+                    FrameInfo info = new FrameInfo (name);
+                    info.rotated = ((Extension.toBool (frameJson ["rotated"])));
+                    info.trimmed = ((Extension.toBool (frameJson ["trimmed"])));
+                    Dictionary<string, object> spriteSourceSize = frameJson ["spriteSourceSize"] as Dictionary<string, object>;
+                    info.FrameSize = (new Vector2 (Extension.toInt (spriteSourceSize ["w"])
+                    , Extension.toInt (spriteSourceSize ["h"])));
+                    Dictionary<string, object> sourceSize = frameJson ["sourceSize"] as Dictionary<string, object>;
+                    info.size = (new Vector2 (Extension.toInt (sourceSize ["w"])
+                    , Extension.toInt (sourceSize ["h"])));
+                    result [name] = info;
                 }
             }
         }
-        return dictionary;
+        return result;
     }
 }
 
@@ -165,8 +165,7 @@ public class SpriteAnimation : MonoBehaviour
             List<Sprite> list = new List<Sprite> ();
             int index = 0;
             while (true) {
-                string text = path + animation + index;
-                List<Sprite> collection = new List<Sprite> (Resources.LoadAll<Sprite> (text));
+                List<Sprite> collection = new List<Sprite> (Resources.LoadAll<Sprite> (path + animation + index));
                 if ((collection == null) || (collection.Count <= 0)) {
                     break;
                 }
@@ -177,8 +176,7 @@ public class SpriteAnimation : MonoBehaviour
             this.frames.AddRange (list);
             list.Clear ();
         } else {
-            string str3 = path + animation;
-            frames.AddRange (Resources.LoadAll<Sprite> (str3));
+            frames.AddRange (Resources.LoadAll<Sprite> (path + animation));
         }
         if (this.reverse) {
             this.frames.Reverse (start, this.frames.Count - start);

@@ -24,13 +24,13 @@ public class SpineSprite : MonoBehaviour {
 	private Vector3 originalOffset = Vector3.zero;
 
 	public static SpineSprite create(string spineName, float scale, Transform parent) {
-		GameObject obj = new GameObject ();
-		obj.transform.SetParent (parent);
-		obj.transform.localPosition = Vector3.zero;
-		SpineSprite ss = obj.AddComponent<SpineSprite> ();
-		ss.spineName = spineName;
-		ss.scale = scale;
-		return ss;
+		GameObject node = new GameObject ();
+		node.transform.SetParent (parent);
+		node.transform.localPosition = Vector3.zero;
+		SpineSprite sprite = node.AddComponent<SpineSprite> ();
+		sprite.spineName = spineName;
+		sprite.scale = scale;
+		return sprite;
 	}
 
 
@@ -103,8 +103,7 @@ public class SpineSprite : MonoBehaviour {
 			graphic.AnimationState.Complete += onAnimationCompleted;
 		
 		SkeletonData sd = graphic.SkeletonData;
-		Vector2 target = new Vector2(sd.width, sd.height);
-		gameObject.GetComponent<RectTransform> ().sizeDelta = target;
+		gameObject.GetComponent<RectTransform> ().sizeDelta = new Vector2(sd.width, sd.height);
 		gameObject.transform.localScale = new Vector3 (scale, scale, 1.0f);
 	}
 
@@ -140,16 +139,16 @@ public class SpineSprite : MonoBehaviour {
 
 	private void onAnimationCompleted(TrackEntry trackEntry) {
 		if (finishedCallback != null) {
-			var del = finishedCallback.GetInvocationList ();
-			animationFinished thecallback = null;
-			foreach (animationFinished item in del) {
+			var callbacks = finishedCallback.GetInvocationList ();
+			animationFinished handledCallback = null;
+			foreach (animationFinished item in callbacks) {
 				if (item(animationName)) {
-					thecallback = item;
+					handledCallback = item;
 					break;
 				}
 			}
-			if (thecallback != null) {
-				finishedCallback -= thecallback;
+			if (handledCallback != null) {
+				finishedCallback -= handledCallback;
 			}
 		}
 	}
@@ -187,7 +186,7 @@ public class SpineSprite : MonoBehaviour {
 			originalOffset = gameObject.transform.position;
 		
 		isDragout = true;
-		offset = (Vector2)gameObject.screenToWorldPosition (offset);
+		offset = gameObject.screenToWorldPosition (offset);
 		gameObject.transform.position = offset;
 		float alpha = 1.0f;
 		if (offset.y < originalOffset.y) {

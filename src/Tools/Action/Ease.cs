@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class Ease : PELVABEX.Action
 {
-    protected PELVABEX. Action innerAction;
+    protected PELVABEX.Action innerAction;
 
     public Ease(PELVABEX.Action action) : base(action.duration)
     {

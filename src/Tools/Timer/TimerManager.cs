@@ -24,7 +24,7 @@ namespace PELVABEX
             timers = new Dictionary<string, List<Timer>>();
         }
 
-        List<Timer> temp = new List<Timer>();
+        List<Timer> tickingTimers = new List<Timer>();
         public void clear()
         {
             timers.Clear();
@@ -59,12 +59,12 @@ namespace PELVABEX
 
         public void onTick(float dt)
         {
-            temp.Clear();
+            tickingTimers.Clear();
             foreach (var item in timers.Values)
             {
-                temp.AddRange(item);
+                tickingTimers.AddRange(item);
             }
-            foreach (var item in temp)
+            foreach (var item in tickingTimers)
             {
                 item.step(dt);
             }

@@ -34,16 +34,14 @@ namespace PELVABEX{
 	    {
 		    get
             {
-                GameObject gameObject = scroll.content.gameObject;
-                return gameObject;
+                return scroll.content.gameObject;
             } 
 	    }
         public ScrollRect scroll
 	    {
 		    get
             {   
-                ScrollRect scrollRect = this.gameObject.GetComponent<ScrollRect>();
-                return scrollRect;
+                return this.gameObject.GetComponent<ScrollRect>();
             }   
 	    }
         
@@ -59,21 +57,21 @@ namespace PELVABEX{
 
         public List<knapsackCell>findCellsOfTheSameThing(Thing thing)
         {
-            List<knapsackCell> cells1 = new List<knapsackCell>();
+            List<knapsackCell> matchingCells = new List<knapsackCell>();
             foreach (GameObject cell  in cells)
             {
                 knapsackCell tempCell = cell.GetComponent<knapsackCell>();
                 if(null != tempCell && tempCell.thing == thing)
                 {
-                    cells1.Add(tempCell);
+                    matchingCells.Add(tempCell);
                 }
             }
-            return cells1;
+            return matchingCells;
         }
 
         public List<knapsackCell>findCellsByStoreId(int storeid)
         {
-            List<knapsackCell> cells1 = new List<knapsackCell>();
+            List<knapsackCell> matchingCells = new List<knapsackCell>();
             foreach (GameObject cell  in cells)
             {
                 knapsackCell tempCell = cell.GetComponent<knapsackCell>();
@@ -82,16 +80,15 @@ namespace PELVABEX{
                     Goods good =  tempCell.thing as Goods;
                     if (null != good && good.storeId == storeid)
                     {
-                        cells1.Add(tempCell);
+                        matchingCells.Add(tempCell);
                     }
                 }
             }
-            return cells1;
+            return matchingCells;
         }
 
         public void clearThings()
 	    {
-            GameObject content = contentLayer;
             foreach (GameObject cell  in cells)
             {
                 knapsackCell tempCell = cell.gameObject.GetComponent<knapsackCell>();
@@ -136,7 +133,6 @@ namespace PELVABEX{
             knapsackCell cell = selectedItem;
             if (null == cell || !cell.containsThing(removedItem))
             {
-                GameObject content = contentLayer;
                 foreach (GameObject item  in cells)
                 {
                     knapsackCell temp = item.GetComponent<knapsackCell>();
@@ -160,8 +156,7 @@ namespace PELVABEX{
 	    }
         public bool isFull()
 	    {
-            bool result = (null == this.nextEmptyGrid());
-            return result;
+            return null == this.nextEmptyGrid();
 	    }
         public knapsackCell nextEmptyGrid()
 	    {
@@ -210,8 +205,7 @@ namespace PELVABEX{
         }
         public bool isEnableScroll()
 	    {
-		    bool enable = scroll.vertical;
-		    return enable;
+		    return scroll.vertical;
 	    }
 
         public void addCell(GameObject cell)
@@ -226,10 +220,10 @@ namespace PELVABEX{
                 return;
             }
             
-            GameObject gameObject = UnityEngine.Object.Instantiate(cell) as GameObject;
-            gameObject.name = "cell" + contentLayer.transform.childCount;
-            gameObject.transform.SetParent(contentLayer.transform);
-            gameObject.transform.localScale = Vector3.one;
+            GameObject newCell = UnityEngine.Object.Instantiate(cell);
+            newCell.name = "cell" + contentLayer.transform.childCount;
+            newCell.transform.SetParent(contentLayer.transform);
+            newCell.transform.localScale = Vector3.one;
         }
         public void addCell(String prefabName)
 	    {
@@ -299,8 +293,7 @@ namespace PELVABEX{
 	    {
 		    get
 		    {
-			    bool result = enableMultiSelected;
-			    return result;
+			    return enableMultiSelected;
 		    }
 	    }
         private void pushSelectedItem(knapsackCell cell)
@@ -346,8 +339,7 @@ namespace PELVABEX{
 	    {
 		    get
 		    {
-			    float result = 0;
-			    return result;
+			    return 0;
 		    }
 	    }
 	    
@@ -355,8 +347,7 @@ namespace PELVABEX{
 	    {
 		    get
 		    {
-			    bool result = false;
-			    return result;
+			    return false;
 		    }
 	    }
         public bool touchedBegin(MTouch[] touches) {
@@ -366,10 +357,10 @@ namespace PELVABEX{
             }
 
             
-            GameObject gameObject = this.childAtPoint(touches[0].position);
-            if (null != gameObject)
+            GameObject child = this.childAtPoint(touches[0].position);
+            if (null != child)
             {
-                this.selectedItem = gameObject.GetComponent<knapsackCell>();
+                this.selectedItem = child.GetComponent<knapsackCell>();
                 if (null != this.selectedItem && !this.selectedItem.isEmpty())
                 {
                     setViewPointMarskEnable(false);
@@ -424,8 +415,8 @@ namespace PELVABEX{
                 else
                 {
                     this.setViewPointMarskEnable(true);
-                    GameObject gameObject = this.childAtPoint(touches[0].position);
-                    if (null != gameObject && gameObject == this.selectedItem.gameObject)
+                    GameObject child = this.childAtPoint(touches[0].position);
+                    if (null != child && child == this.selectedItem.gameObject)
                     {
                         this.pushSelectedItem(this.selectedItem);
                         if (null != this.callback)

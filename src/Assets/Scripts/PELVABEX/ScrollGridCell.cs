@@ -10,8 +10,7 @@ namespace PELVABEX{
         }
         public virtual bool isEmpty()
 	    {
-		    bool result = true;
-		    return result;
+		    return true;
 	    }
         public virtual void reused()
         {

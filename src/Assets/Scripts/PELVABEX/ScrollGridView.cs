@@ -40,8 +40,7 @@ namespace PELVABEX{
 	    {
 		    get
             {   
-                ScrollRect scrollRect = this.gameObject.GetComponent<ScrollRect>();
-                return scrollRect;
+                return this.gameObject.GetComponent<ScrollRect>();
             }   
 	    }
         public enum SCROLL_POSITION
@@ -54,8 +53,7 @@ namespace PELVABEX{
         public ScrollGridCell cellAtIndex(int index)
         {   
             CellInfo cellInfo = this.cellInfoAtIndex(index); 
-            ScrollGridCell cell = (null == cellInfo)? null:cellInfo.cell;
-		    return cell;
+            return (null == cellInfo)? null:cellInfo.cell;
         }
         public CellInfo cellInfoAtIndex(int index)
         {
@@ -95,8 +93,7 @@ namespace PELVABEX{
 	    {
 		    get
 		    {
-			    Vector2 result = this.gridInfo.cellSize;
-			    return result;
+			    return this.gridInfo.cellSize;
 		    }
 	    }
 
@@ -137,8 +134,7 @@ namespace PELVABEX{
             }
             this.cleanup(cleanup);
             this.sDelegate.changeGridLayout(this, ref this.gridInfo);
-			int number = this.sDelegate.numberOfCells(this);
-            this.gridInfo.total = number;
+            this.gridInfo.total = this.sDelegate.numberOfCells(this);
             this.scroll.contentSize = this.gridInfo.resetContentSize(this.scroll.viewPointSize);
             this.scroll.content.anchoredPosition = Vector2.zero;
             this.refreshContents(scroll.offset);
@@ -211,8 +207,8 @@ namespace PELVABEX{
         {
             ScrollRect scrollRect = this.scroll;
             List<CellInfo> newVisibleCells = gridInfo.findVisibleCells(offset, scrollRect.viewPointSize, scrollRect.content.pivot);
-            List<CellInfo> list = visibleCells.FindAll(obj => null == findCellAtList(newVisibleCells, obj));
-		    reusedCellsFromList(list);
+            List<CellInfo> hiddenCells = visibleCells.FindAll(oldCell => null == findCellAtList(newVisibleCells, oldCell));
+		    reusedCellsFromList(hiddenCells);
             foreach (CellInfo item in newVisibleCells)
             {
                 CellInfo cellInfo = this.findCellAtList(this.visibleCells, item);
@@ -237,8 +233,7 @@ namespace PELVABEX{
         }
 		public int indexOfCellAtOffset(Vector2 offset)
 		{
-		    int result = gridInfo.theIndexOfOffset(offset, scroll.viewPointSize, scroll.content.pivot);
-		    return result;
+		    return gridInfo.theIndexOfOffset(offset, scroll.viewPointSize, scroll.content.pivot);
 		}
         public void scrollToCellAtIndex(int index, SCROLL_POSITION scrollPosition)
         {
@@ -276,15 +271,15 @@ namespace PELVABEX{
         }
         public void reloadVisibleCells()
         {
-            visibleCells.ForEach(obj => reloadCell(obj));
+            visibleCells.ForEach(cellInfo => reloadCell(cellInfo));
         }
         public void reloadCellAtIndex(int index)
         {
-            foreach (CellInfo temp in visibleCells)
+            foreach (CellInfo cellInfo in visibleCells)
 	        {
-		        if (temp.index == index)
+		        if (cellInfo.index == index)
 		        {
-                    this.reloadCell(temp);
+                    this.reloadCell(cellInfo);
 			        break;
 		        }
 	        }
@@ -356,9 +351,9 @@ namespace PELVABEX{
             }
             if (removeAll && null != this.reusedCells && this.reusedCells.Count > 0)
             {
-                foreach (ScrollGridCell current2 in this.reusedCells)
+                foreach (ScrollGridCell cell in this.reusedCells)
                 {
-                    UnityEngine.Object.Destroy(current2.gameObject);
+                    UnityEngine.Object.Destroy(cell.gameObject);
                 }
                 this.reusedCells.Clear();
             }
@@ -473,16 +468,14 @@ namespace PELVABEX{
 	    {
 		    get
 		    {
-			    float result = -2.0f;
-			    return result;
+			    return -2.0f;
 		    }
 	    }	    
         public bool swallowsTouches
 	    {
 		    get
 		    {
-			    bool result = true;
-			    return result;
+			    return true;
 		    }
 	    }
         public bool touchedBegin(MTouch[] touches) {

@@ -42,7 +42,7 @@ public class Sequence:PELVABEX.Action {
 			for (int i = currentActionIndex; i < queue.Count; i++) {				
 				queue [i].initWithTarget (target);
 				queue[i].step(1);
-				queue [i].finished ();;
+				queue [i].finished ();
 			}
 			return true;
 		} else {
@@ -61,8 +61,8 @@ public class Sequence:PELVABEX.Action {
 				currentAction.initWithTarget(target);
 			}
 
-			float p = (float) System.Math.Round ((dt - passedTime)/split,2);
-			float progress = Mathf.Min(p,1f);
+			float rawProgress = (float) System.Math.Round ((dt - passedTime)/split,2);
+			float progress = Mathf.Min(rawProgress,1f);
 
 			if(currentAction.step(progress)){
 				currentAction.finished();
@@ -104,8 +104,8 @@ public class Spawn:PELVABEX.Action{
 	{
 		foreach (Action action in actions) {		
 			if(action.isFinished)continue;
-			float p = (float) System.Math.Round ((action.duration/duration),2);;
-			float progress = dt < p ? dt / p : 1f;			
+			float share = (float) System.Math.Round ((action.duration/duration),2);
+			float progress = dt < share ? dt / share : 1f;
 			if(action.step(progress)){
 				action.finished();
 			}else{

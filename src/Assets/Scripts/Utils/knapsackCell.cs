@@ -45,8 +45,8 @@ public class knapsackCell : MonoBehaviour
 		thing = null;
 
 		icon = gameObject.transform.FindChild("icon").gameObject;
-		string setting = (type == TYPE.KNAPSACK) ? "background_1" : "background";
-		iconBackground = gameObject.transform.FindChild(setting).gameObject;
+		string backgroundName = (type == TYPE.KNAPSACK) ? "background_1" : "background";
+		iconBackground = gameObject.transform.FindChild(backgroundName).gameObject;
 		originalZorder = gameObject.transform.GetSiblingIndex();
 	}
 
@@ -234,10 +234,10 @@ public class knapsackCell : MonoBehaviour
 		Goods item = thing as Goods;
 		if (item.marketId > 0)
 		{
-			IconAndNumber ran = gameObject.transform.FindChild("IconAndNumber").gameObject.GetComponent<IconAndNumber>();
-			ran.gameObject.SetActive(true);
-			ran.updateIcon(Goods.iconByType(item.currencyType), 0.55f);
-			ran.updateText(item.price, false);
+			IconAndNumber priceTag = gameObject.transform.FindChild("IconAndNumber").gameObject.GetComponent<IconAndNumber>();
+			priceTag.gameObject.SetActive(true);
+			priceTag.updateIcon(Goods.iconByType(item.currencyType), 0.55f);
+			priceTag.updateText(item.price, false);
 		}
 	}
 
@@ -313,8 +313,7 @@ public class knapsackCell : MonoBehaviour
 	{
 		get
 		{
-			Vector3 pos = gameObject.transform.position;
-			return pos;
+			return gameObject.transform.position;
 		}
 	}
 }

@@ -11,8 +11,7 @@ public static class Extension
 {
     public static ArrayList invocationList( this Delegate target )
     {
-        ArrayList aresult = new ArrayList( target.GetInvocationList() );
-        return aresult;
+        return new ArrayList( target.GetInvocationList() );
     }
 
     // some Dictionary extension methods
@@ -37,9 +36,9 @@ public static class Extension
 
     public static string join( this string target, params string[] values )
     {
-        foreach( var V in values )
+        foreach( var value in values )
         {
-            target += V;
+            target += value;
         }
         return target;
     }
@@ -53,15 +52,14 @@ public static class Extension
 
     public static byte[] toBytes( this string target )
     {
-        var result = Encoding.UTF8.GetBytes( target );
-        return result;
+        return Encoding.UTF8.GetBytes( target );
     }
 
     public static string join( this string target, params int[] values )
     {
-        foreach( var V in values )
+        foreach( var value in values )
         {
-            target += V.ToString();
+            target += value.ToString();
         }
         return target;
     }
@@ -248,8 +246,7 @@ public static class Extension
             return default( T );
 
         var index = Tools.random( 0, target.Count );
-        var result = target[index];
-        return result;
+        return target[index];
     }
 
     public static void removeTouchListener( this ITouch target )

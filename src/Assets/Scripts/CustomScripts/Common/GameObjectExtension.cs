@@ -13,8 +13,8 @@ public static class GameObjectExtension
         if( null == rect )
             return false;
 
-        var _rect = rect.rect;
-        Vector2 size = new Vector2( _rect.size.x, _rect.size.y ) * Director.Instance.scaler;
+        var bounds = rect.rect;
+        Vector2 size = new Vector2( bounds.size.x, bounds.size.y ) * Director.Instance.scaler;
         size.x *= target.transform.localScale.x;
         size.y *= target.transform.localScale.y;
         Vector2 pos = target.transform.position.toVector2();
@@ -26,9 +26,8 @@ public static class GameObjectExtension
         }
 
         pos = pos - new Vector2( size.x * rect.pivot.x, size.y * rect.pivot.y );
-        _rect = new Rect( pos, size );
-        bool result = _rect.Contains( point );
-        return result;
+        bounds = new Rect( pos, size );
+        return bounds.Contains( point );
     }
 
     public static Vector3 screenToWorldPosition( this GameObject target, Vector3 position )
@@ -79,8 +78,7 @@ public static class GameObjectExtension
 
     public static bool containsAction( this GameObject target, string actionName )
     {
-        bool result = PELVABEX.ActionManager.Instance.containAction( target, actionName );
-        return result;
+        return PELVABEX.ActionManager.Instance.containAction( target, actionName );
     }
 
     public static void stopAction( this GameObject target, string actionName )
@@ -112,9 +110,9 @@ public static class GameObjectExtension
             spriteRender.color = c;
         }
 
-        foreach( Transform T in target.transform )
+        foreach( Transform child in target.transform )
         {
-            T.gameObject.setAlpha( alpha );
+            child.gameObject.setAlpha( alpha );
         }
     }
 
@@ -133,18 +131,18 @@ public static class GameObjectExtension
             alpha = Mathf.Min( spriteRender.color.a, alpha );
         }
 
-        foreach( Transform T in target.transform )
+        foreach( Transform child in target.transform )
         {
-            alpha = Mathf.Min( alpha, T.gameObject.getAlpha() );
+            alpha = Mathf.Min( alpha, child.gameObject.getAlpha() );
         }
         return alpha;
     }
 
     public static void removeAllChild( this GameObject target )
     {
-        foreach( Transform T in target.transform )
+        foreach( Transform child in target.transform )
         {
-            Object.Destroy( T.gameObject );
+            Object.Destroy( child.gameObject );
         }
     }
 
@@ -152,9 +150,9 @@ public static class GameObjectExtension
     {
         List<GameObject> result = new List<GameObject>();
 
-        foreach( Transform T in target.transform )
+        foreach( Transform child in target.transform )
         {
-            result.Add( T.gameObject );
+            result.Add( child.gameObject );
         }
 
         return result;
@@ -199,17 +197,17 @@ public static class GameObjectExtension
     {
         if( null == name || target.transform.childCount <= 0 )
             return;
-        List<Transform> trans = new List<Transform>();
-        foreach( Transform tt in target.transform )
+        List<Transform> matches = new List<Transform>();
+        foreach( Transform child in target.transform )
         {
-            if( tt.name == name )
+            if( child.name == name )
             {
-                trans.Add( tt );
+                matches.Add( child );
             }
         }
-        foreach( Transform tt in trans )
+        foreach( Transform child in matches )
         {
-            Object.Destroy( tt.gameObject );
+            Object.Destroy( child.gameObject );
         }
     }
 

@@ -17,15 +17,15 @@ public class IconAndNumber : MonoBehaviour
     public static void showAsTips(string icon, int amout, Vector3 offset, Transform parent)
     {
         GameObject      alertNode = Tools.createPrefab("IconAndNumber", "IconAndNumber", parent);
-        IconAndNumber   num = alertNode.GetComponent<IconAndNumber>();
-        if(null != num.transform.FindChild("background"))
+        IconAndNumber   iconAndNumber = alertNode.GetComponent<IconAndNumber>();
+        if(null != iconAndNumber.transform.FindChild("background"))
         {
-            num.transform.FindChild("background").gameObject.SetActive(true);
+            iconAndNumber.transform.FindChild("background").gameObject.SetActive(true);
         }
 
-        num.updateIcon(icon);
-        num.updateText(string.Format("x{0}", amout), false);
-        num.transform.localPosition = offset;
+        iconAndNumber.updateIcon(icon);
+        iconAndNumber.updateText(string.Format("x{0}", amout), false);
+        iconAndNumber.transform.localPosition = offset;
 
         Delay       delay = new Delay(1.0f);
         Vector3     position = offset + new Vector3(0.0f, 100.0f, 0.0f);
@@ -41,12 +41,12 @@ public class IconAndNumber : MonoBehaviour
 
     public GameObject copyToNode(Transform node)
     {
-        GameObject g = Object.Instantiate(gameObject);
-        g.transform.SetParent(node);
-        g.transform.localScale = Vector3.one;
-        g.transform.position = transform.position;
+        GameObject copy = Object.Instantiate(gameObject);
+        copy.transform.SetParent(node);
+        copy.transform.localScale = Vector3.one;
+        copy.transform.position = transform.position;
 
-        return g;
+        return copy;
     }
 
     public void updateText(int value, bool aniamte = false)
@@ -116,16 +116,16 @@ public class IconAndNumber : MonoBehaviour
 
     public void updateText(string value, bool animate = false)
     {
-        GameObject Text = gameObject.transform.FindChild("Text").gameObject;
-        Text.transform.localPosition = textOriginalOffset;
+        GameObject textObject = gameObject.transform.FindChild("Text").gameObject;
+        textObject.transform.localPosition = textOriginalOffset;
 
         if(!animate)
         {
-            Text.GetComponent<Text>().text = value;
+            textObject.GetComponent<Text>().text = value;
         }
         else
         {
-            textNode = Text.GetComponent<Text>();
+            textNode = textObject.GetComponent<Text>();
             currentValue = textNode.text.toFloat();
             initialValue = currentValue;
             desiredValue = value.toFloat();

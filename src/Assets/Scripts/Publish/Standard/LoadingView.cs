@@ -65,8 +65,8 @@ public class LoadingView : MonoBehaviour
 
         string desc = null;
 
-        int index = UnityEngine.Random.Range(0, tipsId.Count);
-        string queryText = string.Format("select description from Tip where ID = '{0}'", Convert.ToString(tipsId[index]).Replace("'", "''"));
+        int tipIndex = UnityEngine.Random.Range(0, tipsId.Count);
+        string queryText = string.Format("select description from Tip where ID = '{0}'", Convert.ToString(tipsId[tipIndex]).Replace("'", "''"));
         Director.Instance.Center.databaseSearch(queryText, (Dictionary<string, System.Object> record) =>
             {
                 if(record.Count <= 0)
@@ -91,9 +91,9 @@ public class LoadingView : MonoBehaviour
         if(index >= loadingIcons.Count)
         {
             index = 0;
-            foreach (GameObject grid in loadingIcons)
+            foreach (GameObject icon in loadingIcons)
             {
-                grid.SetActive(false);
+                icon.SetActive(false);
             }
         }
         else

@@ -15,10 +15,10 @@ public class Mark : MonoBehaviour, ITouch
 
     void OnDisable()
     {
-        SceneController s = Director.Instance.getActiveSceneController();
-        if(null != s)
+        SceneController scene = Director.Instance.getActiveSceneController();
+        if(null != scene)
         {
-            s.removeTouchListener(this);
+            scene.removeTouchListener(this);
         }
     }
 

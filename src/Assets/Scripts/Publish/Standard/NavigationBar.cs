@@ -42,7 +42,7 @@ public class NavigationBar : MonoBehaviour
 		
     void addListenerToButton(GameObject item)
     {
-        Button itemBtn = item.gameObject.GetComponent<Button>() as Button;
+        Button itemBtn = item.gameObject.GetComponent<Button>();
         if(null == itemBtn)
         {
             return;
@@ -85,8 +85,8 @@ public class NavigationBar : MonoBehaviour
         }
 
         selectedIndex = index;
-        GameObject obj = buttons[index];
-        obj.GetComponent<TabItem>().selected();
+        GameObject selectedObject = buttons[index];
+        selectedObject.GetComponent<TabItem>().selected();
 
         if(null != changedListener)
         {

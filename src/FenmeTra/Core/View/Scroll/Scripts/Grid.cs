@@ -133,7 +133,7 @@ namespace PELVABEX{
 			}
 
 			public List<CellInfo> findVisibleCells(Vector3 contentOffset, Vector2 viewPoint, Vector2 pivor){
-				List<CellInfo> _list = new List<CellInfo> ();
+				List<CellInfo> visibleCells = new List<CellInfo> ();
 				switch (constraint) {
 				case UI.GridLayoutGroup.Constraint.FixedColumnCount:{
 					int colCount = constraintCount;
@@ -157,7 +157,7 @@ namespace PELVABEX{
 							position.x += edge.left + (2 * col + 1) * cellSize.x * 0.5f + spacing.x * col ;
 							position.y -= edge.top + (2 * row + 1) * cellSize.y * 0.5f + spacing.y * row;
 
-							_list.Add(new CellInfo(index, position));
+							visibleCells.Add(new CellInfo(index, position));
 						}
 					}
 
@@ -172,7 +172,7 @@ namespace PELVABEX{
 				}
 				}
 
-				return _list;
+				return visibleCells;
 			}
 	}
 }

@@ -74,8 +74,8 @@ namespace PELVABEX{
 			if (topCellIndex == -1)
 				return;
 
-			List<TableCellInfo> removeList = visibleCells.FindAll (obj => {
-				return obj.index < topCellIndex;
+			List<TableCellInfo> removeList = visibleCells.FindAll (info => {
+				return info.index < topCellIndex;
 			});
 			foreach (var remove in removeList) {
 				reusedRemovedCell(remove);
@@ -91,13 +91,13 @@ namespace PELVABEX{
 					newTopOffsetY -= cells[i].height;
 					continue;
 				}
-				TableCell obj = this.tDelegate.tableCellAtRow(this, i);
-				if(null == obj)
+				TableCell cell = this.tDelegate.tableCellAtRow(this, i);
+				if(null == cell)
 					continue;
-				if(obj.transform.parent != contentLayer.transform)
-					obj.transform.SetParent(contentLayer.transform);
-				obj.gameObject.SetActive(true);
-				cells[i].resetCell(obj);
+				if(cell.transform.parent != contentLayer.transform)
+					cell.transform.SetParent(contentLayer.transform);
+				cell.gameObject.SetActive(true);
+				cells[i].resetCell(cell);
 				visibleCells.Add (cells[i]);
 				newTopOffsetY -= cells[i].height;
 			}
